@@ -1,3 +1,7 @@
+using System;
+using System.Data;
+using MySqlConnector;
+using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
@@ -6,16 +10,71 @@ namespace SelmeZa
 {
     public partial class Complete_FixProduct : ContentPage
     {
+        private Image I_Image;
+        private Label L_Brand, L_Maincategory, L_Prodcode, L_Barcode, L_Speccode, L_Prodname, L_Koreaname, L_ServerQ, L_WhQ, L_CQ, L_SaveQ, L_Worker, L_EU;
+
+        private string Idx = string.Empty;
+
+        public Complete_FixProduct(string p_idx)
+        {
+            InitializeComponent();
+
+            Idx = p_idx;
+            Get_FixProduct();
+
+            Resources["DynamicColor"] = (Color)Xamarin.Forms.Application.Current.Resources["ButColor3"];
+        }
+
+        // 완료된 확정 품목 가져오기
+        public async void Get_FixProduct()
+        {
+            var path = "[" + Idx + "] " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
+
+            string sql = "SELECT b.brand, a.prodcode, a.server_q, a.wh_q, a.reason, (a.server_q - a.wh_q) AS cq, a.quantity, a.worker, b.prodname, b.koreaname, b.maincategory, b.barcode, b.speccode, b.shape " +
+                         " FROM (SELECT server_q, wh_q, quantity, prodcode, worker, reason FROM b_fix_q WHERE idx = '" + MySqlHelper.EscapeString(Idx ?? string.Empty) + "')a " +
+                         " LEFT JOIN c_product b ON a.prodcode = b.prodcode ";
+
+            DataTableReader reader = await Common_Datas.ExeSQL(path, sql, 2);
+
+            if (reader.HasRows)
+            {
+                while (reader.Read())
+                {
+                    L_Brand.Text = reader["brand"].ToString();
+                    L_Maincategory.Text = reader["maincategory"].ToString();
+                    L_Prodcode.Text = reader["prodcode"].ToString();
+                    L_Barcode.Text = reader["barcode"].ToString();
+                    L_Speccode.Text = reader["speccode"].ToString();
+                    L_Prodname.Text = reader["prodname"].ToString();
+                    L_Koreaname.Text = reader["koreaname"].ToString();
+                    L_ServerQ.Text = reader["server_q"].ToString();
+                    L_WhQ.Text = reader["wh_q"].ToString();
+                    L_CQ.Text = reader["cq"].ToString();
+                    L_SaveQ.Text = reader["quantity"].ToString();
+                    L_Worker.Text = reader["worker"].ToString();
+                    L_EU.Text = reader["reason"].ToString();
+
+                    await Common_Datas.SetImageSource(I_Image, Common_Datas.ShapeURL + reader["shape"].ToString() + ".jpg");
+                }
+            }
+        }
+
+        // ▣ 사진보기 화면으로 이동
+        private async void Tapped_Img(object sender, EventArgs e)
+        {
+            await Navigation.ShowPopupAsync(new Pop_ShowPhoto(I_Image.Source.ToString()));
+        }
+
         /// <summary>
         /// App resource keys must exist with matching types, or these casts throw.
         /// </summary>
         private void InitializeComponent()
         {
-            NavigationPage.SetHasBackButton(this, false);
-            NavigationPage.SetHasNavigationBar(this, false);
+            Xamarin.Forms.NavigationPage.SetHasBackButton(this, false);
+            Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
             On<iOS>().SetUseSafeArea(true);
 
-            object Resource(string key) => Application.Current.Resources[key];
+            object Resource(string key) => Xamarin.Forms.Application.Current.Resources[key];
 
             Label Caption(string text) => new Label
             {
@@ -106,7 +165,7 @@ namespace SelmeZa
                 HeightRequest = (double)Resource("InputHeight"),
                 MinimumHeightRequest = (double)Resource("InputHeight")
             };
-            title.SetDynamicResource(VisualElement.BackgroundColorProperty, "DynamicColor");
+            title.SetDynamicResource(Xamarin.Forms.VisualElement.BackgroundColorProperty, "DynamicColor");
             Grid.SetRow(title, 0);
             Grid.SetRowSpan(title, 1);
             Grid.SetColumn(title, 0);

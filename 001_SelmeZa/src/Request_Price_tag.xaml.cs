@@ -6,6 +6,7 @@ using System.Data; // DataTableReader
 using System.Reflection;
 using System.Threading.Tasks;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using Xamarin.CommunityToolkit.Extensions;
 
@@ -14,6 +15,9 @@ namespace SelmeZa
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Request_Price_tag : ContentPage
     {
+        public static List<Model_StockSearchBM> DataList = new List<Model_StockSearchBM>();
+        string l_listsu;
+
         bool b_sangsi;
 
         // 기본 값들 저장용

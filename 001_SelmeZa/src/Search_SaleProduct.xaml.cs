@@ -28,6 +28,7 @@ namespace SelmeZa
         public Search_SaleProduct(string p_page_gb)
         {
             InitializeComponent();
+            SetSaleProdcodeTemplate();
 
             Page_gb = p_page_gb;
 

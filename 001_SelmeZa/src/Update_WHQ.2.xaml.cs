@@ -8,6 +8,11 @@ namespace SelmeZa
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Update_WHQ : ContentPage
     {
+        private Button B_Complete;
+        private Entry E_Box, E_BoxBulk, E_Bulk;
+        private Image I_Image;
+        private Label L_Barcode, L_Brand, L_Checkq, L_Koreaname, L_Maincategory, L_Prodcode, L_Prodname, L_SaveQ, L_Speccode, L_Worker;
+
         public Update_WHQ()
         {
             InitializeComponent();
