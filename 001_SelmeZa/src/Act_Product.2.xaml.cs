@@ -47,11 +47,6 @@ namespace SelmeZa
         private Frame F_Shape;
         private Label L_Speccode;
 
-        public Act_Product()
-        {
-            InitializeComponent();
-        }
-
         private void InitializeComponent()
         {
             NavigationPage.SetHasBackButton(this, false);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using SelmeZa;
-using SelmeZa.HttpCS;
 using SelmeZa.ModelCS;
 using MySqlConnector;
 using System.Data.Common;

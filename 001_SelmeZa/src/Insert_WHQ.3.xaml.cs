@@ -11,6 +11,8 @@ namespace SelmeZa{
         /// Each row's cell binds six properties to same-named string paths on the row item, so
         /// renaming an item property silently leaves that field empty.
         /// </summary>
+        private object LoadSearchListItem() => Create_SearchListTemplate().CreateContent();
+
         private static DataTemplate Create_SearchListTemplate()
         {
             return new DataTemplate(() =>

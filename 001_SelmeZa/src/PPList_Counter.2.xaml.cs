@@ -5,7 +5,6 @@ using MySqlConnector;
 
 namespace SelmeZa
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PPList_Counter : ContentPage
     {
         public PPList_Counter()

@@ -4,6 +4,8 @@ using Xamarin.Forms.Xaml;
 namespace SelmeZa {
     public partial class PPList_Counter : global::Xamarin.Forms.ContentPage {
         private sealed partial class bw {
+            internal PPList_Counter root;
+
             internal object LoadDataTemplate() {
                 var rowGrid = new Grid {
                     Padding = new Thickness(5),

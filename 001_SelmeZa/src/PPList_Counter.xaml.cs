@@ -11,7 +11,6 @@ using SelmeZa.CommonPage;
 using SelmeZa.ModelCS;
 using Xamarin.Essentials;
 using BarcodeScanner.Mobile;
-using Xamarin.CommunityToolkit.Effects;
 using Xamarin.CommunityToolkit.UI.Views;
 
 namespace SelmeZa
@@ -47,6 +46,7 @@ namespace SelmeZa
         public PPList_Counter(int gb = 0)
         {
             InitializeComponent();
+            CV_OrderList.ItemTemplate = new DataTemplate(new bw { root = this }.LoadDataTemplate);
             BindingContext = this;
 
             // The mode is stored globally because Get_PPList and Set_ListGB send it to the

@@ -1,4 +1,3 @@
-using SelmeZa.CustomView;
 using SelmeZa.ModelCS;
 using System;
 using System.Collections.Generic;
@@ -35,6 +34,7 @@ namespace SelmeZa
         public PPlist_Search()
         {
             InitializeComponent();
+            CV_ProductList.ItemTemplate = new DataTemplate(LoadDataTemplate);
 
             switch (Common_Datas.Selected_Gb)
             {

@@ -13,7 +13,6 @@ using System.Data;
 
 namespace SelmeZa
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Search_SaleBrandMainCategory : ContentPage
     {
         private Label L_ServerSalesDate;
@@ -87,7 +86,7 @@ namespace SelmeZa
             Grid mainGrid = new Grid();
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(3, GridUnitType.Star) });
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(3, GridUnitType.Star) });
-            mainGrid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)Application.Current.Resources["SumHeight"] });
+            mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength((double)Application.Current.Resources["SumHeight"]) });
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(40) });
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(20, GridUnitType.Star) });
 
@@ -333,174 +332,6 @@ namespace SelmeZa
             bodyLayout.Children.Add(mainGrid);
             rootLayout.Children.Add(bodyLayout);
             Content = rootLayout;
-        }
-
-        /// <summary>
-        /// This is an async void handler, so every failure is caught here. Otherwise it would
-        /// escape to the UI thread.
-        /// </summary>
-        public async void B_SearchBrandMainCategory_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                // SelectedIndex is -1 while no store is picked, and SelectedItem would be null, so
-                // stop before reading it.
-                if (P_SelectWH.SelectedIndex == -1) 
-                { 
-                    await DisplayAlert("알림", "매장을 선택해주세요!", "확인");
-                    return; 
-                }
-
-                activityIndicator.IsRunning = true;
-
-
-
-                // 1. 조건 
-                string WH的 = P_SelectWH.SelectedItem.ToString();
-                // Both dates go to the procedures as eight digits, year then month then day, so
-                // the date picker's time part is dropped.
-                string 시작일 = DP_Sdate.Date.ToString("yyyyMMdd");
-                string 종료일 = DP_Edate.Date.ToString("yyyyMMdd");
-                // 2. 브랜드별 판매 데이터 받아오기
-                Dictionary<string, string>[] 결과들;
-                Dictionary<string, object>[] SP_ParametersS = {
-                    new Dictionary<string, object>
-                    {
-
-                        { "WH的", WH的 },
-                        { "시작일", 시작일 },
-                        { "종료일", 종료일 }
-
-                    }
-                };
-
-                ObservableCollection<Lv_Item_SalesListView> 브랜드별판매데이터수량순 = new ObservableCollection<Lv_Item_SalesListView>();
-                ObservableCollection<Lv_Item_SalesListView> 브랜드별판매데이터금액순 = new ObservableCollection<Lv_Item_SalesListView>();
-
-                    // Both procedure calls share the same parameter set. Only this first list is
-                    // bound to the list view and feeds the summary labels.
-                    결과들 = await App.TorriZoWebService.ProcedureCallAsync("Get_BrandMainCategory수량순", new string[] { "판매합계", "수량합계", "품목수" }, SP_ParametersS);
-                foreach (Dictionary<string, string> s in 결과들)
-                {
-                    Lv_Item_SalesListView lItem = new Lv_Item_SalesListView()
-                    {
-
-                        브랜드명 = s["품목"],
-                        수량 = s["수량"],
-                        판매합계 = Convert.ToInt32(s["판매합계"]).ToString("#,#"),
-                        판매합계수치 = Convert.ToInt32(s["판매합계"]),
-                    };
-                    브랜드별판매데이터수량순.Add(lItem);
-                }
-
-                    결과들 = await App.TorriZoWebService.ProcedureCallAsync("Get_BrandMainCategory금액순", new string[] { "판매합계", "수량합계", "품목수" }, SP_ParametersS);
-                foreach (Dictionary<string, string> s in 결과들)
-                {
-                    Lv_Item_SalesListView lItem = new Lv_Item_SalesListView()
-                    {
-
-                        브랜드명 = s["품목"],
-                        수량 = s["수량"],
-                        판매합계 = Convert.ToInt32(s["판매합계"]).ToString("#,#"),
-                        판매합계수치 = Convert.ToInt32(s["판매합계"]),
-                    };
-                    브랜드별판매데이터금액순.Add(lItem);
-                }
-
-                // 합계
-                L_Cnt.Text = 브랜드별판매데이터수량순[0].품목수;
-                L_Q.Text = 브랜드별판매데이터수량순[0].수량;
-                L_Sum.Text = 브랜드별판매데이터수량순[0].판매합계;
-                // 데이터 추가대입
-                LV_SalesData.ItemsSource = 브랜드별판매데이터수량순;
-                activityIndicator.IsRunning = false;
-
-                activityIndicator.IsRunning = false;
-            }
-            catch (Exception ex)
-            {
-                // Failures in the call or the number conversion end up here, and the spinner
-                // stops.
-                await DisplayAlert("오류", ex.Message, "OK");
-                activityIndicator.IsRunning = false;
-            }
-        }
-
-        public void Tapped_Main(object sender, EventArgs e)
-        {
-            // Scroll only if there is at least one item, because First() throws on an empty
-            // sequence.
-            if (LV_SalesData.ItemsSource != null && LV_SalesData.ItemsSource.GetEnumerator().MoveNext())
-            {
-                LV_SalesData.ScrollTo(LV_SalesData.ItemsSource.Cast<object>().First(), ScrollToPosition.Start, true);
-            }
-        }
-
-        private void LV_SalesData_ItemSelected(object sender, SelectedItemChangedEventArgs e)
-        {
-            // Clearing the selection means no row stays highlighted and a tapped row can be tapped
-            // again.
-            LV_SalesData.SelectedItem = null;
-        }
-
-        private async void LV_Sorting_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                // Sorting is refused while the amount label reads "0".
-                if(L_Sum.Text == "0")
-                {
-                    await DisplayAlert("알림", "데이터가 없습니다.\n검색을 이용해주세요", "확인");
-                    return;
-                }
-
-                activityIndicator.IsRunning = true;
-                // All three sort buttons share this handler and branch on the button text. Any
-                // text other than "판매수량", including B_Gb's, takes the else branch, so renaming a
-                // button changes which list is shown.
-                if (((Button)sender).Text == "판매수량")
-                {
-                    ObservableCollection<Lv_Item_SalesListView> 브랜드별판매데이터수량순 = new ObservableCollection<Lv_Item_SalesListView>();
-
-                    await Task.Run(() =>
-                    {
-                        // ItemsSource must be set on the UI thread. The await returns once the
-                        // update is queued, not once it has been applied.
-                        Dispatcher.BeginInvokeOnMainThread(() =>
-                        {
-                            // 데이터 추가대입
-                            LV_SalesData.ItemsSource = 브랜드별판매데이터수량순;
-                        });
-                    });
-                    activityIndicator.IsRunning = false;
-
-                    activityIndicator.IsRunning = false;
-                }
-                else
-                {
-                    ObservableCollection<Lv_Item_SalesListView> 브랜드별판매데이터금액순 = new ObservableCollection<Lv_Item_SalesListView>();
-
-
-                    await Task.Run(() =>
-                    {
-                        Dispatcher.BeginInvokeOnMainThread(() =>
-                        {
-                            // 데이터 추가대입
-                            LV_SalesData.ItemsSource = 브랜드별판매데이터금액순;
-                        });
-                    });
-                    activityIndicator.IsRunning = false;
-
-                    activityIndicator.IsRunning = false;
-                }
-                
-
-            }
-            catch (Exception ex)
-            {
-                await DisplayAlert("오류", ex.Message, "OK");
-                activityIndicator.IsRunning = false;
-            }
         }
     }
 }

@@ -5,6 +5,14 @@ namespace SelmeZa
 {
     public partial class Search_SaleBrandMainCategory : ContentPage
     {
+        private sealed class dl
+        {
+            internal Search_SaleBrandMainCategory root;
+            internal object[] parentValues;
+
+            internal object LoadDataTemplate() => root.CreateSalesDataTemplate().CreateContent();
+        }
+
         private DataTemplate CreateSalesDataTemplate()
         {
             // The factory runs once per row, so each row gets its own cell.

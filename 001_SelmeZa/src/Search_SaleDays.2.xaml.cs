@@ -7,12 +7,8 @@ using Xamarin.Forms.Xaml;
 
 namespace SelmeZa
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Search_SaleDays : ContentPage
     {
-        string Date = "-1";
-        float SumCnt = 0, SumPrice = 0;
-
         private Label L_ServerSalesDate;
         private Picker P_SelectWH;
         private DatePicker DP_Sdate;
@@ -23,150 +19,6 @@ namespace SelmeZa
         private Label L_Sum;
         private ActivityIndicator activityIndicator;
         private ListView LV_SearchDays;
-
-        #region 일별 조회
-        public Search_SaleDays()
-        {
-            InitializeComponent();
-
-            // Runs after InitializeComponent, which creates the list it sorts.
-            SetEvent();
-
-
-            // 검색 가능한 기간 조회
-            L_ServerSalesDate.Text = DataBase.ServerSalesDate().Replace("~", " ~ ");
-
-
-            // 매장코드 조회
-            DataBase.G_WM_ID(P_SelectWH);
-
-
-            activityIndicator.IsEnabled = false;
-            activityIndicator.IsRunning = false;
-            activityIndicator.Opacity = 0.0;
-
-
-            // 시작일 종료일 설정
-            DateTime Now = DateTime.Now;
-            // Only the end date is capped at today; the start date can be any day.
-            DP_Edate.MaximumDate = Now;
-            DP_Sdate.Date = Now;
-            DP_Edate.Date = Now;
-        }
-
-        private void SetEvent()
-        {
-            LV_Sorting("TabDay");
-        }
-
-
-        public void Tapped_Main(object sender, EventArgs e)
-        {
-            DataBase.Hide(this, P_SelectWH);
-        }//Tapped_Main
-
-
-        // 조회 버튼
-        public async void B_SearchDays_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                // With no store chosen, the search stops before the busy indicator is shown.
-                if (P_SelectWH.SelectedItem == null)
-                {
-                    await DisplayAlert("확인메세지", "검색할 매장을 선택하세요 !", "확인");
-                    P_SelectWH.Focus();
-                    return;
-                }
-                activityIndicator.IsEnabled = true;
-                activityIndicator.IsRunning = true;
-                activityIndicator.Opacity = 50.0;
-
-                await Task.Run(() =>
-                {
-                    // The flag stays raised while the search task runs.
-                    DataBase.D_QueryRunning = true;
-                    // The store id is the text before the first '.' of the picker item, so an item
-                    // "12.Name" searches store "12"; an item without '.' is passed whole.
-                    string wid = P_SelectWH.SelectedItem.ToString().Split('.')[0];
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        // The query and the ItemsSource assignment are posted to the main thread
-                        // because the ListView may only be changed there.
-                        LV_SearchDays.ItemsSource = DataBase.S_SearchDays(DP_Sdate.Date.ToString("yyyy-MM-dd"), DP_Edate.Date.ToString("yyyy-MM-dd"), wid);
-                    });
-                    DataBase.D_QueryRunning = false;
-
-                });
-
-
-                // 총합
-                ((DL_SearchDays)LV_SearchDays.ItemsSource).SumData(out SumCnt, out SumPrice);
-                // The "#,#" format puts in group separators (1234567 shows as "1,234,567") and
-                // shows zero as an empty string.
-                L_Cnt.Text = SumCnt.ToString("#,#");
-                L_Sum.Text = SumPrice.ToString("#,#");
-
-
-                // 총건수 ! LIST 총건수는 아님 !
-                L_Q.Text = ((DP_Edate.Date - DP_Sdate.Date).Days + 1).ToString();
-
-                activityIndicator.IsEnabled = false;
-                activityIndicator.IsRunning = false;
-
-                activityIndicator.IsEnabled = false;
-                activityIndicator.IsRunning = false;
-                activityIndicator.Opacity = 0.0;
-            }//try
-            catch (Exception err)
-            {
-                await DisplayAlert("확인메세지", "일별조회에 실패했어요 ! "+err.Message, "확인");
-            }
-        }// B_SearchDays_Clicked
-
-        #endregion
-
-
-        //일별 조회후 클릭
-        public void LV_SearchDays_ItemSelected(object sender, SelectedItemChangedEventArgs e)
-        {
-            // Clearing the selection keeps rows from staying highlighted and lets a tap on the
-            // same row raise the event again.
-            try
-            {
-                ((ListView)sender).SelectedItem = null;
-
-            } catch(Exception er) { }
-        }//LV_SearchDay_ItemSelected
-
-
-        // 정렬
-        public async void LV_Sorting_Clicked(object sender, EventArgs e)
-        {
-            try
-            {
-                // Every sort button shares this handler, and the button's ClassId picks the sort
-                // mode.
-                LV_Sorting(((Button)sender).ClassId);
-            }
-            catch (Exception err)
-            {
-                await DisplayAlert("확인", "시도 중 오류가 발생했어요 !\n" + err.Message, "확인");
-            }
-        }
-        private void LV_Sorting(string click)
-        {
-            // Every sort runs ascending, since nothing changes this flag.
-            bool sortAsc = true;
-            // An unknown key leaves the list and its order unchanged.
-            switch (click)
-            {
-                case "SortCount": LV_SearchDays.ItemsSource = ((DL_SearchDays)LV_SearchDays.ItemsSource).LSortingData(DL_SearchDays.SortingMode.SortCount, sortAsc); break;
-                case "SortPrice": LV_SearchDays.ItemsSource = ((DL_SearchDays)LV_SearchDays.ItemsSource).LSortingData(DL_SearchDays.SortingMode.SortPrice, sortAsc); break;
-                case "TabDay": LV_SearchDays.ItemsSource = ((DL_SearchDays)LV_SearchDays.ItemsSource).LSortingData(DL_SearchDays.SortingMode.TabDay, sortAsc); break;
-            }
-        }
-
 
         #region 화면 구성
         private void InitializeComponent()
@@ -218,7 +70,7 @@ namespace SelmeZa
             Grid mainGrid = new Grid();
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(3, GridUnitType.Star) });
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(3, GridUnitType.Star) });
-            mainGrid.RowDefinitions.Add(new RowDefinition { Height = (GridLength)StaticResource("SumHeight") });
+            mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength((double)StaticResource("SumHeight")) });
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(40) });
             mainGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(20, GridUnitType.Star) });
 

@@ -5,15 +5,15 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static System.Net.Mime.MediaTypeNames;
-using static SelmeZa.CustomMessage.CustomDB;
 namespace SelmeZa;
 
-[XamlCompilation(XamlCompilationOptions.Compile)]
 public partial class Search_SaleDays : ContentPage
 {
-    public Search_SaleDays()
+    private sealed class DayItemTemplate
     {
-        InitializeComponent();
+        internal Search_SaleDays root;
+
+        internal object LoadDataTemplate() => root.CreateSaleDaysTemplate().CreateContent();
     }
 
     private DataTemplate CreateSaleDaysTemplate()

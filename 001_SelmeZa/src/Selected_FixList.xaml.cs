@@ -1,4 +1,3 @@
-using SelmeZa_DBConnect.DbCon;
 using SelmeZa.ModelCS;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

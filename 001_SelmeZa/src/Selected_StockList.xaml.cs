@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using SelmeZa.CommonPage;
-using SelmeZa.Modal;
 using SelmeZa.ModelCS;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -4,6 +4,8 @@ using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using BarcodeScanner.Mobile;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
+using Application = Xamarin.Forms.Application;
+using NavigationPage = Xamarin.Forms.NavigationPage;
 
 using SelmeZa.CommonPage;
 
