@@ -31,10 +31,10 @@ namespace SelmeZa
             var path = "[" + Idx + "] " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
 
             string sql = "SELECT b.brand, a.prodcode, a.server_q, a.wh_q, a.reason, (a.server_q - a.wh_q) AS cq, a.quantity, a.worker, b.prodname, b.koreaname, b.maincategory, b.barcode, b.speccode, b.shape " +
-                         " FROM (SELECT server_q, wh_q, quantity, prodcode, worker, reason FROM b_fix_q WHERE idx = '" + MySqlHelper.EscapeString(Idx ?? string.Empty) + "')a " +
+                         " FROM (SELECT server_q, wh_q, quantity, prodcode, worker, reason FROM b_fix_q WHERE idx = @idx)a " +
                          " LEFT JOIN c_product b ON a.prodcode = b.prodcode ";
 
-            DataTableReader reader = await Common_Datas.ExeSQL(path, sql, 2);
+            DataTableReader reader = await Common_Datas.ExeSQL(path, sql, new[] { new MySqlParameter("@idx", Idx) });
 
             if (reader.HasRows)
             {
