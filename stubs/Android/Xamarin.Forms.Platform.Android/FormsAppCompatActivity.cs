@@ -196,13 +196,14 @@ namespace Xamarin.Forms.Platform.Android
 
         void Show(Page root)
         {
-            var chain = Chain(root);
-            foreach (var p in chain)
+            foreach (var p in Chain(root))
             {
                 Hook(p);
                 p.IsPlatformEnabled = true;
             }
-            foreach (var p in chain)
+            // A page's OnAppearing may push, pop or replace pages (shown by the hooks as it happens):
+            // go down what is on screen now, and stop at a page no longer on screen.
+            for (var p = root; p != null && IsVisible(p); p = Inner(p))
                 p.SendAppearing();
         }
 
