@@ -258,13 +258,15 @@ namespace SelmeZa
         {
             base.OnAppearing();
 
-            string tempsc = !string.IsNullOrEmpty(Common_Datas.Selected_Barcode) ? Common_Datas.Selected_Barcode : Common_Datas.Selected_Prodcode;
+            bool scanned = !string.IsNullOrEmpty(Common_Datas.Selected_Barcode);
+            string tempsc = scanned ? Common_Datas.Selected_Barcode : Common_Datas.Selected_Prodcode;
             if (!string.IsNullOrEmpty(tempsc))
             {
                 E_Search.Text = tempsc;
                 Common_Datas.Selected_Prodcode = string.Empty;
+                Common_Datas.Selected_Barcode = string.Empty;
                 await Get_Product();   // 1. 바코드 검색결과
-                if (M_ProductList.Count == 1)
+                if (scanned && M_ProductList.Count == 1)
                 {
                     ObservableCollection<Model_Product> M_ProductData = new ObservableCollection<Model_Product>() { M_ProductList[0] };
                     await Navigation.PushAsync(new Selected_Product(M_ProductData));

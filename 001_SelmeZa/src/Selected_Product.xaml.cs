@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using SelmeZa.ModelCS;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
@@ -38,7 +39,9 @@ namespace SelmeZa
 
             L_AllQ.Text = Product.All_Q;
             L_MainQ.Text = Product.Main_Q;
-            L_MyWH.Text = Common_Datas.Selected_WH;
+            // my_q is the stock of the store the caller searched: the sales product list asks for
+            // Search_WH (its picker), the product search for Selected_WH. The caller is still on top.
+            L_MyWH.Text = Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() is Search_SaleProduct ? Common_Datas.Search_WH : Common_Datas.Selected_WH;
             L_MyQ.Text = Product.My_Q;
 
             Set_Img(Common_Datas.ShapeURL + Product.Shape + ".jpg");
