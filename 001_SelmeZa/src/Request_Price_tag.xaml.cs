@@ -77,6 +77,7 @@ namespace SelmeZa
                     l_rprice = Convert.ToDecimal(item_dr["상시가"]).ToString("#,##0");
                     l_eprice = Convert.ToDecimal(item_dr["판매가"]).ToString("#,##0");
 
+                    b_sangsi = true;
                     if (item_dr["행사"].ToString().Equals("2"))
                     {
                         b_sangsi = false;
