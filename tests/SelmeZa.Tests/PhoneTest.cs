@@ -42,7 +42,6 @@ namespace SelmeZa.Tests
             start.StandardOutput.ReadToEnd();
             start.WaitForExit();
             Assert.Equal(0, start.ExitCode);
-            prepare?.Invoke(Db);
 
             Preferences.FilePath = Path.Combine(Path.GetTempPath(), "selmeza-tests", Guid.NewGuid() + ".txt");
             // A phone starts the app with its statics fresh.
@@ -50,6 +49,7 @@ namespace SelmeZa.Tests
             typeof(LoginPage).TypeInitializer.Invoke(null, null);
             typeof(Request_Price_tag).TypeInitializer.Invoke(null, null);
             Common_Datas.DB_Name = Db;
+            prepare?.Invoke(Db);
             return phone.Start();
         }
 

@@ -15,8 +15,7 @@ namespace SelmeZa.Tests
 
         string OpenPriceTag(string id = "kim", Action<string> prepare = null)
         {
-            // PhoneTest.Start runs prepare before it points Common_Datas at the test database.
-            Start(db => { Common_Datas.DB_Name = db; prepare?.Invoke(db); });
+            Start(prepare);
             Do("type Uid " + id);
             Do("type Upw 1234");
             Do("tap LoginBtn");
