@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using System.Threading.Tasks;
+using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -197,6 +198,7 @@ namespace SelmeZa
             var l_reader = await Common_Datas.ExeSQL(LOG_TIT, l_sql, 2);
             using (var reader = l_reader)
             {
+                G_Snames.Clear();
                 G_Snames.Add("본사_main");//공동창고는 항상 넣는다.
                 if (reader.HasRows)
                 {
@@ -238,6 +240,7 @@ namespace SelmeZa
             I_logo.Rotation = 0;
             I_logo.RotationX = 0;
             I_logo.RotationY = 0;
+            await Navigation.ShowPopupAsync(new Developer());
         }
         
         protected override async void OnAppearing()
