@@ -211,7 +211,7 @@ namespace SelmeZa.Tests
         [Fact]
         public void NewerVersionAlertsThenUpdateOpensDownload()
         {
-            string screen = Start(db => Execute("UPDATE `" + db + "`.`0_app_init` SET Version = '2.0.0'"));
+            string screen = Start(db => Execute("UPDATE 0_app_init SET Version = '2.0.0'"));
             string alert = Phone.Dialogs.Single();
             Assert.Contains("업그레이드를 시작합니다..", alert);
             Assert.Contains("설치 버전 : 1.0.0.0", alert);
