@@ -135,6 +135,7 @@ namespace SelmeZa
             PlaceInGrid(LV_SearchList, 1, 0);
             LV_SearchList.SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.ListView.RowAnimationsEnabledProperty, false);
             LV_SearchList.ItemTemplate = new DataTemplate(LoadSearchListItem);
+            LV_SearchList.ItemSelected += LV_SearchList_ItemSelected;
             listGrid.Children.Add(LV_SearchList);
 
             ScrollView listScroll = new ScrollView

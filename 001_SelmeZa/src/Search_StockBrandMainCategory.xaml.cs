@@ -67,6 +67,7 @@ namespace SelmeZa
             if (reader.HasRows)
             {
                 sql = "CALL `Torrizo_Cal2`('torrizo_cal_all_q', '" + warehouse + "', '', '', '', '', '', '', '', '') ";
+                reader.Read();
                 l_allq = int.Parse(reader["q"]?.ToString() ?? "0");
             }
             else if (Page_gb.Equals("brand"))

@@ -365,8 +365,9 @@ BEGIN
         ORDER BY x.maincategory;
 
     -- Computer comparison (전산비교): p2 warehouse, p3 brand of the session ('전체' = whole
-    -- warehouse). Writes one b_fix_q row per product of the session's scope (the brand session's
-    -- open main categories, or every product for '전체'; plus any product counted in it):
+    -- warehouse). Writes one b_fix_q row per product of the session's scope (the products in
+    -- stock of the brand's open main categories, or of the warehouse for '전체'; plus any product
+    -- counted in it; others are added by hand on Insert_Fix):
     -- server_q = system stock, wh_q = sum of the open counts, quantity = wh_q,
     -- worker 'Server' when they agree, 'X' when they differ. Returns nothing.
     ELSEIF p_mode IN ('torrizo_fixq', 'torrizo_fixq_all', 'torrizo_fixq_main', 'torrizo_fixq_main_all') THEN
@@ -379,10 +380,11 @@ BEGIN
                    WHERE w.end_gb = 0 AND w.warehouse = p2 AND w.brand = p3
                    GROUP BY w.prodcode) c ON c.prodcode = p.prodcode
         WHERE c.prodcode IS NOT NULL
-           OR ((p.gb = 'YES' OR IFNULL(s.quantity, 0) <> 0)
+           OR (IFNULL(s.quantity, 0) <> 0
                AND (p3 = '전체'
-                    OR p.maincategory IN (SELECT l.maincategory FROM b_maincategorylist l
-                                          WHERE l.warehouse = p2 AND l.brand = p3 AND l.end_gb = 0)))
+                    OR (p.brand = p3
+                        AND p.maincategory IN (SELECT l.maincategory FROM b_maincategorylist l
+                                               WHERE l.warehouse = p2 AND l.brand = p3 AND l.end_gb = 0))))
         ORDER BY p.maincategory, p.prodcode;
 
     -- Counter lists (b_counter). Column order read by position (Model_Common Str0..):
