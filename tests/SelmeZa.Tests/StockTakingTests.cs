@@ -18,12 +18,7 @@ namespace SelmeZa.Tests
         /// <summary>Starts the app on the test database after <paramref name="setup"/> wrote its rows, and logs in.</summary>
         string LoginWith(string id, Action setup = null)
         {
-            Start(db =>
-            {
-                // Execute uses Common_Datas' connection: point it at the test database first.
-                Common_Datas.DB_Name = db;
-                setup?.Invoke();
-            });
+            Start(db => setup?.Invoke());
             Do("type Uid " + id);
             Do("type Upw 1234");
             return Go("tap LoginBtn");
