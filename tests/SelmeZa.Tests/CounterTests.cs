@@ -237,7 +237,7 @@ namespace SelmeZa.Tests
             Do("tap L_Brand");
             Assert.Contains("L_Brand [Label] (tap) SOLE", Do("pick LV_BMList 2"));
             Do("tap L_Maincategory");
-            Assert.Contains("L_Maincategory [Label] (tap) 머그컵", Do("pick LV_BMList 1"));
+            Assert.Contains("L_Maincategory [Label] (tap) 머그컵", Do("pick LV_BMList " + Row("머그컵")));
             Do("type E_Search 블루");
             screen = Do("enter E_Search");
             Assert.Contains("CV_ProductList [CollectionView] 1 rows", screen);

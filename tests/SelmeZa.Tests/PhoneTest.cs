@@ -70,6 +70,14 @@ namespace SelmeZa.Tests
             return screen;
         }
 
+        /// <summary>The number of the row on screen that shows text first (where the database gives no order).</summary>
+        protected int Row(string text)
+        {
+            var row = System.Text.RegularExpressions.Regex.Match(phone.Screen(), @"^\s+(\d+): " + System.Text.RegularExpressions.Regex.Escape(text) + @"\b", System.Text.RegularExpressions.RegexOptions.Multiline);
+            Assert.True(row.Success, text + " is not on screen");
+            return int.Parse(row.Groups[1].Value);
+        }
+
         /// <summary>A value from the test database.</summary>
         protected static object Scalar(string sql, params MySqlParameter[] parameters)
         {

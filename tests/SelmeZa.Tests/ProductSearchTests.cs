@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Linq;
 using BarcodeScanner.Mobile;
-using Headless;
 using SelmeZa.ModelCS;
 using Xamarin.Forms;
 using Xunit;
@@ -22,20 +21,7 @@ namespace SelmeZa.Tests
         string Search(string text)
         {
             Do("type E_Search " + text);
-            Do("enter E_Search");
-            return Searched();
-        }
-
-        /// <summary>
-        /// 검색 and Enter start Get_Product from a posted lambda without awaiting it, so the phone
-        /// can call the app idle between the database's answer and its continuation: pump until
-        /// the page's indicator, on while Get_Product runs, is off.
-        /// </summary>
-        string Searched()
-        {
-            var busy = Phone.Page.FindByName<ActivityIndicator>("activityIndicator");
-            Assert.True(MainLoop.Current.RunUntil(() => !busy.IsRunning && MainLoop.Current.Settled, Phone.BusyLimit));
-            return Do("show");
+            return Do("enter E_Search");
         }
 
         Model_Product[] Rows(string list = "LV_Product") =>
@@ -54,7 +40,7 @@ namespace SelmeZa.Tests
             Assert.Contains("LV_Product [ListView] 1 rows", Search("세면타월"));
             Do("type E_Search 없는상품");
             Do("tap B_Check");
-            screen = Searched();
+            screen = Phone.Screen();
             Assert.Contains("LV_Product [ListView] 0 rows", screen);
             Assert.DoesNotContain("TOAST", screen);
         }
@@ -73,9 +59,8 @@ namespace SelmeZa.Tests
 
             screen = Do("tap L_Maincategory");   // SOLE's categories only
             Assert.Contains("LV_BMList [ListView] 3 rows", screen);
-            Do("pick LV_BMList 2");   // 접시
+            Do("pick LV_BMList " + Row("접시"));
             Do("tap B_Check");
-            Searched();
             Assert.Equal(new[] { "SOLE-PL01", "SOLE-PL02" }, Rows().Select(r => r.Prodcode).OrderBy(c => c));
 
             // Picking a brand clears the category.
@@ -83,7 +68,6 @@ namespace SelmeZa.Tests
             Do("pick LV_BMList 1");   // MORI
             Assert.Equal("", Phone.Find<Label>("L_Maincategory").Text);
             Do("tap B_Check");
-            Searched();
             Assert.All(Rows(), r => Assert.Equal("MORI", r.Brand));
         }
 
@@ -94,13 +78,12 @@ namespace SelmeZa.Tests
             Do("tap L_Brand");
             Do("pick LV_BMList 3");   // TERRA
             Do("tap L_Maincategory");
-            Do("pick LV_BMList 2");   // 캔들
+            Do("pick LV_BMList " + Row("캔들"));
             Do("tap L_Maincategory");
             Do("dismiss");
             Assert.Null(Phone.Popup);
             Assert.Equal("캔들", Phone.Find<Label>("L_Maincategory").Text);
             Do("tap B_Check");
-            Searched();
             Assert.Equal(2, Rows().Length);
 
             Do("tap L_Maincategory");
@@ -109,7 +92,6 @@ namespace SelmeZa.Tests
             Do("pick LV_BMList 0");   // 브랜드: no brand filter
             Assert.Equal("", Phone.Find<Label>("L_Brand").Text);
             Do("tap B_Check");
-            Searched();
             Assert.Equal(10, Rows().Length);
         }
 
@@ -118,7 +100,6 @@ namespace SelmeZa.Tests
         {
             OpenSearch();
             Do("tap B_Check");   // empty text: every product
-            Searched();
             Do("tap 전체");
             var all = Rows().Select(r => int.Parse(r.All_Q)).ToArray();
             Assert.Equal(all.OrderByDescending(q => q), all);   // numeric: 240 before 97

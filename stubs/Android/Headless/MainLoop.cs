@@ -9,7 +9,10 @@
 // - no machine work started on the main thread is still under way: Task.Delay, Task.Run and the
 //   async methods of the libraries (the database driver's I/O), as the runtime's own task events
 //   (TplEventSource, TraceOperationBegin/End) report them. The app's own async methods are not
-//   counted: they wait either on such work or on the person.
+//   counted: they wait either on such work or on the person. Work that ends on another thread
+//   stays counted until that thread posts (the awaiting continuation is posted right after the
+//   end is reported), so the loop never sees a moment between the two; work that nothing on the
+//   loop awaits posts nothing, and is let go once its thread has had 50 ms for it.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -27,6 +30,8 @@ namespace Headless
         readonly object gate = new object();
         readonly Queue<KeyValuePair<SendOrPostCallback, object>> queue = new Queue<KeyValuePair<SendOrPostCallback, object>>();
         readonly ConcurrentDictionary<int, string> work = new ConcurrentDictionary<int, string>();
+        readonly ConcurrentDictionary<int, KeyValuePair<int, long>> ended = new ConcurrentDictionary<int, KeyValuePair<int, long>>();
+        static readonly long Grace = Stopwatch.Frequency / 20;
         int operations;
         // Created with the first loop, before any app code runs; it lives as long as the process.
         static readonly TaskEvents taskEvents = new TaskEvents();
@@ -75,6 +80,9 @@ namespace Headless
             lock (gate)
             {
                 queue.Enqueue(new KeyValuePair<SendOrPostCallback, object>(d, state));
+                if (IsInvokeRequired)
+                    foreach (var end in ended.Where(end => end.Value.Key == Environment.CurrentManagedThreadId).ToList())
+                        ended.TryRemove(end.Key, out _);
                 Monitor.PulseAll(gate);
             }
         }
@@ -116,15 +124,21 @@ namespace Headless
 
         void WorkEnded(int id)
         {
-            if (work.TryRemove(id, out _))
-                lock (gate)
-                    Monitor.PulseAll(gate);
+            if (!work.TryRemove(id, out _))
+                return;
+            lock (gate)
+            {
+                // On the main thread its continuation runs inline; elsewhere it is posted next.
+                if (IsInvokeRequired)
+                    ended[id] = new KeyValuePair<int, long>(Environment.CurrentManagedThreadId, Stopwatch.GetTimestamp());
+                Monitor.PulseAll(gate);
+            }
         }
 
         public void Post(Action action) => Post(_ => action(), null);
 
         /// <summary>No async void method runs besides those waiting for the person, and no machine work is under way.</summary>
-        public bool Settled => Operations <= WaitingForPerson() && work.IsEmpty;
+        public bool Settled => Operations <= WaitingForPerson() && work.IsEmpty && ended.IsEmpty;
 
         /// <summary>Pumps until idle; false if still busy after the limit.</summary>
         public bool RunUntilIdle(TimeSpan limit) => RunUntil(() => Settled, limit);
@@ -145,11 +159,13 @@ namespace Headless
                     var left = limit - clock.Elapsed;
                     if (queue.Count == 0)
                     {
+                        foreach (var end in ended.Where(end => Stopwatch.GetTimestamp() - end.Value.Value > Grace).ToList())
+                            ended.TryRemove(end.Key, out _);
                         if (done())
                             return true;
                         if (left <= TimeSpan.Zero)
                             return false;
-                        Monitor.Wait(gate, left);
+                        Monitor.Wait(gate, ended.IsEmpty ? left : TimeSpan.FromMilliseconds(10));
                         continue;
                     }
                     if (left <= TimeSpan.Zero)
