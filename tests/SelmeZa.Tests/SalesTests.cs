@@ -11,7 +11,7 @@ using Xunit;
 namespace SelmeZa.Tests
 {
     /// <summary>판매현황: the four searches of Search_SaleCondition and their drill-downs.</summary>
-    public class SalesTests : PhoneTest
+    public class SalesTests : PhoneTest, IDisposable
     {
         static readonly string Today = Day(0);
         static readonly string NineDaysAgo = Day(9);
@@ -22,16 +22,24 @@ namespace SelmeZa.Tests
 
         static decimal Num(string text) => decimal.Parse(text.Replace(",", ""), CultureInfo.InvariantCulture);
 
-        /// <summary>Logs in as hong (일반, 본사_main) and opens the sales tile.</summary>
+        // PhoneTest's TypeInitializer.Invoke does not run a static constructor a second time on
+        // this runtime, so the search statics the sales pages read and write would carry over
+        // between tests: they are fresh before and after each test here, as on a phone.
+        public SalesTests() => FreshStatics();
+
+        public void Dispose() => FreshStatics();
+
+        static void FreshStatics()
+        {
+            Common_Datas.Search_SDate = Common_Datas.Search_EDate = DateTime.Today.ToString("yyyy-MM-dd");
+            Common_Datas.Search_WH = Common_Datas.Search_Brand = Common_Datas.Search_MainCategory = string.Empty;
+            Common_Datas.Search_Category = Common_Datas.Search_Sname = Common_Datas.Selected_Barcode = string.Empty;
+            LoginPage.G_Snames.Clear();
+        }
+
+        /// <summary>Logs in (hong: 일반, 본사_main) and opens the sales tile.</summary>
         string OpenSales(Action<string> prepare = null, string id = "hong")
         {
-            // PhoneTest's TypeInitializer.Invoke does not run a static constructor a second time
-            // on this runtime, so the statics the sales pages read would carry over from the
-            // previous test: they start fresh here, as on a phone.
-            Common_Datas.Search_SDate = Common_Datas.Search_EDate = DateTime.Today.ToString("yyyy-MM-dd");
-            Common_Datas.Search_Brand = Common_Datas.Search_MainCategory = Common_Datas.Search_Category = Common_Datas.Search_Sname = string.Empty;
-            Common_Datas.Selected_Barcode = string.Empty;
-            LoginPage.G_Snames.Clear();
             Start(prepare);
             Do("type Uid " + id);
             Do("type Upw 1234");
@@ -116,9 +124,8 @@ namespace SelmeZa.Tests
         [InlineData("강남점", "AND sname = '강남점'")]
         public void DaySearchStoreFilter(string store, string where)
         {
-            // The company's store list offers 전체 (every store); PhoneTest runs prepare before it
-            // points Common_Datas at the test database, hence the first line.
-            OpenSales(db => { Common_Datas.DB_Name = db; Execute("INSERT INTO c_store (sname, gb, sort) VALUES ('전체', 'YES', 9)"); });
+            // The sample's store list has no 전체 (every store): the company's offers it.
+            OpenSales(db => Execute("INSERT INTO c_store (sname, gb, sort) VALUES ('전체', 'YES', 9)"));
             Go("tap F_SaleDays");
             PickStore(store);
             Go("date DP_Sdate " + NineDaysAgo);
@@ -185,7 +192,6 @@ namespace SelmeZa.Tests
         {
             OpenSales(db =>
             {
-                Common_Datas.DB_Name = db;
                 Execute("INSERT INTO c_product (prodcode, prodname, brand, maincategory) " +
                         "SELECT CONCAT('TOP-', LPAD(seq, 2, '0')), CONCAT('Top ', seq), 'TOPB', '기타' FROM seq_1_to_55");
                 Execute("INSERT INTO e_salesstatus (edate, prodcode, quantity, esum, warehouse, sname, category, brand, maincategory) " +
@@ -218,6 +224,7 @@ namespace SelmeZa.Tests
             screen = Go("pick LV_SearchProdcode 0");
             Assert.Contains("== SelmeZa.Selected_Product (stack 5) ==", screen);
             Assert.Equal("MORI-TW01", Text("L_Prodcode"));
+            Assert.Equal("강남점", Text("L_MyWH"));
             Assert.Equal(Scalar("SELECT quantity FROM c_stock WHERE warehouse = '강남점' AND prodcode = 'MORI-TW01'").ToString(), Text("L_MyQ"));
         }
 
