@@ -1,4 +1,8 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Diagnostics;
 using System.IO;
 using MySqlConnector;
@@ -19,6 +23,12 @@ namespace SelmeZa.Tests
     {
         // Xamarin.Forms allows one app per process.
         static readonly Phone phone = new Phone();
+
+        // The app's statics as a phone starts them (lists are made anew).
+        static readonly Dictionary<FieldInfo, object> fresh = new[] { typeof(Common_Datas), typeof(LoginPage), typeof(Request_Price_tag) }
+            .SelectMany(type => type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            .Where(field => !field.IsLiteral && !field.IsInitOnly)
+            .ToDictionary(field => field, field => field.GetValue(null));
 
         protected static readonly string Db = Environment.GetEnvironmentVariable("SELMEZA_TEST_DB") ?? "selmeza_test";
 
@@ -45,9 +55,8 @@ namespace SelmeZa.Tests
 
             Preferences.FilePath = Path.Combine(Path.GetTempPath(), "selmeza-tests", Guid.NewGuid() + ".txt");
             // A phone starts the app with its statics fresh.
-            typeof(Common_Datas).TypeInitializer.Invoke(null, null);
-            typeof(LoginPage).TypeInitializer.Invoke(null, null);
-            typeof(Request_Price_tag).TypeInitializer.Invoke(null, null);
+            foreach (var pair in fresh)
+                pair.Key.SetValue(null, pair.Value is IList ? Activator.CreateInstance(pair.Value.GetType()) : pair.Value);
             Common_Datas.DB_Name = Db;
             prepare?.Invoke(Db);
             return phone.Start();

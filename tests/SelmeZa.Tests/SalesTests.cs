@@ -11,7 +11,7 @@ using Xunit;
 namespace SelmeZa.Tests
 {
     /// <summary>판매현황: the four searches of Search_SaleCondition and their drill-downs.</summary>
-    public class SalesTests : PhoneTest, IDisposable
+    public class SalesTests : PhoneTest
     {
         static readonly string Today = Day(0);
         static readonly string NineDaysAgo = Day(9);
@@ -21,21 +21,6 @@ namespace SelmeZa.Tests
         static string N(object value) => Convert.ToDecimal(value).ToString("#,0", CultureInfo.InvariantCulture);
 
         static decimal Num(string text) => decimal.Parse(text.Replace(",", ""), CultureInfo.InvariantCulture);
-
-        // PhoneTest's TypeInitializer.Invoke does not run a static constructor a second time on
-        // this runtime, so the search statics the sales pages read and write would carry over
-        // between tests: they are fresh before and after each test here, as on a phone.
-        public SalesTests() => FreshStatics();
-
-        public void Dispose() => FreshStatics();
-
-        static void FreshStatics()
-        {
-            Common_Datas.Search_SDate = Common_Datas.Search_EDate = DateTime.Today.ToString("yyyy-MM-dd");
-            Common_Datas.Search_WH = Common_Datas.Search_Brand = Common_Datas.Search_MainCategory = string.Empty;
-            Common_Datas.Search_Category = Common_Datas.Search_Sname = Common_Datas.Selected_Barcode = string.Empty;
-            LoginPage.G_Snames.Clear();
-        }
 
         /// <summary>Logs in (hong: 일반, 본사_main) and opens the sales tile.</summary>
         string OpenSales(Action<string> prepare = null, string id = "hong")
