@@ -20,10 +20,7 @@ namespace SelmeZa.Tests
         /// <summary>Logs in, picks store row N when N >= 0, and opens a counter tile of the store menu.</summary>
         string Open(string id, string tile, System.Action<string> prepare = null, int store = -1)
         {
-            Start(prepare);
-            Do("type Uid " + id);
-            Do("type Upw 1234");
-            Do("tap LoginBtn");
+            Login(id, prepare: prepare);
             if (store >= 0)
             {
                 Do("tap I_WhImg");

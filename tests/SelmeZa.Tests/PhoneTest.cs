@@ -63,9 +63,9 @@ namespace SelmeZa.Tests
         }
 
         /// <summary>Starts the app and logs in; returns the screen after the login.</summary>
-        protected string Login(string id, string pw = "1234")
+        protected string Login(string id, string pw = "1234", Action<string> prepare = null)
         {
-            Start();
+            Start(prepare);
             Do("type Uid " + id);
             Do("type Upw " + pw);
             return Do("tap LoginBtn");
@@ -76,6 +76,14 @@ namespace SelmeZa.Tests
             string screen = phone.Do(command);
             Assert.True(phone.Idle, "still busy after: " + command);
             Assert.Empty(phone.Crashes);
+            return screen;
+        }
+
+        /// <summary>A command that must reach the app (not refused as "no view ...").</summary>
+        protected string Go(string command)
+        {
+            string screen = Do(command);
+            Assert.StartsWith("== ", screen);
             return screen;
         }
 

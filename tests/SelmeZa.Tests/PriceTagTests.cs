@@ -15,10 +15,7 @@ namespace SelmeZa.Tests
 
         string OpenPriceTag(string id = "kim", Action<string> prepare = null)
         {
-            Start(prepare);
-            Do("type Uid " + id);
-            Do("type Upw 1234");
-            Do("tap LoginBtn");
+            Login(id, prepare: prepare);
             return Do("tap F_Request");
         }
 

@@ -25,20 +25,10 @@ namespace SelmeZa.Tests
         /// <summary>Logs in (hong: 일반, 본사_main) and opens the sales tile.</summary>
         string OpenSales(Action<string> prepare = null, string id = "hong")
         {
-            Start(prepare);
-            Do("type Uid " + id);
-            Do("type Upw 1234");
-            Do("tap LoginBtn");
+            Login(id, prepare: prepare);
             return Go("tap F_Sales");
         }
 
-        /// <summary>A command that must reach the app (not refused as "no view ...").</summary>
-        string Go(string command)
-        {
-            string screen = Do(command);
-            Assert.StartsWith("== ", screen);
-            return screen;
-        }
 
         List<T> Rows<T>(string list) => ((IEnumerable)Phone.Find<ListView>(list).ItemsSource)?.Cast<T>().ToList() ?? new List<T>();
 

@@ -18,19 +18,9 @@ namespace SelmeZa.Tests
         /// <summary>Starts the app on the test database after <paramref name="setup"/> wrote its rows, and logs in.</summary>
         string LoginWith(string id, Action setup = null)
         {
-            Start(db => setup?.Invoke());
-            Do("type Uid " + id);
-            Do("type Upw 1234");
-            return Go("tap LoginBtn");
+            return Login(id, prepare: db => setup?.Invoke());
         }
 
-        /// <summary>A command the phone carried out (not refused), returning the screen.</summary>
-        string Go(string command)
-        {
-            string screen = Do(command);
-            Assert.StartsWith("== ", screen);
-            return screen;
-        }
 
         List<string> toasts = new List<string>();
 
