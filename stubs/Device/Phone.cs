@@ -550,6 +550,15 @@ namespace PhoneConsole
 
         static string Kind(Dialog dialog) => dialog.Kind == DialogKind.Alert ? "alert" : dialog.Kind == DialogKind.ActionSheet ? "action sheet" : "prompt";
 
+        /// <summary>The enabled view NAME on screen, or why it can't be used.</summary>
+        string Usable(string name, out Element element)
+        {
+            element = Lookup(name);
+            if (element == null)
+                return NotFound(name);
+            return element is VisualElement ve && !ve.IsEnabled ? name + " is disabled" : null;
+        }
+
         string NotFound(string name) => "no view " + name + " on screen" + (Popup.Open.Count > 0 ? " (in the popup on top)" : "");
 
         string TypeText(string rest)
@@ -578,11 +587,9 @@ namespace PhoneConsole
 
         string Enter(string name)
         {
-            var element = Lookup(name);
-            if (element == null)
-                return NotFound(name);
-            if (element is VisualElement ve && !ve.IsEnabled)
-                return name + " is disabled";
+            string refusal = Usable(name, out var element);
+            if (refusal != null)
+                return refusal;
             switch (element)
             {
                 case Entry entry:
@@ -693,11 +700,9 @@ namespace PhoneConsole
         {
             if (!SplitIndex(rest, out string name, out int index))
                 return "usage: pick NAME N";
-            var element = Lookup(name);
-            if (element == null)
-                return NotFound(name);
-            if (element is VisualElement ve && !ve.IsEnabled)
-                return name + " is disabled";
+            string refusal = Usable(name, out var element);
+            if (refusal != null)
+                return refusal;
             switch (element)
             {
                 case ListView list:
@@ -776,11 +781,9 @@ namespace PhoneConsole
 
         string Toggle(string name)
         {
-            var element = Lookup(name);
-            if (element == null)
-                return NotFound(name);
-            if (element is VisualElement ve && !ve.IsEnabled)
-                return name + " is disabled";
+            string refusal = Usable(name, out var element);
+            if (refusal != null)
+                return refusal;
             switch (element)
             {
                 case Switch toggle:
