@@ -5,7 +5,7 @@ namespace SelmeZa.CustomCS
     /// <summary>
     /// A product found by the product search: its name, the stock of the head office, the store and all, and its category.
     /// </summary>
-    public class Custom_Product : ViewCell
+    public class Custom_Product : Custom_Columns
     {
         public static readonly BindableProperty ProdnameProperty = BindableProperty.Create(nameof(Prodname), typeof(string), typeof(Custom_Product), "");
         public static readonly BindableProperty Main_QProperty = BindableProperty.Create(nameof(Main_Q), typeof(string), typeof(Custom_Product), "");
@@ -43,21 +43,8 @@ namespace SelmeZa.CustomCS
             set { SetValue(MaincategoryProperty, value); }
         }
 
-        protected override void OnBindingContextChanged()
-        {
-            base.OnBindingContextChanged();
-            Grid grid = new Grid();
-            int column = 0;
-            foreach (var property in new[] { ProdnameProperty, Main_QProperty, My_QProperty, All_QProperty, MaincategoryProperty })
-            {
-                // Only the columns that the list binds are shown.
-                if (!IsSet(property))
-                    continue;
-                string text = (string)GetValue(property);
-                grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(column == 0 ? 3 : 1, GridUnitType.Star) });
-                grid.Children.Add(new Label() { Text = text, TextColor = Color.Black, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = column == 0 ? TextAlignment.Start : TextAlignment.End }, column++, 0);
-            }
-            View = grid;
-        }
+        protected override double FirstWidth => 3;
+
+        protected override BindableProperty[] Columns => new[] { ProdnameProperty, Main_QProperty, My_QProperty, All_QProperty, MaincategoryProperty };
     }
 }

@@ -5,7 +5,7 @@ namespace SelmeZa.CustomCS
     /// <summary>
     /// A row of a sales summary: the name (or date) first, then its figures.
     /// </summary>
-    public class Custom_Sale : ViewCell
+    public class Custom_Sale : Custom_Columns
     {
         public static readonly BindableProperty Str1Property = BindableProperty.Create(nameof(Str1), typeof(string), typeof(Custom_Sale), "");
         public static readonly BindableProperty Str2Property = BindableProperty.Create(nameof(Str2), typeof(string), typeof(Custom_Sale), "");
@@ -36,21 +36,8 @@ namespace SelmeZa.CustomCS
             set { SetValue(Str4Property, value); }
         }
 
-        protected override void OnBindingContextChanged()
-        {
-            base.OnBindingContextChanged();
-            Grid grid = new Grid();
-            int column = 0;
-            foreach (var property in new[] { Str1Property, Str2Property, Str3Property, Str4Property })
-            {
-                // Only the columns that the list binds are shown.
-                if (!IsSet(property))
-                    continue;
-                string text = (string)GetValue(property);
-                grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(column == 0 ? 2 : 1, GridUnitType.Star) });
-                grid.Children.Add(new Label() { Text = text, TextColor = Color.Black, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = column == 0 ? TextAlignment.Start : TextAlignment.End }, column++, 0);
-            }
-            View = grid;
-        }
+        protected override double FirstWidth => 2;
+
+        protected override BindableProperty[] Columns => new[] { Str1Property, Str2Property, Str3Property, Str4Property };
     }
 }

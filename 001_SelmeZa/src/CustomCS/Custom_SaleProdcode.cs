@@ -5,7 +5,7 @@ namespace SelmeZa.CustomCS
     /// <summary>
     /// A product of the sales by product: its name, quantity and amount, then its codes.
     /// </summary>
-    public class Custom_SaleProdcode : ViewCell
+    public class Custom_SaleProdcode : Custom_Columns
     {
         public static readonly BindableProperty ProdnameProperty = BindableProperty.Create(nameof(Prodname), typeof(string), typeof(Custom_SaleProdcode), "");
         public static readonly BindableProperty QProperty = BindableProperty.Create(nameof(Q), typeof(string), typeof(Custom_SaleProdcode), "");
@@ -71,21 +71,8 @@ namespace SelmeZa.CustomCS
             set { SetValue(CategoryProperty, value); }
         }
 
-        protected override void OnBindingContextChanged()
-        {
-            base.OnBindingContextChanged();
-            Grid grid = new Grid();
-            int column = 0;
-            foreach (var property in new[] { ProdnameProperty, QProperty, Q_SumProperty, BrandProperty, MaincategoryProperty, ProdcodeProperty, ShapeProperty, SnameProperty, CategoryProperty })
-            {
-                // Only the columns that the list binds are shown.
-                if (!IsSet(property))
-                    continue;
-                string text = (string)GetValue(property);
-                grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(column == 0 ? 3 : 1, GridUnitType.Star) });
-                grid.Children.Add(new Label() { Text = text, TextColor = Color.Black, VerticalTextAlignment = TextAlignment.Center, HorizontalTextAlignment = column == 0 ? TextAlignment.Start : TextAlignment.End }, column++, 0);
-            }
-            View = grid;
-        }
+        protected override double FirstWidth => 3;
+
+        protected override BindableProperty[] Columns => new[] { ProdnameProperty, QProperty, Q_SumProperty, BrandProperty, MaincategoryProperty, ProdcodeProperty, ShapeProperty, SnameProperty, CategoryProperty };
     }
 }
