@@ -339,14 +339,15 @@ namespace SelmeZa
                 return;
             }
             await Get_Data(false); // 기존 정보 불러오기 안에서 if문임. 지금 if문 걸면 Check 펑션 실패임
+            SW_Events.Toggled -= SW_Events_Toggled;
 
             if (e.Value)
             {
                 if (b_sangsi)
                 {
                     // 상시일 경우
-                    SW_Events.Toggled += SW_Events_Toggled;
                     SW_Events.IsToggled = false;
+                    SW_Events.Toggled += SW_Events_Toggled;
 
                     DependencyService.Get<IMessage>().ShortAlert("행사 이력이 없습니다. 영업팀에 문의하세요.");
                     return;

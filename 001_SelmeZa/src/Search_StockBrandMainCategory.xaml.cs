@@ -229,7 +229,7 @@ namespace SelmeZa
             }
 
             activityIndicator.IsRunning = false;
-            B_Select.IsEnabled = true;
+            B_Select.IsEnabled = Page_gb.Equals("brand") ? LV_SearchBM.SelectedItem != null : LV_SearchBM.SelectedItems.Count > 0;
         }
 
         private async void B_AllSelecte_Clicked(object sender, EventArgs e)

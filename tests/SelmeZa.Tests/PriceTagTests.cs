@@ -110,8 +110,9 @@ namespace SelmeZa.Tests
             Assert.Contains("L_Str1 [Label] 봄맞이 특가", screen);
 
             ScanInto(Towel);
-            screen = Do("toggle SW_Events");
-            Assert.Contains("TOAST 행사 이력이 없습니다. 영업팀에 문의하세요.", screen);
+            Do("toggle SW_Events");
+            screen = Do("toggle SW_Events"); // each flip runs the handler once
+            Assert.Equal("행사 이력이 없습니다. 영업팀에 문의하세요.", Assert.Single(Phone.Toasts));
             Assert.Contains("SW_Events [Switch] off", screen);
             Assert.Contains("L_Events [Label] 상시", screen);
             Assert.Contains("L_EPrice [Label] 6,900", screen);

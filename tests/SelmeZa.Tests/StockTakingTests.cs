@@ -450,6 +450,7 @@ namespace SelmeZa.Tests
             string screen = Run("tap F_Add", "pick LV_SearchBM 1", "tap B_Select");
             Assert.Contains("이미 리스트에 있는 브랜드입니다.", toasts);
             Assert.Contains("B_Target [Button] 브랜드", screen);
+            Assert.Contains("B_Select [Button] (disabled) 선택", screen);
             Assert.Equal(1L, Number("SELECT COUNT(*) FROM b_maincategorylist WHERE warehouse = '강남점' AND end_gb = 0"));
         }
 
