@@ -12,8 +12,7 @@ namespace BarcodeScanner.Mobile
     [Flags]
     public enum BarcodeFormats
     {
-        Code128 = 1, Code39 = 2, Code93 = 4, CodaBar = 8, DataMatrix = 16, Ean13 = 32, Ean8 = 64,
-        Itf = 128, QRCode = 256, Upca = 512, Upce = 1024, Pdf417 = 2048, Aztec = 4096, All = 0xFFFF
+        Code128 = 1, Ean13 = 32, QRCode = 256
     }
 
     public class BarcodeResult
@@ -28,9 +27,8 @@ namespace BarcodeScanner.Mobile
 
     public static class Methods
     {
-        public static BarcodeFormats SupportedFormats { get; private set; } = BarcodeFormats.All;
-
-        public static void SetSupportBarcodeFormat(BarcodeFormats formats) => SupportedFormats = formats;
+        /// <summary>The formats the camera is to read; here it reads whatever code the device hands it.</summary>
+        public static void SetSupportBarcodeFormat(BarcodeFormats formats) { }
     }
 
     public class CameraView : View

@@ -223,7 +223,7 @@ namespace PhoneConsole
             string suffix = "";
             if (element is VisualElement ve && !ve.IsEnabled)
                 suffix += " (disabled)";
-            if (!(element is Button) && !(element is ImageButton) && !(element is RadioButton) && TapTarget(element) is View view)
+            if (!(element is Button) && !(element is RadioButton) && TapTarget(element) is View view)
                 suffix += TapsOf(view).All(t => t.NumberOfTapsRequired == 2) ? " (double tap)" : " (tap)";
             return suffix;
         }
@@ -247,18 +247,14 @@ namespace PhoneConsole
             {
                 case Entry entry when entry.IsPassword:
                     return string.IsNullOrEmpty(entry.Text) ? Placeholder(entry.Placeholder) : new string('*', entry.Text.Length);
-                case InputView input:
-                    return string.IsNullOrEmpty(input.Text) ? Placeholder(PlaceholderOf(input)) : OneLine(input.Text);
+                case Entry entry:
+                    return string.IsNullOrEmpty(entry.Text) ? Placeholder(entry.Placeholder) : OneLine(entry.Text);
                 case Button button:
                     return OneLine(button.Text ?? "");
-                case ImageButton imageButton:
-                    return Source(imageButton.Source);
                 case Label label:
                     return OneLine(TextOf(label) ?? "");
                 case Switch toggle:
                     return toggle.IsToggled ? "on" : "off";
-                case CheckBox box:
-                    return box.IsChecked ? "checked" : "unchecked";
                 case RadioButton radio:
                     return OneLine(TextOf(radio) ?? "") + (radio.IsChecked ? " (checked)" : " (unchecked)");
                 case Picker picker:
@@ -266,8 +262,6 @@ namespace PhoneConsole
                     return selected + " (" + picker.Items.Count + " items)";
                 case DatePicker date:
                     return date.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-                case TimePicker time:
-                    return time.Time.ToString();
                 case Image image:
                     return Source(image.Source);
                 case ActivityIndicator indicator:
@@ -288,23 +282,12 @@ namespace PhoneConsole
 
         static string Placeholder(string placeholder) => string.IsNullOrEmpty(placeholder) ? "" : "[" + placeholder + "]";
 
-        static string PlaceholderOf(InputView input)
-        {
-            switch (input)
-            {
-                case Entry entry: return entry.Placeholder;
-                case Editor editor: return editor.Placeholder;
-                case SearchBar search: return search.Placeholder;
-                default: return null;
-            }
-        }
-
         static string TextOf(Element element)
         {
             switch (element)
             {
                 case Button button: return button.Text;
-                case Label label: return label.FormattedText != null ? label.FormattedText.ToString() : label.Text;
+                case Label label: return label.Text;
                 case RadioButton radio: return radio.Content?.ToString();
                 default: return null;
             }
@@ -315,9 +298,7 @@ namespace PhoneConsole
             switch (source)
             {
                 case null: return "(none)";
-                case FileImageSource file: return "file:" + file.File;
                 case UriImageSource uri: return "uri:" + uri.Uri;
-                case FontImageSource font: return "font:" + font.Glyph;
                 case StreamImageSource stream: return ResourceName(stream.Stream, 0) is string name ? "resource:" + name : "stream";
                 default: return source.GetType().Name;
             }
@@ -355,7 +336,7 @@ namespace PhoneConsole
                     text.AppendLine("  ... " + (Count(items) - MaxRows) + " more rows");
                     break;
                 }
-                text.AppendLine("  " + i + ": " + RowText(item) + (IsSelected(list, item) ? " [selected]" : ""));
+                text.AppendLine("  " + i + ": " + RowText(list, i, item) + (IsSelected(list, item) ? " [selected]" : ""));
                 i++;
             }
         }
@@ -371,17 +352,31 @@ namespace PhoneConsole
             }
         }
 
-        /// <summary>A string item as is; a model as its public string and int properties joined with ` | `.</summary>
-        static string RowText(object item)
+        /// <summary>
+        /// A row as its cell shows it: the texts of the visible labels and buttons of the ListView's
+        /// cell or the CollectionView's template bound to the item, joined with ` | `; a string item as is.
+        /// </summary>
+        static string RowText(Element list, int index, object item)
         {
-            if (item == null)
-                return "(null)";
-            if (item is string || item.GetType().IsPrimitive)
-                return OneLine(item.ToString());
-            var values = item.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public)
-                .Where(p => (p.PropertyType == typeof(string) || p.PropertyType == typeof(int)) && p.GetIndexParameters().Length == 0 && p.CanRead)
-                .Select(p => OneLine(p.GetValue(item)?.ToString() ?? ""));
-            return string.Join(" | ", values);
+            if (item is string text)
+                return OneLine(text);
+            var row = RowView(list, index, item);
+            if (row == null)
+                return OneLine(item?.ToString());
+            return string.Join(" | ", Visible(row).Where(e => e is Label || e is Button).Select(e => OneLine(TextOf(e))));
+        }
+
+        /// <summary>The view of row <paramref name="index"/>: the ListView's cell, or the CollectionView's template made for the item.</summary>
+        static View RowView(Element list, int index, object item)
+        {
+            if (list is ListView listView)
+                return (((ITemplatedItemsView<Cell>)listView).TemplatedItems[index] as ViewCell)?.View;
+            var itemsView = (ItemsView)list;
+            if (!(itemsView.ItemTemplate?.CreateContent() is View row))
+                return null;
+            row.BindingContext = item;
+            row.Parent = itemsView;
+            return row;
         }
 
         static string OneLine(string text) => (text ?? "").Replace("\r\n", "\\n").Replace("\n", "\\n").Replace("\r", "\\n");
@@ -571,12 +566,10 @@ namespace PhoneConsole
             var element = Lookup(name);
             if (element == null)
                 return NotFound(name);
-            if (!(element is InputView input))
+            if (!(element is Entry input))
                 return name + " is a " + element.GetType().Name + ", not a text field";
             if (!input.IsEnabled)
                 return name + " is disabled";
-            if (input.IsReadOnly)
-                return name + " is read-only";
             if (input.MaxLength >= 0 && text.Length > input.MaxLength)
                 text = text.Substring(0, input.MaxLength);
             input.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
@@ -590,17 +583,10 @@ namespace PhoneConsole
             string refusal = Usable(name, out var element);
             if (refusal != null)
                 return refusal;
-            switch (element)
-            {
-                case Entry entry:
-                    entry.SendCompleted();
-                    return null;
-                case SearchBar search:
-                    search.OnSearchButtonPressed();
-                    return null;
-                default:
-                    return name + " is a " + element.GetType().Name + ", not an Entry";
-            }
+            if (!(element is Entry entry))
+                return name + " is a " + element.GetType().Name + ", not an Entry";
+            entry.SendCompleted();
+            return null;
         }
 
         string Tap(string rest)
@@ -629,11 +615,6 @@ namespace PhoneConsole
                     button.SendPressed();
                     button.SendReleased();
                     button.SendClicked();
-                    return null;
-                case ImageButton imageButton:
-                    imageButton.SendPressed();
-                    imageButton.SendReleased();
-                    imageButton.SendClicked();
                     return null;
                 case RadioButton radio:
                     radio.IsChecked = true;
@@ -670,27 +651,8 @@ namespace PhoneConsole
                 return name + " has no row " + index + " (" + items.Count + " rows)";
             if (list is VisualElement ve && !ve.IsEnabled)
                 return name + " is disabled";
-            View row;
-            if (list is ListView listView)
-            {
-                var cell = ((ITemplatedItemsView<Cell>)listView).TemplatedItems[index];
-                row = (cell as ViewCell)?.View;
-                if (row == null)
-                    return "row " + index + " of " + name + " has nothing to tap inside: pick " + name + " " + index;
-            }
-            else
-            {
-                var itemsView = (ItemsView)list;
-                var template = itemsView.ItemTemplate;
-                if (template is DataTemplateSelector selector)
-                    template = selector.SelectTemplate(items[index], itemsView);
-                row = template?.CreateContent() as View;
-                if (row == null)
-                    return "row " + index + " of " + name + " has no template to tap in: pick " + name + " " + index;
-                row.BindingContext = items[index];
-                row.Parent = itemsView;
-            }
-            var target = Visible(row).OfType<View>().FirstOrDefault(v => v.IsEnabled && (v is Button || v is ImageButton || TapsOf(v).Any()));
+            var row = RowView(list, index, items[index]);
+            var target = row == null ? null : Visible(row).OfType<View>().FirstOrDefault(v => v.IsEnabled && (v is Button || TapsOf(v).Any()));
             if (target == null)
                 return "row " + index + " of " + name + " has nothing to tap inside: pick " + name + " " + index;
             return TapView(name + " " + index, target);
@@ -733,14 +695,6 @@ namespace PhoneConsole
                                 items.SelectedItems.Add(item);
                             return null;
                     }
-                }
-                case CarouselView carousel:
-                {
-                    int count = Count(carousel.ItemsSource);
-                    if (index >= count)
-                        return name + " has no row " + index + " (" + count + " rows)";
-                    carousel.Position = index;
-                    return null;
                 }
                 case Picker picker:
                     if (index >= picker.Items.Count)
@@ -789,14 +743,11 @@ namespace PhoneConsole
                 case Switch toggle:
                     toggle.IsToggled = !toggle.IsToggled;
                     return null;
-                case CheckBox box:
-                    box.IsChecked = !box.IsChecked;
-                    return null;
                 case RadioButton radio:
                     radio.IsChecked = true;
                     return null;
                 default:
-                    return name + " is a " + element.GetType().Name + ", not a Switch, CheckBox or RadioButton";
+                    return name + " is a " + element.GetType().Name + ", not a Switch or RadioButton";
             }
         }
 

@@ -406,13 +406,6 @@ BEGIN
         WHERE c.warehouse = p3 AND c.gb = CASE WHEN p6 REGEXP '^[0-9]+$' THEN p6 ELSE -1 END
         ORDER BY c.wdate DESC, c.idx DESC;
 
-    -- calc_cal2 (no caller in the app): p3 store, p6 gb -> the list's name and size.
-    ELSEIF p_mode = 'calc_cal2' THEN
-        SELECT CASE p6 WHEN '1' THEN '본점 주문서' WHEN '2' THEN '본점 선출고용' WHEN '3' THEN '카운트 APP' ELSE p6 END AS 구분,
-               p3 AS 매장, COUNT(c.idx) AS cnt
-        FROM b_counter c
-        WHERE c.warehouse = p3 AND c.gb = CASE WHEN p6 REGEXP '^[0-9]+$' THEN p6 ELSE -1 END;
-
     -- calc_cal3: the scanned product, in the calc_cal1 layout, ready for a new entry (수량, 메모
     -- and idx empty). p2 user, p3 store, p4 barcode, p5 (a WHERE text from the app; not run),
     -- p6 gb.

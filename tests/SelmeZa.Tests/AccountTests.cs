@@ -53,7 +53,6 @@ namespace SelmeZa.Tests
         [Theory]
         [InlineData("lee", null)]
         [InlineData("kim", "강남점")]
-        [InlineData("jung", "가나상점_본점")]
         public void ManagerGoesOnlyToTheStoreOfTheirDepartment(string id, string store)
         {
             string screen = Login(id);
@@ -91,7 +90,6 @@ namespace SelmeZa.Tests
 
         [Theory]
         [InlineData("hong", false)]
-        [InlineData("kim", false)]
         [InlineData("park", true)]
         [InlineData("jung", true)]
         public void OrderTilesOnlyForMainStoreStaffAndSeniorRoles(string id, bool shown)

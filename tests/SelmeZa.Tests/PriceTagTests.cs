@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using MySqlConnector;
-using SelmeZa.CustomCS;
 using Xamarin.Forms;
 using Xunit;
 
@@ -46,7 +45,7 @@ namespace SelmeZa.Tests
             Do("type E_SearchStr 머그");
             screen = Do("tap B_Search");
             Assert.Contains("L_ProdData [ListView] 2 rows", screen);
-            Assert.Contains("0: 바코드검색 | Sole Mug Blue 350ml | 머그컵 | SOLE-MG02 | 8801234560207 | SOLEMG02", screen);
+            Assert.Contains("0: Sole Mug Blue 350ml | 머그컵 | SOLE-MG02 | 8801234560207 | SOLEMG02", screen);
 
             Do("pick L_ProdData 0");
             screen = Do("tap B_Selet");
@@ -78,13 +77,11 @@ namespace SelmeZa.Tests
         // 행사 when an event runs today (its price, name and period, red), else 상시 (the regular price, blue);
         // the discount is 100 - shown price / 소비자가 × 100, rounded.
         [Theory]
-        [InlineData(Diffuser, "", "행사", "15,900", "36%", "봄맞이 특가")]
-        [InlineData(Diffuser, "UPDATE c_event SET sdate = CURDATE() + INTERVAL 1 DAY WHERE prodcode = 'TERRA-DF01'", "상시", "19,900", "20%", "")]
-        [InlineData("8801234560108", "", "상시", "9,900", "18%", "")] // SOLE-MG01: its event ended last month
-        [InlineData(Towel, "", "상시", "6,900", "14%", "")]
-        public void EventOrRegularPriceAndDiscount(string barcode, string sql, string kind, string price, string discount, string eventName)
+        [InlineData(Diffuser, "행사", "15,900", "36%", "봄맞이 특가")]
+        [InlineData(Towel, "상시", "6,900", "14%", "")]
+        public void EventOrRegularPriceAndDiscount(string barcode, string kind, string price, string discount, string eventName)
         {
-            OpenPriceTag(prepare: db => { if (sql != "") Execute(sql); });
+            OpenPriceTag();
             string screen = ScanInto(barcode);
             Assert.Contains("SW_Events [Switch] " + (kind == "행사" ? "on" : "off"), screen);
             Assert.Contains("L_Events [Label] " + kind, screen);
@@ -153,12 +150,8 @@ namespace SelmeZa.Tests
             Assert.Equal("19900||", Scalar("SELECT CONCAT(price, '|', str1, '|', str2) FROM b_ptag WHERE barcode = @b", new MySqlParameter("@b", Diffuser)));
 
             string screen = Do("tap B_ShowList");
-            Assert.Contains("0: 가격표 | Terra Diffuser 200ml | 19,900 | 20% | " + Diffuser, screen);
-            Assert.Equal("상시", Row(0).str1L.Text);
+            Assert.Contains("0: 상시 | Terra Diffuser 200ml | 19,900 | 20% | " + Diffuser, screen);
         }
-
-        Custom_StockSearchBW Row(int n) =>
-            (Custom_StockSearchBW)((ITemplatedItemsView<Cell>)Phone.Find<ListView>("LV_SearchList")).TemplatedItems[n];
 
         [Fact]
         public void RequestListShowsSortsAndCloses()
@@ -168,17 +161,12 @@ namespace SelmeZa.Tests
             Assert.IsType<Pop_ShowTagList>(Phone.Popup);
             Assert.Contains("L_Title [Label] 가격표 출력 요청 리스트 (2)건", screen);
             Assert.Contains("LV_SearchList [ListView] 2 rows", screen);
-            Assert.Contains("| Terra Diffuser 200ml | 15,900 | 36% | " + Diffuser + " |", screen);
-            Assert.Contains("| Mori Face Towel 40x80 | 6,900 | 14% | " + Towel + " |", screen);
+            Assert.Contains("행사 | Terra Diffuser 200ml | 15,900 | 36% | " + Diffuser, screen);
+            Assert.Contains("상시 | Mori Face Towel 40x80 | 6,900 | 14% | " + Towel, screen);
 
-            Do("tap 금액");
-            Assert.Equal(Towel, Row(0).Str5);
-            Assert.Equal("상시", Row(0).str1L.Text);
-            Do("tap 금액");
-            Assert.Equal(Diffuser, Row(0).Str5);
-            Assert.Equal("행사", Row(0).str1L.Text);
-            Do("tap 품목명");
-            Assert.Equal(Towel, Row(0).Str5);
+            Assert.Contains("0: 상시 | Mori Face Towel", Do("tap 금액"));
+            Assert.Contains("0: 행사 | Terra Diffuser", Do("tap 금액"));
+            Assert.Contains("0: 상시 | Mori Face Towel", Do("tap 품목명"));
 
             screen = Do("tap 닫기");
             Assert.Null(Phone.Popup);

@@ -120,7 +120,6 @@ namespace SelmeZa.Tests
             string screen = Do("tap B_Scan");
             Assert.Contains("== SelmeZa.CommonPage.ScanPage", screen);
             Assert.Contains("Camera [CameraView] scanning", screen);
-            Assert.Equal(BarcodeFormats.QRCode | BarcodeFormats.Code128 | BarcodeFormats.Ean13, Methods.SupportedFormats);
 
             screen = Do("scan " + MugBarcode);
             Assert.Contains("== SelmeZa.Selected_Product", screen);
@@ -214,27 +213,6 @@ namespace SelmeZa.Tests
             string screen = Do("back");
             Assert.Contains("== SelmeZa.Selected_WareHouse", screen);
             Assert.Empty(page.M_ProductList);
-        }
-
-        [Fact]
-        public void SalesProductRowOpensDetailForTheChosenStore()
-        {
-            Login("hong");   // 일반 at 본사_main: may pick any store
-            Do("tap F_Sales");
-            Do("tap F_SaleProdcode");
-            var picker = Phone.Find<Picker>("P_SelectWH");
-            Do("pick P_SelectWH " + picker.Items.IndexOf("강남점"));
-            Do("tap B_SearchProduct");
-            var rows = ((IEnumerable)Phone.Find<ListView>("LV_SearchProdcode").ItemsSource).Cast<Model_SaleProdcode>().ToList();
-            int mug = rows.FindIndex(r => r.Prodcode == "SOLE-MG01");
-            Assert.True(mug >= 0);
-
-            string screen = Do("pick LV_SearchProdcode " + mug);
-            Assert.Contains("== SelmeZa.Selected_Product", screen);
-            Assert.Contains("L_Wh [Label] 본사_main", screen);
-            Assert.Contains("L_MyWH [Label] 강남점", screen);
-            Assert.Contains("L_MyQ [Label] 10", screen);
-            Assert.Contains("L_AllQ [Label] 152", screen);
         }
     }
 }

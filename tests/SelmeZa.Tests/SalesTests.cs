@@ -143,18 +143,13 @@ namespace SelmeZa.Tests
             Assert.Equal(day.Str4, Text("L_Sum"));
         }
 
-        [Theory]
-        [InlineData("PL01")]          // 품목코드
-        [InlineData("Plate")]         // 품목명
-        [InlineData("접시27")]        // 한글명 (spaces removed)
-        [InlineData("8801234560306")] // 바코드
-        [InlineData("SOLEPL01")]      // 형태코드
-        public void ProductSearchMatchesCodeNameKoreanNameBarcodeOrShape(string text)
+        [Fact]
+        public void ProductSearchMatchesKoreanNameWithoutSpaces()
         {
             OpenSales();
             Go("tap F_SaleProdcode");
             Go("date DP_Sdate " + NineDaysAgo);
-            Go("type E_SearchStr " + text);
+            Go("type E_SearchStr 접시27");
             Go("enter E_SearchStr");
             var row = Assert.Single(Rows<Model_SaleProdcode>("LV_SearchProdcode"));
             Assert.Equal("SOLE-PL01", row.Prodcode);

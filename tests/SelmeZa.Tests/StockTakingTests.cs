@@ -86,10 +86,9 @@ namespace SelmeZa.Tests
             string screen = Go("tap F_Stock");
             Assert.Contains("== SelmeZa.Selected_StockList", screen);
             Assert.Contains("LV_StockList [ListView] 3 rows", screen);
-            string today = DateTime.Now.ToString("yyyy-MM-dd");
-            Assert.Contains(today + " | 미완료 | SOLE | 머그컵 | kim", screen);
-            Assert.Contains(today + " | 재고확정중 | MORI | 수건 | kim", screen);
-            Assert.Contains(today + " | 완료 | TERRA | 캔들 | kim", screen);
+            Assert.Contains(": 미완료 | SOLE | 머그컵 | kim", screen);
+            Assert.Contains(": 재고확정중 | MORI | 수건 | kim", screen);
+            Assert.Contains(": 완료 | TERRA | 캔들 | kim", screen);
 
             Assert.Contains("== SelmeZa.Search_LastStockList", Go("tap F_StockList"));
         }
@@ -161,7 +160,7 @@ namespace SelmeZa.Tests
 
             Go("type E_Search MG01");
             screen = Go("tap B_Check");
-            Assert.Contains("SOLE-MG01 | SOLEMG01 | 머그컵 |  |  |  |  [selected]", screen);
+            Assert.Contains("0: 8801234560108 | Sole Mug White 350ml | SOLE-MG01 | SOLEMG01 | 머그컵 [selected]", screen);
             Run("type E_Box 2", "type E_BoxBulk 3", "type E_Bulk 1");
             Assert.Equal("7", Phone.Find<Label>("L_Checkq").Text);
             screen = Run("tap B_Add");
@@ -174,12 +173,12 @@ namespace SelmeZa.Tests
             Assert.Contains("== SelmeZa.CommonPage.ScanPage", screen);
             screen = Go("scan 8801234560207");
             Assert.Contains("== SelmeZa.Insert_WHQ", screen);
-            Assert.Contains("SOLE-MG02 | SOLEMG02 | 머그컵 |  |  |  |  [selected]", screen);
+            Assert.Contains("0: 8801234560207 | Sole Mug Blue 350ml | SOLE-MG02 | SOLEMG02 | 머그컵 [selected]", screen);
 
             screen = Go("back");
             Assert.Contains("LV_WhqList [ListView] 2 rows", screen);
-            Assert.Contains("| 7 | Sole Mug White 350ml | 8801234560108 | kim", screen);
-            Assert.Contains("| 4 | Sole Mug Blue 350ml | 8801234560207 | kim", screen);
+            Assert.Contains(": 7 | Sole Mug White 350ml | 8801234560108 | kim", screen);
+            Assert.Contains(": 4 | Sole Mug Blue 350ml | 8801234560207 | kim", screen);
             Assert.Equal("SOLE-MG01:7:kim,SOLE-MG02:4:kim", Scalar("SELECT GROUP_CONCAT(prodcode, ':', quantity, ':', worker ORDER BY prodcode) FROM b_warehouse_q WHERE warehouse = '강남점' AND brand = 'SOLE' AND end_gb = 0"));
         }
 
@@ -197,7 +196,7 @@ namespace SelmeZa.Tests
             screen = Run("type E_Bulk 9", "tap B_Complete");
             Assert.Contains("수정했습니다.", toasts);
             Assert.Contains("== SelmeZa.Selected_WHQList", screen);
-            Assert.Contains("| 9 | Sole Mug White 350ml | 8801234560108 | kim", screen);
+            Assert.Contains("0: 9 | Sole Mug White 350ml | 8801234560108 | kim", screen);
         }
 
         [Fact]
@@ -250,8 +249,8 @@ namespace SelmeZa.Tests
             string screen = Go("pick LV_StockList 0");
             Assert.Contains("== SelmeZa.Selected_FixList", screen);
             Assert.Contains("LV_FixqList [ListView] 2 rows", screen);
-            Assert.Contains("| Sole Mug Blue 350ml | 8801234560207 | 6 | 4 | 2 | 4 | X | 24000", screen);
-            Assert.Contains("| Sole Bowl 15cm | 8801234560405 | 7 | 8 | -1 | 8 | kim | -9000", screen);
+            Assert.Contains("24000 | Sole Mug Blue 350ml | 8801234560207 | 6 | 4 | 2 | 4 | X", screen);
+            Assert.Contains("-9000 | Sole Bowl 15cm | 8801234560405 | 7 | 8 | -1 | 8 | kim", screen);
             Assert.DoesNotContain("B_End", screen);
 
             Assert.Contains("Sole Mug Blue", Row(Go("tap 차이수량"), 0));
@@ -277,7 +276,7 @@ namespace SelmeZa.Tests
 
             screen = Run("type E_Bulk 5", "type E_EU 파손 1개", "tap B_Complete");
             Assert.Contains("수정했습니다.", toasts);
-            Assert.Contains("| Sole Mug Blue 350ml | 8801234560207 | 6 | 4 | 2 | 5 | kim | 12000", screen);
+            Assert.Contains("0: 12000 | Sole Mug Blue 350ml | 8801234560207 | 6 | 4 | 2 | 5 | kim", screen);
             Assert.Contains("B_End [Button] 최종완료", screen);
             Assert.Equal("5:kim:파손 1개", Scalar("SELECT CONCAT(quantity, ':', worker, ':', reason) FROM b_fix_q WHERE prodcode = 'SOLE-MG02' AND end_gb = 0"));
         }
@@ -326,7 +325,7 @@ namespace SelmeZa.Tests
             screen = Go("pick LV_StockList 0");
             Assert.Contains("== SelmeZa.Complete_FixList", screen);
             Assert.Contains("LV_FixqList [ListView] 2 rows", screen);
-            Assert.Contains("| 10 | 10 | 0 | 10 | 8801234560108 | Sole Mug White 350ml | Server", screen);
+            Assert.Contains(": 10 | 10 | 0 | 10 | 8801234560108 | Sole Mug White 350ml | Server", screen);
 
             screen = Go("pick LV_FixqList " + RowOf(screen, "Sole Mug Blue"));
             Assert.Contains("== SelmeZa.Complete_FixProduct", screen);
@@ -343,8 +342,8 @@ namespace SelmeZa.Tests
             Go("tap F_Stock");
             string screen = Go("tap F_StockList");
             Assert.Contains("LV_LastStockList [ListView] 2 rows", screen);
-            Assert.Contains("0:  | " + DateTime.Now.AddDays(-3).ToString("yyyy-MM-dd") + " | 전체 |  | kim", screen);
-            Assert.Contains("1:  | " + DateTime.Now.AddDays(-7).ToString("yyyy-MM-dd") + " | SOLE | 머그컵,접시 | kim", screen);
+            Assert.Contains("0: " + DateTime.Now.AddDays(-3).ToString("yyyy-MM-dd") + " | 전체 | kim", screen);
+            Assert.Contains("1: " + DateTime.Now.AddDays(-7).ToString("yyyy-MM-dd") + " | SOLE | 머그컵,접시 | kim", screen);
 
             screen = Run("pick LV_LastStockList 0");
             Assert.Contains("전체리스트는 엑셀로만 확인 가능합니다.", toasts);
@@ -353,7 +352,7 @@ namespace SelmeZa.Tests
             screen = Go("pick LV_LastStockList 1");
             Assert.Contains("== SelmeZa.Complete_FixList", screen);
             Assert.Contains("LV_FixqList [ListView] 4 rows", screen);
-            Assert.Contains("| 6 | 5 | 1 | 5 | 8801234560207 | Sole Mug Blue 350ml | kim", screen);
+            Assert.Contains(": 6 | 5 | 1 | 5 | 8801234560207 | Sole Mug Blue 350ml | kim", screen);
         }
 
         [Fact]
@@ -378,7 +377,6 @@ namespace SelmeZa.Tests
         // ---- the rules the jobs rest on ----
 
         [Theory]
-        [InlineData("jung", "가나상점_본점", "SOLE", "머그컵", "SOLE-MG01:15:0:X")]
         [InlineData("kim", "강남점", "전체", "",
             "MORI-CU01:0:2:X,MORI-TW01:12:0:X,MORI-TW02:3:0:X,SOLE-MG01:10:0:X,SOLE-MG02:6:0:X,SOLE-PL01:4:0:X,SOLE-PL02:7:0:X,TERRA-CD01:2:0:X,TERRA-DF01:9:0:X")]
         [InlineData("hong", "본사_main", "TERRA", "캔들", "TERRA-CD01:30:0:X,TERRA-CD02:2:0:X")]

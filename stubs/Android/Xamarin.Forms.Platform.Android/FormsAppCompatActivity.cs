@@ -1,128 +1,76 @@
-// Stand-in for Xamarin.Forms' Android platform, headless: FormsAppCompatActivity (LoadApplication
-// and the activity lifecycle turned into Application start/sleep/resume, as the real one does) and
-// the platform behind it, which does the renderer's part that the Forms core relies on: the page
-// on screen (MainPage, the top modal, the current page of a NavigationPage) is platform-enabled
-// and gets OnAppearing/OnDisappearing as pushes, pops, modals and MainPage change; modals are kept
-// as Android keeps them; PushAsync without a NavigationPage throws as on Android; and the back key
-// goes to the page on top.
+// Stand-in for the Android activity that shows a Xamarin.Forms app, with no renderer. The
+// activity loads the app and tells it when it starts, goes to sleep and comes back (from the
+// callbacks the phone drives). HeadlessPlatform does for the pages what drawing them would: the
+// page on screen (the main page or the last modal, and the current page of a NavigationPage) can
+// show alerts and gets OnAppearing/OnDisappearing as pages are pushed, popped or replaced, and
+// the back key goes to the page on top.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
-using Android.OS;
 
 namespace Xamarin.Forms.Platform.Android
 {
     public class FormsAppCompatActivity : Activity
     {
-        enum State { Uninitialized, Create, Start, Resume, Pause, Stop, Restart, Destroy }
-
         Application application;
-        State previous, current;
+        bool started;
 
         internal HeadlessPlatform Platform { get; private set; }
 
+        /// <summary>The application this activity shows (for the headless phone).</summary>
+        internal Application LoadedApplication => application;
+
         protected void LoadApplication(Application application)
         {
-            if (this.application != null)
-                this.application.PropertyChanged -= AppOnPropertyChanged;
-            this.application = application ?? throw new ArgumentNullException(nameof(application));
-            Application.SetCurrentApplication(application);
-            application.PropertyChanged += AppOnPropertyChanged;
-            SetPage(application.MainPage);
+            this.application = application;
+            Platform = new HeadlessPlatform();
+            Platform.SetPage(application.MainPage);
+            application.PropertyChanged += (sender, e) =>
+            {
+                if (e.PropertyName == "MainPage")
+                    Platform.SetPage(application.MainPage);
+            };
         }
 
         public override void OnBackPressed()
         {
-            if (Platform != null && Platform.HandleBackPressed())
-                return;
-            base.OnBackPressed();
-        }
-
-        protected override void OnCreate(Bundle savedInstanceState)
-        {
-            base.OnCreate(savedInstanceState);
-            Application.ClearCurrent();
-            Changed(State.Create);
+            if (Platform == null || !Platform.HandleBackPressed())
+                base.OnBackPressed();
         }
 
         protected override void OnStart()
         {
             base.OnStart();
-            Changed(State.Start);
+            if (started)
+                application?.SendResume();
+            else
+                application?.SendStart();
+            started = true;
         }
 
         protected override void OnResume()
         {
             base.OnResume();
-            Changed(State.Resume);
-            // The window is drawn: the page on screen appears.
+            // The window is on screen now: so is the page.
             Platform?.Attach();
-        }
-
-        protected override void OnPause()
-        {
-            base.OnPause();
-            Changed(State.Pause);
         }
 
         protected override void OnStop()
         {
             base.OnStop();
-            Changed(State.Stop);
-        }
-
-        protected override void OnRestart()
-        {
-            base.OnRestart();
-            Changed(State.Restart);
+            application?.SendSleep();
         }
 
         protected override void OnDestroy()
         {
             base.OnDestroy();
-            if (application != null)
-                application.PropertyChanged -= AppOnPropertyChanged;
             Platform?.Detach();
-            Changed(State.Destroy);
         }
-
-        void Changed(State state)
-        {
-            previous = current;
-            current = state;
-            if (application == null)
-                return;
-            if (previous == State.Create && current == State.Start)
-                application.SendStart();
-            else if (previous == State.Restart && current == State.Start)
-                application.SendResume();
-            else if (previous == State.Pause && current == State.Stop)
-                application.SendSleep();
-        }
-
-        void AppOnPropertyChanged(object sender, PropertyChangedEventArgs args)
-        {
-            if (args.PropertyName == "MainPage")
-                SetPage(application.MainPage);
-        }
-
-        void SetPage(Page page)
-        {
-            if (!Forms.IsInitialized)
-                throw new InvalidOperationException("Call Forms.Init (Activity, Bundle) before this");
-            if (Platform == null)
-                Platform = new HeadlessPlatform(current == State.Resume);
-            Platform.SetPage(page);
-        }
-
-        /// <summary>The application this activity shows (for the headless phone).</summary>
-        internal Application LoadedApplication => application;
     }
 
-    /// <summary>The renderer's part of the Android platform, with no native view.</summary>
+    /// <summary>What the pages' renderers would do for the Forms core, with no native view.</summary>
     sealed class HeadlessPlatform : INavigation
     {
         readonly List<Page> modals = new List<Page>();
@@ -130,44 +78,29 @@ namespace Xamarin.Forms.Platform.Android
         Page page;
         bool attached;
 
-        public HeadlessPlatform(bool attached)
-        {
-            this.attached = attached;
-        }
-
         /// <summary>The root on top: the last modal, or the main page.</summary>
         public Page Root => modals.LastOrDefault() ?? page;
 
         public bool IsAttached => attached;
 
-        /// <summary>The page on top and the pages it shows: NavigationPage/TabbedPage current page, FlyoutPage detail.</summary>
+        /// <summary>The root and the pages inside it on screen (a NavigationPage's current page), the innermost last.</summary>
         public static List<Page> Chain(Page root)
         {
             var chain = new List<Page>();
-            for (var p = root; p != null && !chain.Contains(p); p = Inner(p))
+            for (var p = root; p != null; p = Inner(p))
                 chain.Add(p);
             return chain;
         }
 
-        static Page Inner(Page p)
-        {
-            if (p is IPageContainer<Page> container)
-                return container.CurrentPage;
-            if (p is FlyoutPage flyout)
-                return flyout.Detail;
-            return null;
-        }
+        static Page Inner(Page p) => (p as NavigationPage)?.CurrentPage;
 
         public void SetPage(Page newRoot)
         {
             if (page == newRoot)
                 return;
-            if (page != null)
-            {
-                foreach (var root in modals.Concat(new[] { page }).ToList())
-                    Hide(root, true);
-                modals.Clear();
-            }
+            foreach (var root in modals.Append(page).Where(r => r != null))
+                Hide(root, true);
+            modals.Clear();
             page = newRoot;
             if (newRoot == null)
                 return;
@@ -201,8 +134,8 @@ namespace Xamarin.Forms.Platform.Android
                 Hook(p);
                 p.IsPlatformEnabled = true;
             }
-            // A page's OnAppearing may push, pop or replace pages (shown by the hooks as it happens):
-            // go down what is on screen now, and stop at a page no longer on screen.
+            // OnAppearing may push, pop or replace pages (the hooks show those as they come):
+            // stop at a page that is no longer on screen.
             for (var p = root; p != null && IsVisible(p); p = Inner(p))
                 p.SendAppearing();
         }
@@ -216,90 +149,42 @@ namespace Xamarin.Forms.Platform.Android
                 Disable(root);
         }
 
-        /// <summary>A page taken off the platform loses its renderer: no longer platform-enabled.</summary>
+        /// <summary>A page taken off the screen for good can no longer show alerts.</summary>
         static void Disable(Page root)
         {
             root.IsPlatformEnabled = false;
-            IEnumerable<Page> children = root is NavigationPage nav ? nav.Pages
-                : root is MultiPage<Page> multi ? multi.Children
-                : root is FlyoutPage flyout ? new[] { flyout.Flyout, flyout.Detail }
-                : Enumerable.Empty<Page>();
-            foreach (var child in children.Where(c => c != null && c != root).ToList())
-                Disable(child);
+            if (root is NavigationPage nav)
+                foreach (var child in nav.Pages.ToList())
+                    Disable(child);
         }
 
         bool IsVisible(Page p) => attached && Root != null && Chain(Root).Contains(p);
 
         void Hook(Page p)
         {
-            if (!(p is IPageContainer<Page>) && !(p is FlyoutPage))
+            if (!(p is NavigationPage nav) || !hooked.Add(nav))
                 return;
-            if (!hooked.Add(p))
-                return;
-            string property = p is FlyoutPage ? "Detail" : "CurrentPage";
-            p.PropertyChanging += (sender, e) =>
+            nav.PropertyChanging += (sender, e) =>
             {
-                if (e.PropertyName != property || !IsVisible(p))
-                    return;
-                var inner = Inner(p);
-                if (inner != null)
-                    Hide(inner, false);
+                if (e.PropertyName == "CurrentPage" && IsVisible(nav) && nav.CurrentPage != null)
+                    Hide(nav.CurrentPage, false);
             };
-            p.PropertyChanged += (sender, e) =>
+            nav.PropertyChanged += (sender, e) =>
             {
-                if (e.PropertyName != property || !IsVisible(p))
-                    return;
-                var inner = Inner(p);
-                if (inner != null)
-                    Show(inner);
+                if (e.PropertyName == "CurrentPage" && IsVisible(nav) && nav.CurrentPage != null)
+                    Show(nav.CurrentPage);
             };
-            if (p is NavigationPage nav)
+            nav.Popped += (sender, e) => Disable(e.Page);
+            nav.PoppedToRoot += (sender, e) =>
             {
-                nav.Popped += (sender, e) => Disable(e.Page);
-                nav.PoppedToRoot += (sender, e) =>
-                {
-                    if (e is PoppedToRootEventArgs args)
-                        foreach (var popped in args.PoppedPages)
-                            Disable(popped);
-                };
-            }
+                foreach (var popped in ((PoppedToRootEventArgs)e).PoppedPages)
+                    Disable(popped);
+            };
         }
 
         IReadOnlyList<Page> INavigation.ModalStack => modals.ToList();
 
-        IReadOnlyList<Page> INavigation.NavigationStack => new List<Page>();
-
-        void INavigation.InsertPageBefore(Page page, Page before)
-            => throw new InvalidOperationException("InsertPageBefore is not supported globally on Android, please use a NavigationPage.");
-
-        Task<Page> INavigation.PopAsync() => ((INavigation)this).PopAsync(true);
-
-        Task<Page> INavigation.PopAsync(bool animated)
-            => throw new InvalidOperationException("PopAsync is not supported globally on Android, please use a NavigationPage.");
-
-        Task<Page> INavigation.PopModalAsync() => ((INavigation)this).PopModalAsync(true);
-
-        Task<Page> INavigation.PopModalAsync(bool animated)
-        {
-            if (modals.Count == 0)
-                throw new InvalidOperationException("PopModalAsync failed because modal stack is currently empty.");
-            var modal = modals[modals.Count - 1];
-            modals.RemoveAt(modals.Count - 1);
-            Hide(modal, true);
-            if (attached && Root != null)
-                Show(Root);
-            return Task.FromResult(modal);
-        }
-
-        Task INavigation.PopToRootAsync() => ((INavigation)this).PopToRootAsync(true);
-
-        Task INavigation.PopToRootAsync(bool animated)
-            => throw new InvalidOperationException("PopToRootAsync is not supported globally on Android, please use a NavigationPage.");
-
-        Task INavigation.PushAsync(Page root) => ((INavigation)this).PushAsync(root, true);
-
-        Task INavigation.PushAsync(Page root, bool animated)
-            => throw new InvalidOperationException("PushAsync is not supported globally on Android, please use a NavigationPage.");
+        IReadOnlyList<Page> INavigation.NavigationStack => throw new NotSupportedException();
 
         Task INavigation.PushModalAsync(Page modal) => ((INavigation)this).PushModalAsync(modal, true);
 
@@ -313,7 +198,15 @@ namespace Xamarin.Forms.Platform.Android
             return Task.CompletedTask;
         }
 
-        void INavigation.RemovePage(Page page)
-            => throw new InvalidOperationException("RemovePage is not supported globally on Android, please use a NavigationPage.");
+        void INavigation.InsertPageBefore(Page page, Page before) => throw new NotSupportedException();
+        Task<Page> INavigation.PopAsync() => throw new NotSupportedException();
+        Task<Page> INavigation.PopAsync(bool animated) => throw new NotSupportedException();
+        Task<Page> INavigation.PopModalAsync() => throw new NotSupportedException();
+        Task<Page> INavigation.PopModalAsync(bool animated) => throw new NotSupportedException();
+        Task INavigation.PopToRootAsync() => throw new NotSupportedException();
+        Task INavigation.PopToRootAsync(bool animated) => throw new NotSupportedException();
+        Task INavigation.PushAsync(Page page) => throw new NotSupportedException();
+        Task INavigation.PushAsync(Page page, bool animated) => throw new NotSupportedException();
+        void INavigation.RemovePage(Page page) => throw new NotSupportedException();
     }
 }
