@@ -563,13 +563,11 @@ namespace PhoneConsole
             string text = space < 0 ? "" : rest.Substring(space + 1);
             if (name == "")
                 return "usage: type NAME TEXT";
-            var element = Lookup(name);
-            if (element == null)
-                return NotFound(name);
+            string refusal = Usable(name, out var element);
+            if (refusal != null)
+                return refusal;
             if (!(element is Entry input))
                 return name + " is a " + element.GetType().Name + ", not a text field";
-            if (!input.IsEnabled)
-                return name + " is disabled";
             if (input.MaxLength >= 0 && text.Length > input.MaxLength)
                 text = text.Substring(0, input.MaxLength);
             input.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
@@ -710,13 +708,11 @@ namespace PhoneConsole
         {
             if (!SplitLast(rest, out string name, out string value))
                 return "usage: date NAME yyyy-MM-dd";
-            var element = Lookup(name);
-            if (element == null)
-                return NotFound(name);
+            string refusal = Usable(name, out var element);
+            if (refusal != null)
+                return refusal;
             if (!(element is DatePicker picker))
                 return name + " is a " + element.GetType().Name + ", not a DatePicker";
-            if (!picker.IsEnabled)
-                return name + " is disabled";
             if (!DateTime.TryParseExact(value, "yyyy-MM-dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out var date))
                 return "not a date (yyyy-MM-dd): " + value;
             if (date < picker.MinimumDate.Date || date > picker.MaximumDate.Date)
