@@ -45,7 +45,7 @@ namespace SelmeZa
                 var tmp = await Common_Datas.ExeSQL(opName, db_command, 2);
 
                 Preferences.Set("LoginID", Common_Datas.Uid);
-                Preferences.Set("LoginPW", E_Upw.Text);
+                await SecureStorage.SetAsync("LoginPW", E_Upw.Text);
 
                 LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name, "로그인 성공 - 초기 비밀번호 변경", Common_Datas.Uid, Common_Datas.Udept);
 

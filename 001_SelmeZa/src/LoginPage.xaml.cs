@@ -136,7 +136,7 @@ namespace SelmeZa
                     else
                     {   //  로그인 성공
                         Preferences.Set("LoginID", Common_Datas.Uid);
-                        Preferences.Set("LoginPW", Common_Datas.Upw);
+                        await SecureStorage.SetAsync("LoginPW", Common_Datas.Upw);
                         if (Common_Datas.Ugroup.Equals("매니저"))
                         {
                             if(!Common_Datas.Check_Warehouse(Common_Datas.Udept))
@@ -222,7 +222,7 @@ namespace SelmeZa
             bool l_chk = await DisplayAlert(Common_Datas.GetAppName, "프로그램을 종료합니다.", "확인", "취소");
             if (l_chk)
             {
-                Process.GetCurrentProcess().CloseMainWindow();
+                Process.GetCurrentProcess().Kill();
             }
         }
         private async void Tapped_Developer(object sender, EventArgs e)
@@ -232,8 +232,8 @@ namespace SelmeZa
             DependencyService.Get<IMessage>().ShortAlert("만든사람 : 홍길동 , 이몽룡, 성춘향, 변학도, 심청이, 방자 ");
             await Task.WhenAll(
                 I_logo.ScaleTo(5.0, time),
-                I_logo.RotateTo(2 * 360 * 25, time),
-
+                I_logo.RotateTo(2 * 360 * 25, time));
+            await Task.WhenAll(
                 I_logo.ScaleTo(1.0, time),
                 I_logo.RotateTo(1 * 360 * 25, time)
             );

@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Essentials: the package's netstandard build throws
 // NotImplementedInReferenceAssemblyException on every member the app calls, so this assembly of the
 // same name does their work on the device console (stubs/Device): preferences kept in a file,
+// secure storage in a file of its own beside them,
 // the camera permission, the device's network state, the main thread through Xamarin.Forms and
 // opening an address. Only the members the app calls are here.
 using System;
@@ -19,11 +20,11 @@ namespace Xamarin.Essentials
 
         static readonly object gate = new object();
 
-        static Dictionary<string, string> Load()
+        internal static Dictionary<string, string> Load(string path)
         {
             var values = new Dictionary<string, string>();
-            if (File.Exists(FilePath))
-                foreach (var line in File.ReadAllLines(FilePath))
+            if (File.Exists(path))
+                foreach (var line in File.ReadAllLines(path))
                 {
                     int i = line.IndexOf('=');
                     if (i > 0)
@@ -35,24 +36,52 @@ namespace Xamarin.Essentials
         public static string Get(string key, string defaultValue)
         {
             lock (gate)
-                return Load().TryGetValue(key, out var value) ? value : defaultValue;
+                return Load(FilePath).TryGetValue(key, out var value) ? value : defaultValue;
         }
 
         public static void Set(string key, string value)
         {
             lock (gate)
-            {
-                var values = Load();
-                if (value == null)
-                    values.Remove(key);
-                else
-                    values[key] = value;
-                Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
-                var lines = new List<string>();
-                foreach (var pair in values)
-                    lines.Add(Uri.EscapeDataString(pair.Key) + "=" + Uri.EscapeDataString(pair.Value));
-                File.WriteAllLines(FilePath, lines);
-            }
+                Save(FilePath, key, value);
+        }
+
+        internal static void Save(string path, string key, string value)
+        {
+            var values = Load(path);
+            if (value == null)
+                values.Remove(key);
+            else
+                values[key] = value;
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            var lines = new List<string>();
+            foreach (var pair in values)
+                lines.Add(Uri.EscapeDataString(pair.Key) + "=" + Uri.EscapeDataString(pair.Value));
+            File.WriteAllLines(path, lines);
+        }
+    }
+
+    /// <summary>
+    /// The phone's secure storage. A phone encrypts the values with a key of its keystore; the
+    /// keystore is part of the device and is not rebuilt here, so the values are kept apart from the
+    /// preferences, in a file of their own beside them.
+    /// </summary>
+    public static class SecureStorage
+    {
+        static readonly object gate = new object();
+
+        static string FilePath => Path.ChangeExtension(Preferences.FilePath, ".secure.txt");
+
+        public static Task<string> GetAsync(string key)
+        {
+            lock (gate)
+                return Task.FromResult(Preferences.Load(FilePath).TryGetValue(key, out var value) ? value : null);
+        }
+
+        public static Task SetAsync(string key, string value)
+        {
+            lock (gate)
+                Preferences.Save(FilePath, key, value);
+            return Task.CompletedTask;
         }
     }
 

@@ -1,7 +1,10 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using Headless;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -26,7 +29,8 @@ namespace SelmeZa.Tests
             Assert.Contains("== SelmeZa.Selected_WareHouse", screen);
             Assert.Equal("4321", Scalar("SELECT pw FROM c_user WHERE `user` = 'choi'"));
             Assert.Equal("FALSE", Scalar("SELECT check_pw FROM c_user WHERE `user` = 'choi'"));
-            Assert.Equal("4321", Preferences.Get("LoginPW", ""));
+            Assert.Equal("4321", SecureStorage.GetAsync("LoginPW").Result);
+            Assert.Equal("", Preferences.Get("LoginPW", ""));
 
             screen = Phone.Start();
             Assert.Contains("Uid [Entry] choi", screen);
@@ -162,6 +166,28 @@ namespace SelmeZa.Tests
             string screen = Do("answer 취소");
             Assert.Empty(Phone.Dialogs);
             Assert.Contains("== SelmeZa." + page + " ", screen);
+        }
+
+        [Theory]
+        [InlineData("back")]                                               // LoginPage
+        [InlineData("type Uid hong\ntype Upw 1234\ntap LoginBtn\nback")]    // the store menu's bar
+        public void ExitConfirmedEndsTheApp(string commands)
+        {
+            // Ending the app ends its process, so the phone runs as a process of its own here.
+            var device = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "Device"))
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true,
+                StandardInputEncoding = new UTF8Encoding(false), StandardOutputEncoding = Encoding.UTF8,
+            };
+            device.Environment["SELMEZA_DEVICE_DIR"] = Path.Combine(Path.GetTempPath(), "selmeza-tests", Guid.NewGuid().ToString());
+            using var app = Process.Start(device);
+            app.StandardInput.Write(commands + "\nanswer 확인\nshow\n");
+            app.StandardInput.Close();
+            string output = app.StandardOutput.ReadToEnd();
+            app.WaitForExit();
+            Assert.Contains("ALERT SelmeZa | 프로그램을 종료합니다.", output);
+            Assert.DoesNotContain("> show", output);
+            Assert.NotEqual(0, app.ExitCode);
         }
 
         [Fact]

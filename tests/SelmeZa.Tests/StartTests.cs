@@ -1,3 +1,4 @@
+using Xamarin.Essentials;
 using Xunit;
 
 namespace SelmeZa.Tests
@@ -35,6 +36,9 @@ namespace SelmeZa.Tests
             Assert.Contains("== SelmeZa.Selected_WareHouse (stack 2) ==", screen);
             Assert.Contains("L_Id [Label] hong", screen);
             Assert.Contains("L_Wh [Label] 본사_main", screen);
+            // The password is kept in the secure storage, not among the plain preferences.
+            Assert.Equal("", Preferences.Get("LoginPW", ""));
+            Assert.Equal("1234", SecureStorage.GetAsync("LoginPW").Result);
         }
 
         [Theory]

@@ -121,7 +121,7 @@ namespace SelmeZa.CommonPage
             {
 
                 System.Diagnostics.Process process = System.Diagnostics.Process.GetCurrentProcess();
-                process.CloseMainWindow();
+                process.Kill();
                 return;
                
             }
