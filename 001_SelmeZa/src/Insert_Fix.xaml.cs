@@ -229,6 +229,9 @@ namespace SelmeZa
 
             bool IsInsert = false;
 
+            // The entry that still has focus has raised no Unfocused yet, so the total is worked out again here.
+            Entry_Unfocused(E_Box.IsFocused ? E_Box : E_BoxBulk.IsFocused ? E_BoxBulk : E_Bulk, null);
+
             // 유효값 체크
             if (ValidityCheck())
             {
@@ -263,7 +266,7 @@ namespace SelmeZa
                         SQL =
                             "UPDATE b_fix_q " +
                             "SET quantity = " + L_Checkq.Text + ", worker = '" + EscapeSql(Common_Datas.Uid) + "' " +
-                            "WHERE end_gb = 0 AND prodcode = '" + EscapeSql(((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3.ToString()) + "' AND warehouse = '" + EscapeSql(Common_Datas.Selected_WH) + "'";
+                            "WHERE end_gb = 0 AND " + brandsql + " prodcode = '" + EscapeSql(((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3.ToString()) + "' AND warehouse = '" + EscapeSql(Common_Datas.Selected_WH) + "'";
 
                         LogInfo = "[" + ((Button)sender).Text + "]2 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
                         DTR = await Common_Datas.ExeSQL(LogInfo, SQL, 2);
@@ -289,6 +292,8 @@ namespace SelmeZa
                     LogInfo = "[" + ((Button)sender).Text + "]3 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
                     DTR = await Common_Datas.ExeSQL(LogInfo, SQL, 2);
 
+                    LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_fix_q 생성 / " + Brand + " / " + ((Model_StockSearchBM)LV_SearchList.SelectedItem).Str1.ToString() + " / " + L_Checkq.Text);
+
                     if (b_name.Equals("추가"))
                     {
                         E_Box.Text = string.Empty;
@@ -307,8 +312,6 @@ namespace SelmeZa
 
                         await Navigation.PopAsync();
                     }
-
-                    LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_fix_q 생성 / " + Brand + " / " + ((Model_StockSearchBM)LV_SearchList.SelectedItem).Str1.ToString() + " / " + L_Checkq.Text);
                 }
             }
         }

@@ -237,6 +237,9 @@ namespace SelmeZa
 
             string returnstr = ((Button)sender).Text;
 
+            // The entry that still has focus has raised no Unfocused yet, so the total is worked out again here.
+            Entry_Unfocused(E_Box.IsFocused ? E_Box : E_BoxBulk.IsFocused ? E_BoxBulk : E_Bulk, null);
+
             //유효성 검사
             if (ValidityCheck())
             {

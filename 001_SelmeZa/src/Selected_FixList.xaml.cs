@@ -42,11 +42,10 @@ namespace SelmeZa
             L_Brand.Text = Brand;
             L_Maincategory.Text = Maincategory;
 
-            LV_FixqList.RefreshCommand = new Command(() =>
+            LV_FixqList.RefreshCommand = new Command(async () =>
             {
-                // Both methods are async void, so neither call is awaited. Get_Fix_Q starts as
-                // soon as Insert_Fix_Q reaches its first await.
-                Insert_Fix_Q();
+                // The list is read once Insert_Fix_Q has built it.
+                await Insert_Fix_Q();
                 Get_Fix_Q();
                 LV_FixqList.IsRefreshing = false;
             });
@@ -61,7 +60,7 @@ namespace SelmeZa
             return MySqlHelper.EscapeString(value ?? string.Empty);
         }
 
-        public async void Insert_Fix_Q()
+        public async Task Insert_Fix_Q()
         {
             string curpage = "[" + Common_Datas.Selected_WH + "]1 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
             string sql_str = string.Empty;
@@ -460,11 +459,11 @@ namespace SelmeZa
         /// Runs on first show and again when returning from Update_Fix or Insert_Fix, so any edits
         /// are reloaded.
         /// </summary>
-        protected override void OnAppearing()
+        protected override async void OnAppearing()
         {
             base.OnAppearing();
 
-            Insert_Fix_Q();
+            await Insert_Fix_Q();
             Get_Fix_Q();
             B_PAdd.IsEnabled = true;
         }

@@ -80,13 +80,17 @@ namespace SelmeZa
             string exemsg = $"[{Common_Datas.Selected_WH}]1 " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName
                                 + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
             string strSql = string.Empty;
-            // Disabled so a second tap cannot push two pages. OnAppearing enables it again.
+            // Disabled so a second tap cannot push two pages. OnAppearing enables it again, or the
+            // refusal below.
             B_pAdd.IsEnabled = false;
             // Any open comparison row for this brand and warehouse blocks new counts.
             strSql = $"SELECT * FROM b_fix_q WHERE end_gb = 0 AND brand = '{SqlText(Brand)}' AND warehouse = '{SqlText(Common_Datas.Selected_WH)}' ";
             System.Data.DataTableReader table = await Common_Datas.ExeSQL(exemsg, strSql, 2);
             if (table.HasRows)
+            {
                 DependencyService.Get<IMessage>().ShortAlert("전산 비교 후 추가할 수 없습니다.");
+                B_pAdd.IsEnabled = true;
+            }
             else
                 await Navigation.PushAsync(new Insert_WHQ(Brand, Maincategory));
         }

@@ -118,6 +118,9 @@ namespace SelmeZa
 
             string s = (sender as Button).Text;
 
+            // The entry that still has focus has raised no Unfocused yet, so the total is worked out again here.
+            Entry_Unfocused(E_Box.IsFocused ? E_Box : E_BoxBulk.IsFocused ? E_BoxBulk : E_Bulk, null);
+
             if (ValidityCheck())
             {
                 // The saved quantity is the computed total, not the raw entries. The worker

@@ -79,6 +79,9 @@ namespace SelmeZa
 
             string button_text = ((Button)sender).Text;
 
+            // The entry that still has focus has raised no Unfocused yet, so the total is worked out again here.
+            Entry_Unfocused(E_Box.IsFocused ? E_Box : E_BoxBulk.IsFocused ? E_BoxBulk : E_Bulk, null);
+
             if (ValidityCheck())
             {
                 long.TryParse(Idx, out long idxNum);

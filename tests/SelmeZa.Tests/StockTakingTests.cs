@@ -71,6 +71,14 @@ namespace SelmeZa.Tests
 
         static long Number(string sql, params MySqlParameter[] parameters) => Convert.ToInt64(Scalar(sql, parameters));
 
+        /// <summary>Types into an entry that keeps the focus, as when a button is tapped next (no Unfocused).</summary>
+        void TypeKeepingFocus(string entry, string text)
+        {
+            var input = Phone.Find<Entry>(entry);
+            input.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+            input.Text = text;
+        }
+
         // ---- one test per job ----
 
         [Fact]
@@ -168,7 +176,8 @@ namespace SelmeZa.Tests
             Assert.Contains("LV_SearchList [ListView] 0 rows", screen);
 
             // 완료후 스캔 stores the count and opens the camera; the scanned product is chosen.
-            Run("type E_Search 8801234560207", "enter E_Search", "type E_Bulk 4");
+            Run("type E_Search 8801234560207", "enter E_Search");
+            TypeKeepingFocus("E_Bulk", "4");
             screen = Go("tap B_Complete");
             Assert.Contains("== SelmeZa.CommonPage.ScanPage", screen);
             screen = Go("scan 8801234560207");
@@ -211,9 +220,11 @@ namespace SelmeZa.Tests
             });
             Run("tap F_Stock", "pick LV_StockList 0", "tap B_Fixq");
             Asks("전산 비교를 합니다.(전산 비교 후 실사 수량 수정 불가)");
-            Go("answer 확인");
-            Asks("전산 비교가 완료되었습니다.");
             string screen = Go("answer 확인");
+            Asks("전산 비교가 완료되었습니다.");
+            // Said once the comparison is built: its differing row is listed (MG01 matches).
+            Assert.Contains("LV_FixqList [ListView] 1 rows", screen);
+            screen = Go("answer 확인");
             Assert.Contains("== SelmeZa.Selected_StockList", screen);
             Assert.Contains("재고확정중 | SOLE | 머그컵", screen);
 
@@ -293,9 +304,13 @@ namespace SelmeZa.Tests
                 Session("SOLE", "접시");
                 Fix("SOLE-MG01", 10, 10, 10, "Server");
                 Fix("SOLE-MG02", 6, 4, 4, "X");
+                // The same product counted under another brand's open session.
+                Execute("INSERT INTO b_fix_q (warehouse, brand, prodcode, server_q, wh_q, quantity, worker, end_gb) VALUES ('강남점', 'MORI', @p, 3, 3, 3, 'park', 0)", P("@p", prodcode));
             });
             Run("tap F_Stock", "pick LV_StockList 0", "tap B_PAdd");
-            string screen = Run("type E_Search " + prodcode, "tap 검색", "type E_Bulk 5", "type E_EU 진열 누락", "tap B_Complete");
+            Run("type E_Search " + prodcode, "tap 검색", "type E_EU 진열 누락");
+            TypeKeepingFocus("E_Bulk", "5");
+            string screen = Run("tap B_Complete");
             if (question != null)
             {
                 Asks(question);
@@ -303,7 +318,8 @@ namespace SelmeZa.Tests
             }
             Assert.Contains(toast, toasts);
             Assert.Contains("== SelmeZa.Selected_FixList", screen);
-            Assert.Equal(stored, Scalar("SELECT CONCAT(server_q, ':', wh_q, ':', quantity, ':', worker, ':', reason) FROM b_fix_q WHERE prodcode = @p AND end_gb = 0", P("@p", prodcode)));
+            Assert.Equal(stored, Scalar("SELECT CONCAT(server_q, ':', wh_q, ':', quantity, ':', worker, ':', reason) FROM b_fix_q WHERE brand = 'SOLE' AND prodcode = @p AND end_gb = 0", P("@p", prodcode)));
+            Assert.Equal("3:park", Scalar("SELECT CONCAT(quantity, ':', worker) FROM b_fix_q WHERE brand = 'MORI' AND prodcode = @p", P("@p", prodcode)));
         }
 
         [Fact]
@@ -435,7 +451,8 @@ namespace SelmeZa.Tests
                     Fix("SOLE-MG02", 6, 5, 5, "X");
             });
             Run("tap F_Stock", "pick LV_StockList 0", table == "b_warehouse_q" ? "pick LV_WhqList 0" : "pick LV_FixqList 0");
-            Run("type E_Bulk " + quantity, "tap B_Complete");
+            TypeKeepingFocus("E_Bulk", quantity);
+            Run("tap B_Complete");
             Assert.Contains(message, toasts);
             Assert.Equal((long)stored, Number("SELECT quantity FROM " + table + " WHERE prodcode = 'SOLE-MG02' AND end_gb = 0"));
         }

@@ -173,13 +173,14 @@ namespace SelmeZa.CustomCS
                             grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
                         }
 
-                        // Any Str8 value other than "X" turns the whole row blue. Str8 must be
+                        // Any Str8 value other than "X" turns the whole row blue; any other row is
+                        // black again, since the labels are created only once, in the constructor,
+                        // and a recycled cell keeps the colour of its last row. Str8 must be
                         // non-null for this layout, because Equals is called on it.
+                        foreach (Label label in new[] { str1L, str2L, str3L, str4L, str5L, str6L, str7L, str8L, str9L })
+                            label.TextColor = Color.Black;
                         if (this.StrGB.Equals("전산비교후") && !this.Str8.Equals("X"))
                         {
-                            // Colour and alignment set in this method stay on the label object
-                            // across later bindings of this cell, because the labels are created
-                            // only once, in the constructor.
                             this.str1L.TextColor = Color.Blue;
                             this.str2L.TextColor = Color.Blue;
                             this.str3L.TextColor = Color.Blue;
