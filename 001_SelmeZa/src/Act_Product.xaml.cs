@@ -202,7 +202,7 @@ namespace SelmeZa
             await Task.Delay(Common_Datas.Delay_msec);
 
             p_code = L_Prodcode.Text;
-            // The label's last computed sum is saved, not a fresh reading of the entries.
+            // The label's sum is saved; Insert_Clicked works it out from the entries just before.
             p_q = L_Q.Text;
             c_wh = Common_Datas.Selected_WH;
             n_uid = Common_Datas.Uid;
@@ -232,6 +232,9 @@ namespace SelmeZa
 
 
             activityIndicator.IsRunning = true;
+
+            // The entry that still has focus has raised no Unfocused yet, so the total is worked out again here.
+            Check_Entry(E_Box.IsFocused ? E_Box : E_BoxBulk.IsFocused ? E_BoxBulk : E_Bulk);
 
             if (ValidityCheck()) //유효성검사 통과한경우
             {

@@ -93,7 +93,7 @@ namespace SelmeZa
             CV_ProductList.ItemsSource = null;
             Common_Datas.M_CommonList.Clear();
 
-            if (SelectedData != null)
+            if (SelectedData != null && SelectedData.HasRows)
             {
                 if (SelectedData.HasRows)
                 {

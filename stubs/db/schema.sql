@@ -446,12 +446,12 @@ BEGIN
             VALUES (v_gb, p4, p2, v_q, p5, IFNULL(p6, ''));
         END IF;
 
-    -- inst2: update entry p9 (idx): quantity p3, memo p6, worker p5. A quantity that is not a
-    -- whole number (the app sends its label text when only the memo was changed) keeps the entry's.
+    -- inst2: update entry p9 (idx): quantity p3, memo p6, worker p5.
+    -- A quantity that is not a whole number is saved as 0.
     ELSEIF p_mode = 'inst2' THEN
-        SET v_q = CASE WHEN TRIM(p3) REGEXP '^-?[0-9]{1,9}$' THEN CAST(TRIM(p3) AS SIGNED) ELSE NULL END;
+        SET v_q = CASE WHEN TRIM(p3) REGEXP '^-?[0-9]{1,9}$' THEN CAST(TRIM(p3) AS SIGNED) ELSE 0 END;
         IF p9 REGEXP '^[0-9]{1,10}$' THEN
-            UPDATE b_counter SET quantity = IFNULL(v_q, quantity), memo = IFNULL(p6, ''), worker = p5
+            UPDATE b_counter SET quantity = v_q, memo = IFNULL(p6, ''), worker = p5
             WHERE idx = CAST(p9 AS UNSIGNED);
         END IF;
 
