@@ -75,8 +75,6 @@ namespace SelmeZa
                     bool idx_valid = long.TryParse(tmp_idx, out idx_value);
                     query = "DELETE FROM b_ptag WHERE idx = " + idx_value.ToString() + " ";
 
-                    Request_Price_tag.DataList.Remove(item);
-
                     // Any result of -1 is treated as a failed delete.
                     int iResult = idx_valid ? await Common_Datas.ExeNonQuery(curpage, query, 2) : -1;
 
@@ -88,6 +86,8 @@ namespace SelmeZa
                         LV_SearchList.ItemSelected += LV_SearchList_ItemSelected;
                         return;
                     }
+
+                    Request_Price_tag.DataList.Remove(item);
 
                     // DataList raises no change notifications, so ItemsSource is cleared and set
                     // again to make the ListView re-read it. This is done on the main thread.

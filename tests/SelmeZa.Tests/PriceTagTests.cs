@@ -189,6 +189,14 @@ namespace SelmeZa.Tests
             OpenPriceTag(prepare: AddTowelRequest);
             Do("tap B_ShowList");
 
+            // A delete the database refuses keeps the request listed.
+            Execute("CREATE TRIGGER keep_ptag BEFORE DELETE ON b_ptag FOR EACH ROW SIGNAL SQLSTATE '45000'");
+            Do("pick LV_SearchList 0");
+            Do("answer 삭제");
+            Assert.Contains("삭제에 실패했습니다. 다시 시도해주세요.", Phone.Dialogs.Single());
+            Assert.Contains("LV_SearchList [ListView] 2 rows", Do("answer 확인"));
+            Execute("DROP TRIGGER keep_ptag");
+
             Do("pick LV_SearchList 0"); // newest first: the towel
             Assert.Contains("수정 또는 삭제 합니다.", Phone.Dialogs.Single());
             string screen = Do("answer 삭제");
