@@ -323,6 +323,8 @@ namespace SelmeZa
                     str = " AND brand = '" + Escape_Sql(Common_Datas.Search_Brand) + "' ";
                 }
 
+                // The sort searches again with the pickers as they are now, as the search does.
+                Common_Datas.Search_WH = P_SelectWH.SelectedItem.ToString();
                 if (!P_SelectWH.SelectedItem.Equals("전체"))
                 {
                     if (P_SelectWH.SelectedItem.Equals("본사_main") && (!Page_gb.Equals("Search_SaleCategory")))

@@ -195,9 +195,7 @@ namespace SelmeZa
 
                     Common_Datas.Search_Category = (e.SelectedItem as Model_Sale).Str1.ToString();
 
-                    // Not awaited. DoSearchCategory turns the indicator off itself when its query
-                    // ends.
-                    B_SearchCategory_Clicked(sender, e);
+                    await DoSearchCategory();
                 }
                 else if (Page_gb.Equals("sname"))
                 {

@@ -246,6 +246,8 @@ namespace SelmeZa
 
             if (((Button)sender).Text.Equals("판매수량") || ((Button)sender).Text.Equals("판매금액"))
             {
+                // The sort searches again with the pickers as they are now, as the search does.
+                Common_Datas.Search_WH = P_SelectWH.SelectedItem.ToString();
                 if (!P_SelectWH.SelectedItem.Equals("전체"))
                 {
                     add_str = P_SelectWH.SelectedItem.Equals("본사_main") ? "AND a.warehouse = '" + EscapeSql(Common_Datas.Search_WH) + "'" : "AND a.sname = '" + EscapeSql(Common_Datas.Search_WH) + "'";

@@ -91,6 +91,11 @@ namespace SelmeZa.Tests
             Assert.Equal(byAmount.OrderByDescending(q => q), byAmount);
             Go("tap 날짜");
             Assert.Equal(days.Select(d => d.Str1).Reverse(), Rows<Model_Sale>("LV_SearchDays").Select(d => d.Str1));
+
+            // A sort after choosing another store lists that store's days.
+            PickStore("본사_main");
+            Go("tap 판매수량");
+            Assert.Equal(Convert.ToDecimal(Sales("SUM(quantity)", "AND warehouse = '본사_main'")), Rows<Model_Sale>("LV_SearchDays").Sum(d => Num(d.Str3)));
         }
 
         [Theory]
@@ -227,6 +232,11 @@ namespace SelmeZa.Tests
             Assert.Contains("== SelmeZa.Search_SaleBrandMainCategory (stack 4) ==", screen);
             Assert.Contains("B_Gb [Button] 브랜드", screen);
             Assert.Equal(3, Rows<Model_Sale>("LV_SalesData").Count);
+
+            // A sort after choosing another store lists that store's brands.
+            PickStore("강남점");
+            Go("tap 판매금액");
+            Assert.Equal(Convert.ToDecimal(Sales("SUM(esum)", "AND sname = '강남점'")), Rows<Model_Sale>("LV_SalesData").Sum(b => Num(b.Str3)));
         }
 
         [Theory]
