@@ -71,7 +71,8 @@ namespace SelmeZa
                     string LS_Quantity = LReader["quantity"]?.ToString() ?? "";
                     string LS_Worker = LReader["worker"]?.ToString() ?? "";
                     // Keeps only the first ten characters of the date's text.
-                    string LS_Wdate = LReader["wdate"]?.ToString().Substring(0, 10) ?? "";
+                    string LS_Wdate = LReader["wdate"]?.ToString() ?? "";
+                    LS_Wdate = LS_Wdate.Length > 10 ? LS_Wdate.Substring(0, 10) : LS_Wdate;
 
                     // One line per row is appended to the text that was cleared in the
                     // constructor.

@@ -88,9 +88,9 @@ namespace SelmeZa
         {
             LV_Product.IsRefreshing = true;
             LV_Product.ItemsSource = null;
-            Device.BeginInvokeOnMainThread(() =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
-                Get_Product();
+                await Get_Product();
             });
             LV_Product.IsRefreshing = false;
         }
@@ -154,8 +154,7 @@ namespace SelmeZa
                 LV_Product.ItemsSource = M_ProductList.OrderByDescending(x => x.Brand).ToList();
                 ((Button)sender).Text = "브랜드▼";
             }
-            
-            if (((Button)sender).Text.Equals("브랜드▼"))
+            else if (((Button)sender).Text.Equals("브랜드▼"))
             {
                 LV_Product.ItemsSource = M_ProductList.OrderBy(x => x.Brand).ToList();
                 ((Button)sender).Text = "브랜드";

@@ -193,9 +193,11 @@ namespace SelmeZa.Tests
             Assert.Contains("L_Title [Label] 본사_Main Location", screen);
             Assert.Contains("L_Location [Label] A-01-02", screen);   // the latest location
             Do("dismiss");
+            // A rack row may have no date.
+            Execute("INSERT INTO c_rackni (barcode, location, quantity, worker, wdate) VALUES ('" + MugBarcode + "', 'R1-03', 5, 'kim', NULL)");
             screen = Do("tap B_RackNi");
             Assert.Contains("L_Title [Label] RackNi Location", screen);
-            Assert.Matches(@"R1-01 / 60 / park / \d{4}-\d\d-\d\d \\nR1-02 / 40 / park / ", screen);
+            Assert.Matches(@"R1-01 / 60 / park / \d{4}-\d\d-\d\d \\nR1-02 / 40 / park / \d{4}-\d\d-\d\d \\nR1-03 / 5 / kim /  ", screen);
             Do("dismiss");
 
             // Back from a detail opened from the list returns to the list.
