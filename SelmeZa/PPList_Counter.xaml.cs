@@ -340,8 +340,8 @@ namespace SelmeZa
                         for (int i = 0; i < CV_OrderList.SelectedItems.Count; i++)
                         {
                             Common_Datas.M_CommonList.Remove((Model_Common)CV_OrderList.SelectedItems[i]);
-                            Model_Common _SAP_Item = (Model_Common)CV_OrderList.SelectedItems[i];
-                            strSQL = $@"DELETE FROM b_counter Where idx = '" + SqlText(_SAP_Item.Str13) + "' ";
+                            Model_Common _SelItem = (Model_Common)CV_OrderList.SelectedItems[i];
+                            strSQL = $@"DELETE FROM b_counter Where idx = '" + SqlText(_SelItem.Str13) + "' ";
                             DataTableReader dr = await Common_Datas.ExeSQL(curpage, strSQL, 2);
                         }
                         // The selection and the select-all state are reset after deleting, so the
@@ -417,21 +417,21 @@ namespace SelmeZa
             frame.IsEnabled = false;
             activityIndicator.IsRunning = true;
 
-            string _sender = string.Empty;
+            string _styleId = string.Empty;
             if (frame != null) 
             { 
                 frame.IsEnabled = false; 
-                _sender = frame.StyleId; 
+                _styleId = frame.StyleId; 
             }
 
-            if (_sender == "F_ScanS")
+            if (_styleId == "F_ScanS")
             {
                 // The barcode is cleared before scanning, so on return OnAppearing acts only on a
                 // barcode the scan page stored.
                 Common_Datas.Selected_Barcode = string.Empty;
                 await Navigation.PushAsync(new ScanPage(), true);
             }                        
-            else if (_sender == "F_TextS")
+            else if (_styleId == "F_TextS")
             {
                 await Navigation.PushAsync(new PPlist_Search(), true); 
             }
