@@ -3,7 +3,7 @@ using Xamarin.Forms.Xaml;
 
 namespace SelmeZa {
     public partial class PPList_Counter : global::Xamarin.Forms.ContentPage {
-        private sealed partial class bw {
+        private sealed partial class OrderRowTemplate {
             internal PPList_Counter root;
 
             internal object LoadDataTemplate() {

@@ -46,7 +46,7 @@ namespace SelmeZa
         public PPList_Counter(int gb = 0)
         {
             InitializeComponent();
-            CV_OrderList.ItemTemplate = new DataTemplate(new bw { root = this }.LoadDataTemplate);
+            CV_OrderList.ItemTemplate = new DataTemplate(new OrderRowTemplate { root = this }.LoadDataTemplate);
             BindingContext = this;
 
             // The mode is stored globally because Get_PPList and Set_ListGB send it to the
