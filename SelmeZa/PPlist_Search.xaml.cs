@@ -207,10 +207,10 @@ namespace SelmeZa
 
                             for (int i = 0; i < CV_ProductList.SelectedItems.Count; i++)
                             {
-                                Model_Common seletedProduct = (Model_Common)CV_ProductList.SelectedItems[i];
+                                Model_Common selectedProduct = (Model_Common)CV_ProductList.SelectedItems[i];
 
                                 //목록 화면이 사라지기 때문에 굳이 IDX값 저장하지 않음.
-                                S_Sql = $"CALL `Torrizo_Cal2`('inst1', '{SqlText(seletedProduct.Str0)}', '{0}', '{SqlText(Common_Datas.Selected_WH)}', '{SqlText(Common_Datas.Uid)}', '','' ,'' ,'' ,'{Common_Datas.Selected_Gb.ToString()}')";
+                                S_Sql = $"CALL `Torrizo_Cal2`('inst1', '{SqlText(selectedProduct.Str0)}', '{0}', '{SqlText(Common_Datas.Selected_WH)}', '{SqlText(Common_Datas.Uid)}', '','' ,'' ,'' ,'{Common_Datas.Selected_Gb.ToString()}')";
                                 await Common_Datas.ExeSQL(curpage, S_Sql, 2);
                             }
                             
