@@ -44,7 +44,7 @@ namespace SelmeZa
 
             await Task.Delay(Common_Datas.Delay_msec);
 
-            string Json_info = "[" + search_str + "] " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
+            string sql_info = "[" + search_str + "] " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
 
             // A null search becomes ''. Backslashes and single quotes are doubled to keep the text
             // inside the quoted literal. The eight trailing '' fill the procedure's remaining
@@ -61,7 +61,7 @@ namespace SelmeZa
                 "'', " +
                 "'') ";
 
-            DataTableReader DtR = await Common_Datas.ExeSQL(Json_info, Sql, 2);
+            DataTableReader DtR = await Common_Datas.ExeSQL(sql_info, Sql, 2);
 
             DataList.Clear();
 
