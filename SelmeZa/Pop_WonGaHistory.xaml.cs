@@ -25,7 +25,7 @@ namespace SelmeZa
         public async void Get_Incomecost()
         {
 
-            string PlusA = "[" + L_Prodcode.Text + "] " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
+            string sql_info = "[" + L_Prodcode.Text + "] " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
 
             string safeProdcode = (L_Prodcode.Text ?? "").Replace("\\", "\\\\").Replace("'", "''");
 
@@ -34,7 +34,7 @@ namespace SelmeZa
             SQL += "WHERE prodcode = '" + safeProdcode + "' AND incomecost <> 0 GROUP BY edate ORDER BY edate desc";
 
 
-            var ItemReader = await Common_Datas.ExeSQL(PlusA, SQL, 2);
+            var ItemReader = await Common_Datas.ExeSQL(sql_info, SQL, 2);
 
             M_ICList.Clear();
 
