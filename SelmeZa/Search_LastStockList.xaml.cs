@@ -24,7 +24,7 @@ namespace SelmeZa
 
         public async void Get_LastStockList()
         {
-            string aa = "[" + Common_Datas.Selected_WH + "] " + System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodInfo.GetCurrentMethod().Name;
+            string sql_info = "[" + Common_Datas.Selected_WH + "] " + System.Reflection.MethodInfo.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodInfo.GetCurrentMethod().Name;
 
             // A null warehouse becomes empty. Backslashes are doubled because MySQL treats them as
             // escapes inside quoted literals, and single quotes are doubled so the value stays
@@ -33,7 +33,7 @@ namespace SelmeZa
 
             // One row per day and brand, newest first. The yyyy-mm-dd text sorts like the date,
             // and GROUP_CONCAT joins that group's categories with commas.
-            string qqq = @"SELECT 
+            string sql = @"SELECT 
                                 DATE_FORMAT(wdate, '%Y-%m-%d') AS wdate, 
                                 brand, 
                                 GROUP_CONCAT(maincategory) AS maincategory, 
@@ -48,7 +48,7 @@ namespace SelmeZa
                             ORDER BY wdate DESC
                             ";
 
-            DataTableReader MyData = await Common_Datas.ExeSQL(aa, qqq,2);
+            DataTableReader MyData = await Common_Datas.ExeSQL(sql_info, sql,2);
 
             // The list is reused, so ItemsSource is unbound before refilling. With no rows it
             // stays unbound and the view is empty.
