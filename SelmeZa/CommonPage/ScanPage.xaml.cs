@@ -18,8 +18,8 @@ namespace SelmeZa.CommonPage
         {
             InitializeComponent();
             // Selected_Num 2 gives the key "ButColor2", which must exist in the app resources.
-            string coler = "ButColor" + Common_Datas.Selected_Num.ToString();
-            this.Resources["DynamicColor"] = (Color)Application.Current.Resources[coler];
+            string color = "ButColor" + Common_Datas.Selected_Num.ToString();
+            this.Resources["DynamicColor"] = (Color)Application.Current.Resources[color];
             this.L_Id.Text = Common_Datas.Uid;
         }
 
