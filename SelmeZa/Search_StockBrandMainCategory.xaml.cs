@@ -123,7 +123,7 @@ namespace SelmeZa
         {
             string curpage = "[" + ((Button)sender).Text + "]1 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
             string sql = string.Empty;
-            string l_ball_str = string.Empty;
+            string l_brand_str = string.Empty;
 
             B_Select.IsEnabled = false;
             activityIndicator.IsRunning = true;
@@ -131,17 +131,17 @@ namespace SelmeZa
 
             if ((sender as Button).StyleId == "BALLQ")
             {
-                l_ball_str = "전체";
+                l_brand_str = "전체";
             }
             else
             {
-                l_ball_str = ((Model_GetBM)LV_SearchBM.SelectedItem).M_Bm.ToString();
+                l_brand_str = ((Model_GetBM)LV_SearchBM.SelectedItem).M_Bm.ToString();
             }
 
             string warehouse = EscapeSql(Common_Datas.Selected_WH);
             string worker = EscapeSql(Common_Datas.Uid);
 
-            sql = "SELECT * FROM b_maincategorylist WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = DATE_FORMAT(NOW(), '%Y-%m-%d') AND warehouse = '" + warehouse + "' AND brand = '" + EscapeSql(l_ball_str) + "' AND end_gb = 0 ";
+            sql = "SELECT * FROM b_maincategorylist WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = DATE_FORMAT(NOW(), '%Y-%m-%d') AND warehouse = '" + warehouse + "' AND brand = '" + EscapeSql(l_brand_str) + "' AND end_gb = 0 ";
             DataTableReader reader = await Common_Datas.ExeSQL(curpage, sql, 2);
 
             if (reader.HasRows)
@@ -151,7 +151,7 @@ namespace SelmeZa
             }
             else if (Page_gb.Equals("brand"))
             {
-                if (l_ball_str.Equals("전체"))
+                if (l_brand_str.Equals("전체"))
                 {
                     bool confirmed = await DisplayAlert(Common_Datas.GetAppName, "전체 선택 시 당일 작업한 내용은 전부 삭제됩니다.", "확인", "취소");
                     if (confirmed)
@@ -168,7 +168,7 @@ namespace SelmeZa
                         curpage = "[" + ((Button)sender).Text + "]4 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
                         reader = await Common_Datas.ExeSQL(curpage, sql, 2);
 
-                        sql = "INSERT INTO b_maincategorylist(warehouse, brand, maincategory, worker, end_gb) VALUES('" + warehouse + "', '" + EscapeSql(l_ball_str) + "', '', '" + worker + "', '0') ";
+                        sql = "INSERT INTO b_maincategorylist(warehouse, brand, maincategory, worker, end_gb) VALUES('" + warehouse + "', '" + EscapeSql(l_brand_str) + "', '', '" + worker + "', '0') ";
                         curpage = "[" + ((Button)sender).Text + "]5 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
                         reader = await Common_Datas.ExeSQL(curpage, sql, 2);
 
