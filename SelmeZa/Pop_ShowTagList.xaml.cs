@@ -94,7 +94,7 @@ namespace SelmeZa
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         LV_SearchList.ItemsSource = null;
-                        LV_SearchList.ItemsSource = Request_Price_tag.DataList; ;
+                        LV_SearchList.ItemsSource = Request_Price_tag.DataList;
                     });
                     LV_SearchList.SelectedItem = null;
                     // The count is decremented only after a delete that did not return -1.
