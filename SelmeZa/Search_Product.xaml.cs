@@ -48,7 +48,7 @@ namespace SelmeZa
             {
                     while (M_DataTableReader.Read())
                     {
-                        Model_Product tm = new Model_Product(
+                        M_ProductList.Add(new Model_Product(
                         M_DataTableReader["prodname"].ToString(),
                         M_DataTableReader["prodcode"].ToString(),
                         M_DataTableReader["brand"].ToString(),
@@ -69,8 +69,7 @@ namespace SelmeZa
                         M_DataTableReader["my_q"].ToString(),
                         M_DataTableReader["d_day"].ToString(),
                         M_DataTableReader["quantity"].ToString(),
-                        M_DataTableReader["rackniq"].ToString());
-                        M_ProductList.Add(tm);
+                        M_DataTableReader["rackniq"].ToString()));
                     }
                     LV_Product.ItemsSource = M_ProductList;
             }
