@@ -225,7 +225,7 @@ namespace SelmeZa
                 // handler again with null, which the guard above ignores.
                 LV_FixqList.SelectedItem = null;
                 // Str1 carries the b_fix_q idx.
-                await Navigation.PushAsync(new Update_Fix(((Model_StockSearchBM)e.SelectedItem).Str1.ToString()));
+                await Navigation.PushAsync(new Update_Fix(((Model_StockSearchBM)e.SelectedItem).Str1));
             }
         }
         async void LV_Sorting_Clicked(object sender, EventArgs e)
@@ -358,8 +358,6 @@ namespace SelmeZa
                 // sort.
                 LV_FixqList.ItemsSource = null;
                 fixqList.Clear();
-                LV_FixqList.ItemsSource = null;
-                fixqList.Clear();
 
                 if (dataTableReader.HasRows)
                 {
@@ -416,9 +414,9 @@ namespace SelmeZa
             // them twice.
             B_End.IsEnabled = false;
 
-            var a = await DisplayAlert(Common_Datas.GetAppName, "최종 완료를 합니다.(최종 완료 후 수정 불가)", "확인", "취소");
+            var answer = await DisplayAlert(Common_Datas.GetAppName, "최종 완료를 합니다.(최종 완료 후 수정 불가)", "확인", "취소");
 
-            if (a == true)
+            if (answer == true)
             {
                 // b_fix_q is closed first, then b_maincategorylist. The two updates are separate
                 // statements, and each is logged on its own.
