@@ -25,7 +25,7 @@ namespace SelmeZa
             Brand = p_brand;
             Maincategory = p_maincategory;
 
-            Resources["DynamicColor"] = (Color)Application.Current.Resources[$"ButColor3"];
+            Resources["DynamicColor"] = (Color)Application.Current.Resources["ButColor3"];
 
             L_Brand.Text = Brand;
             L_Maincategory.Text = Maincategory;
@@ -176,9 +176,9 @@ namespace SelmeZa
         {
             bool IsPass = true;
 
-            int OneBoxQuantity = 0;
-            int Boxdegree = 0;
-            int Bulkdegree = 0;
+            int BoxCount = 0;
+            int BoxBulkCount = 0;
+            int BulkCount = 0;
             int totalq = 0;
 
             if (!string.IsNullOrEmpty(((Entry)sender).Text))
@@ -200,21 +200,21 @@ namespace SelmeZa
             {
                 if (!string.IsNullOrEmpty(E_Box.Text))
                 {
-                    OneBoxQuantity = int.Parse(E_Box.Text);
+                    BoxCount = int.Parse(E_Box.Text);
                 }
 
                 if (!string.IsNullOrEmpty(E_BoxBulk.Text))
                 {
-                    Boxdegree = int.Parse(E_BoxBulk.Text);
+                    BoxBulkCount = int.Parse(E_BoxBulk.Text);
                 }
 
                 if (!string.IsNullOrEmpty(E_Bulk.Text))
                 {
-                    Bulkdegree = int.Parse(E_Bulk.Text);
+                    BulkCount = int.Parse(E_Bulk.Text);
                 }
             }
 
-            totalq = (OneBoxQuantity * Boxdegree) + Bulkdegree;
+            totalq = (BoxCount * BoxBulkCount) + BulkCount;
 
             L_Checkq.Text = totalq.ToString();
         }
@@ -241,7 +241,7 @@ namespace SelmeZa
                 }
 
                 SQL =
-                    "SELECT * FROM b_fix_q WHERE end_gb = 0 AND " + brandsql + " prodcode = '" + EscapeSql(((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3.ToString()) + "' AND warehouse = '" + EscapeSql(Common_Datas.Selected_WH) + "'";
+                    "SELECT * FROM b_fix_q WHERE end_gb = 0 AND " + brandsql + " prodcode = '" + EscapeSql(((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3) + "' AND warehouse = '" + EscapeSql(Common_Datas.Selected_WH) + "'";
 
                 DataTableReader DTR = await Common_Datas.ExeSQL(LogInfo, SQL, 2);
 
@@ -266,7 +266,7 @@ namespace SelmeZa
                         SQL =
                             "UPDATE b_fix_q " +
                             "SET quantity = " + L_Checkq.Text + ", worker = '" + EscapeSql(Common_Datas.Uid) + "' " +
-                            "WHERE end_gb = 0 AND " + brandsql + " prodcode = '" + EscapeSql(((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3.ToString()) + "' AND warehouse = '" + EscapeSql(Common_Datas.Selected_WH) + "'";
+                            "WHERE end_gb = 0 AND " + brandsql + " prodcode = '" + EscapeSql(((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3) + "' AND warehouse = '" + EscapeSql(Common_Datas.Selected_WH) + "'";
 
                         LogInfo = "[" + ((Button)sender).Text + "]2 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
                         DTR = await Common_Datas.ExeSQL(LogInfo, SQL, 2);
@@ -276,7 +276,7 @@ namespace SelmeZa
                             DependencyService.Get<IMessage>().ShortAlert("수정했습니다.");
                         }
 
-                        LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_fix_q 수정 / " + Brand + " / " + ((Model_StockSearchBM)LV_SearchList.SelectedItem).Str1.ToString() + " / " + L_Checkq.Text);
+                        LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_fix_q 수정 / " + Brand + " / " + ((Model_StockSearchBM)LV_SearchList.SelectedItem).Str1 + " / " + L_Checkq.Text);
 
                         await Task.Delay(Common_Datas.Delay_msec);
                         await Navigation.PopAsync();
@@ -286,13 +286,13 @@ namespace SelmeZa
                 {
                     SQL =
                             "INSERT INTO b_fix_q(warehouse, brand, prodcode, server_q, wh_q, reason, quantity, worker, end_gb) " +
-                            "VALUES('" + EscapeSql(Common_Datas.Selected_WH) + "', '" + EscapeSql(Brand) + "', '" + EscapeSql(((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3.ToString()) + "', " +
+                            "VALUES('" + EscapeSql(Common_Datas.Selected_WH) + "', '" + EscapeSql(Brand) + "', '" + EscapeSql(((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3) + "', " +
                             "0, 0, '" + EscapeSql(E_EU.Text) + "', " + L_Checkq.Text + ", '" + EscapeSql(Common_Datas.Uid) + "', 0)";
 
                     LogInfo = "[" + ((Button)sender).Text + "]3 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
                     DTR = await Common_Datas.ExeSQL(LogInfo, SQL, 2);
 
-                    LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_fix_q 생성 / " + Brand + " / " + ((Model_StockSearchBM)LV_SearchList.SelectedItem).Str1.ToString() + " / " + L_Checkq.Text);
+                    LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_fix_q 생성 / " + Brand + " / " + ((Model_StockSearchBM)LV_SearchList.SelectedItem).Str1 + " / " + L_Checkq.Text);
 
                     if (b_name.Equals("추가"))
                     {
