@@ -10,7 +10,7 @@ using static SelmeZa.Common_Datas;
 
 namespace SelmeZa
 {
-    // 불량수정
+    // 확정 수량 수정
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Update_Fix : ContentPage
     {
@@ -38,7 +38,7 @@ namespace SelmeZa
             return (value ?? string.Empty).Replace("\\", "\\\\").Replace("'", "''");
         }
 
-        // 신청리스트 가져오기
+        // 확정 품목 가져오기
         public async void Get_FixProduct()
         {
             var path = "[" + Idx + "] " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
@@ -115,8 +115,6 @@ namespace SelmeZa
             // Disabled during the save to block repeat taps. It is re-enabled below even when
             // validation fails.
             B_Complete.IsEnabled = false;
-
-            string s = (sender as Button).Text;
 
             // The entry that still has focus has raised no Unfocused yet, so the total is worked out again here.
             Entry_Unfocused(E_Box.IsFocused ? E_Box : E_BoxBulk.IsFocused ? E_BoxBulk : E_Bulk, null);
@@ -211,9 +209,9 @@ namespace SelmeZa
             bool b_check = true;
 
 
-            int i_1 = 0;
-            int i_2 = 0;
-            int i_3 = 0;
+            int i_box = 0;
+            int i_boxbulk = 0;
+            int i_bulk = 0;
             int i_check = 0;
 
             // Only the entry that lost focus is checked here. The other two are parsed below on
@@ -241,21 +239,21 @@ namespace SelmeZa
             {
                 if (!String.IsNullOrEmpty(E_Box.Text))
                 {
-                    i_1 = Int32.Parse(E_Box.Text);
+                    i_box = Int32.Parse(E_Box.Text);
                 }
                 if (!String.IsNullOrEmpty(E_BoxBulk.Text))
                 {
-                    i_2 = Int32.Parse(E_BoxBulk.Text);
+                    i_boxbulk = Int32.Parse(E_BoxBulk.Text);
                 }
                 if (!String.IsNullOrEmpty(E_Bulk.Text))
                 {
-                    i_3 = Int32.Parse(E_Bulk.Text);
+                    i_bulk = Int32.Parse(E_Bulk.Text);
                 }
             }
 
             // Total quantity is boxes times units per box plus loose units, with empty fields
             // counted as 0. For example, 3 boxes of 12 plus 5 loose gives 41.
-            i_check = (i_1 * i_2) + i_3;             // 박스 단위 포함해서 최종적으로 입력할 수량
+            i_check = (i_box * i_boxbulk) + i_bulk;             // 박스 단위 포함해서 최종적으로 입력할 수량
 
             L_Checkq.Text = i_check.ToString();
         }
