@@ -235,8 +235,6 @@ namespace SelmeZa
             string log = "[" + ((Button)sender).Text + "] " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
             string sqlstr = string.Empty;
 
-            string returnstr = ((Button)sender).Text;
-
             // The entry that still has focus has raised no Unfocused yet, so the total is worked out again here.
             Entry_Unfocused(E_Box.IsFocused ? E_Box : E_BoxBulk.IsFocused ? E_BoxBulk : E_Bulk, null);
 
@@ -245,12 +243,12 @@ namespace SelmeZa
             {
                 //수량으로 쿼리 생성
                 sqlstr = "INSERT INTO b_warehouse_q (warehouse, brand, prodcode, quantity, worker, end_gb) VALUES('" +
-                EscapeSql(Common_Datas.Selected_WH) + "', '" + EscapeSql(Brand) + "', '" + EscapeSql(((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3.ToString()) + "', " +
+                EscapeSql(Common_Datas.Selected_WH) + "', '" + EscapeSql(Brand) + "', '" + EscapeSql(((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3) + "', " +
                 L_Checkq.Text + ", '" + EscapeSql(Common_Datas.Uid) + "', 0)";
 
                 DataTableReader dr = await Common_Datas.ExeSQL(log, sqlstr, 2);
 
-                LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName, "생성 / " + Brand + " / " + ((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3.ToString() + " / " + L_Checkq.Text, Common_Datas.Uid, Common_Datas.Udept);
+                LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName, "생성 / " + Brand + " / " + ((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3 + " / " + L_Checkq.Text, Common_Datas.Uid, Common_Datas.Udept);
 
                 //선택한 상품 리스트 뷰 초기화
                 LV_SearchList.SelectedItem = null;
