@@ -35,9 +35,9 @@ namespace SelmeZa
 
             // LEFT JOIN keeps the stock row even when no c_product matches, leaving the product
             // fields empty.
-            qry = $"SELECT b.koreaname, a.prodcode, a.quantity, a.worker, b.prodname, b.maincategory, b.barcode, b.speccode, b.shape, b.brand " +
+            qry = "SELECT b.koreaname, a.prodcode, a.quantity, a.worker, b.prodname, b.maincategory, b.barcode, b.speccode, b.shape, b.brand " +
                    "FROM (SELECT quantity, prodcode, worker " +
-                          $"FROM b_warehouse_q WHERE idx = " + idxNum + ")a " +
+                          "FROM b_warehouse_q WHERE idx = " + idxNum + ")a " +
                    "LEFT JOIN c_product b ON a.prodcode = b.prodcode ";
 
             DataTableReader reader = await Common_Datas.ExeSQL(tag, qry);
@@ -77,8 +77,6 @@ namespace SelmeZa
             // Re-enabled below even when validation fails.
             B_Complete.IsEnabled = false;
 
-            string button_text = ((Button)sender).Text;
-
             // The entry that still has focus has raised no Unfocused yet, so the total is worked out again here.
             Entry_Unfocused(E_Box.IsFocused ? E_Box : E_BoxBulk.IsFocused ? E_BoxBulk : E_Bulk, null);
 
@@ -86,7 +84,7 @@ namespace SelmeZa
             {
                 long.TryParse(Idx, out long idxNum);
 
-                qry = $"UPDATE b_warehouse_q SET quantity = '" + EscapeSql(L_Checkq.Text) + "', worker = '" + EscapeSql(Common_Datas.Uid) + "' " +
+                qry = "UPDATE b_warehouse_q SET quantity = '" + EscapeSql(L_Checkq.Text) + "', worker = '" + EscapeSql(Common_Datas.Uid) + "' " +
                        "WHERE idx = " + idxNum;
 
                 DataTableReader reader = await Common_Datas.ExeSQL(tag, qry);
@@ -150,11 +148,11 @@ namespace SelmeZa
         void Entry_Unfocused(object sender, FocusEventArgs e)
         {
             bool vResult;
-            bool chkRangeVal = true;
-            int tmp_inventory1 = 0;
-            int tmp_inventory2 = 0;
-            int tmp_count1 = 0;
-            int tmp_count2 = 0;
+            bool isValid = true;
+            int box = 0;
+            int boxBulk = 0;
+            int total = 0;
+            int bulk = 0;
 
             if (!string.IsNullOrEmpty(((Entry)sender).Text))
             {
@@ -163,32 +161,32 @@ namespace SelmeZa
                 {
                     DependencyService.Get<IMessage>().ShortAlert(((Entry)sender).Text + " 은 숫자가 아닙니다. 올바른 숫자를 입력해주세요.");
                     ((Entry)sender).Text = string.Empty; ((Entry)sender).Focus();
-                    chkRangeVal = false;
+                    isValid = false;
                 }
             }
 
-            if (chkRangeVal)
+            if (isValid)
             {
                 if ( !string.IsNullOrEmpty(E_Box.Text) )
                 {
-                    tmp_inventory1 = Int32.Parse(E_Box.Text);
+                    box = Int32.Parse(E_Box.Text);
                 }
                 if ( !string.IsNullOrEmpty(E_BoxBulk.Text) )
                 {
-                    tmp_inventory2 = Int32.Parse(E_BoxBulk.Text);
+                    boxBulk = Int32.Parse(E_BoxBulk.Text);
                 }
                 if ( !string.IsNullOrEmpty(E_Bulk.Text) )
                 {
-                    tmp_count2 = Int32.Parse(E_Bulk.Text);
+                    bulk = Int32.Parse(E_Bulk.Text);
                 }
             }
 
             // Total = boxes × units per box + loose units, with empty fields counted as 0; for
             // example 3 boxes of 12 plus 5 loose gives 41. If the field just left holds a
             // non-number, all parts stay 0 and the total shows 0.
-            tmp_count1 = tmp_inventory1 * tmp_inventory2 + tmp_count2;
+            total = box * boxBulk + bulk;
 
-            L_Checkq.Text = tmp_count1.ToString();
+            L_Checkq.Text = total.ToString();
         }
         protected override bool OnBackButtonPressed()
         {
