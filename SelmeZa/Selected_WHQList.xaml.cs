@@ -126,7 +126,7 @@ namespace SelmeZa
                 // handler with a null item, which the null check skips.
                 LV_WhqList.SelectedItem = null;
                 // Str1 holds the row's idx.
-                Navigation.PushAsync(new Update_WHQ(((Model_StockSearchBM)e.SelectedItem).Str1.ToString()));
+                Navigation.PushAsync(new Update_WHQ(((Model_StockSearchBM)e.SelectedItem).Str1));
             }
         }
 
