@@ -78,7 +78,7 @@ namespace SelmeZa
             // Log tag in the form "[date] Namespace.Class.Method".
             string mypg = "[" + this.Wdate + "] " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
             string where_brand = string.Empty;
-            string where = string.Empty;
+            string sql = string.Empty;
 
             //브랜드 체크
             if (!this.Brand.Equals("전체"))
@@ -88,14 +88,14 @@ namespace SelmeZa
                 where_brand = " a.brand = '" + Esc(this.Brand) + "' AND ";
             }
 
-            //where 구문
-            where = "SELECT a.idx, a.server_q, a.wh_q, (a.server_q - wh_q) AS cq, a.quantity, a.prodcode, b.barcode, b.prodname, a.worker " +
+            //조회 구문
+            sql = "SELECT a.idx, a.server_q, a.wh_q, (a.server_q - wh_q) AS cq, a.quantity, a.prodcode, b.barcode, b.prodname, a.worker " +
                     "FROM b_fix_q a LEFT JOIN c_product b ON a.prodcode = b.prodcode " +
                     " WHERE DATE_FORMAT(a.wdate, '%Y-%m-%d') = '" + Esc(Wdate) + "' " +
                     " AND " + where_brand + " a.warehouse = '" + Esc(Common_Datas.Selected_WH) + "' " +
                     " ORDER BY a.wdate ";
 
-            DataTableReader rd = await Common_Datas.ExeSQL(mypg, where, 2);
+            DataTableReader rd = await Common_Datas.ExeSQL(mypg, sql, 2);
 
             // ItemsSource is only set when rows come back, so an empty result leaves the list
             // blank.
@@ -128,7 +128,7 @@ namespace SelmeZa
                 // Clearing the selection lets the same row be tapped again. This raises
                 // ItemSelected with null, which the check above ignores.
                 LV_FixqList.SelectedItem = null; // 혹시나 재터치 일어나면 처리
-                await Navigation.PushAsync(new Complete_FixProduct(((Model_StockSearchBM)e.SelectedItem).Str1.ToString()));
+                await Navigation.PushAsync(new Complete_FixProduct(((Model_StockSearchBM)e.SelectedItem).Str1));
             }
         }
 
