@@ -120,7 +120,7 @@ namespace SelmeZa.CustomCS
             {
                 // Next free column for the default layout only. The fixed layouts use explicit
                 // column indexes.
-                int intType = 0;
+                int nextColumn = 0;
 
                 this.str1L.Text = this.Str1;
                 this.str2L.Text = this.Str2;
@@ -300,51 +300,51 @@ namespace SelmeZa.CustomCS
                         // "a", Str2 = "", Str3 = "b" puts str1L in column 0 and str3L in column 1.
                         if (!string.IsNullOrEmpty(this.Str1))
                         {
-                            grid.Children.Add(this.str1L, intType, 0);
-                            intType++;
+                            grid.Children.Add(this.str1L, nextColumn, 0);
+                            nextColumn++;
                         }
 
                         if (!string.IsNullOrEmpty(this.Str2))
                         {
-                            grid.Children.Add(this.str2L, intType, 0);
-                            intType++;
+                            grid.Children.Add(this.str2L, nextColumn, 0);
+                            nextColumn++;
                         }
 
                         if (!string.IsNullOrEmpty(this.Str3))
                         {
-                            grid.Children.Add(this.str3L, intType, 0);
-                            intType++;
+                            grid.Children.Add(this.str3L, nextColumn, 0);
+                            nextColumn++;
                         }
 
                         if (!string.IsNullOrEmpty(this.Str4))
                         {
-                            grid.Children.Add(this.str4L, intType, 0);
-                            intType++;
+                            grid.Children.Add(this.str4L, nextColumn, 0);
+                            nextColumn++;
                         }
 
                         if (!string.IsNullOrEmpty(this.Str5))
                         {
-                            grid.Children.Add(this.str5L, intType, 0);
-                            intType++;
+                            grid.Children.Add(this.str5L, nextColumn, 0);
+                            nextColumn++;
                         }
 
                         if (!string.IsNullOrEmpty(this.Str6))
                         {
-                            grid.Children.Add(this.str6L, intType, 0);
-                            intType++;
+                            grid.Children.Add(this.str6L, nextColumn, 0);
+                            nextColumn++;
                         }
 
                         if (!string.IsNullOrEmpty(this.Str7))
                         {
-                            grid.Children.Add(this.str7L, intType, 0);
-                            intType++;
+                            grid.Children.Add(this.str7L, nextColumn, 0);
+                            nextColumn++;
                         }
 
                         // Str8 is the last value checked, so the counter is not advanced. Str9
                         // never appears in this layout.
                         if (!string.IsNullOrEmpty(this.Str8))
                         {
-                            grid.Children.Add(this.str8L, intType, 0);
+                            grid.Children.Add(this.str8L, nextColumn, 0);
                         }
                         break;
                 }
