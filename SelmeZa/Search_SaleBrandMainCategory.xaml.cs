@@ -256,14 +256,14 @@ namespace SelmeZa
                     B_Gb.Text = "대분류";
                     // The picked row is read from e, which still holds it after
                     // LV_SalesData.SelectedItem was cleared.
-                    Common_Datas.Search_Brand = ((Model_Sale)e.SelectedItem).Str1.ToString();
+                    Common_Datas.Search_Brand = ((Model_Sale)e.SelectedItem).Str1;
 
                     B_SearchBrandMainCategory_Clicked(sender, e);
 
                 }
                 else if (Page_gb.Equals("maincategory"))
                 {
-                  Common_Datas.Search_MainCategory = ((Model_Sale)e.SelectedItem).Str1.ToString();
+                  Common_Datas.Search_MainCategory = ((Model_Sale)e.SelectedItem).Str1;
 
                     await this.Navigation.PushAsync(new Search_SaleProduct("Search_SaleBrandMainCategory"));
                 }

@@ -49,7 +49,7 @@ namespace SelmeZa
             DP_Sdate.Date = Convert.ToDateTime(Common_Datas.Search_SDate);
             DP_Edate.Date = Convert.ToDateTime(Common_Datas.Search_EDate);
 
-            Resources["DynamicColor"] = (Color)Application.Current.Resources["SaleColor4"];
+            Resources["DynamicColor"] = Application.Current.Resources["SaleColor4"];
             LV_SearchCategory.SelectedItem = null;
         }
 
@@ -123,7 +123,7 @@ namespace SelmeZa
                 {
                     // The grouped column is selected under the name held in Page_gb, so that name
                     // is also the reader key.
-                    M_SearchCategoryList.Add(new Model_Sale(dr[$"{Page_gb}"].ToString(), dr["qq"].ToString(), dr["qq_sum"].ToString(), ""));
+                    M_SearchCategoryList.Add(new Model_Sale(dr[Page_gb].ToString(), dr["qq"].ToString(), dr["qq_sum"].ToString(), ""));
                 }
 
                 LV_SearchCategory.ItemsSource = M_SearchCategoryList;
@@ -193,13 +193,13 @@ namespace SelmeZa
                     // the search for that group.
                     Page_gb = "sname";
 
-                    Common_Datas.Search_Category = (e.SelectedItem as Model_Sale).Str1.ToString();
+                    Common_Datas.Search_Category = (e.SelectedItem as Model_Sale).Str1;
 
                     await DoSearchCategory();
                 }
                 else if (Page_gb.Equals("sname"))
                 {
-                    Common_Datas.Search_Sname = (e.SelectedItem as Model_Sale).Str1.ToString();
+                    Common_Datas.Search_Sname = (e.SelectedItem as Model_Sale).Str1;
                     Common_Datas.Search_SDate = DP_Sdate.Date.ToString("yyyy-MM-dd");
                     Common_Datas.Search_EDate = DP_Edate.Date.ToString("yyyy-MM-dd");
 
@@ -311,7 +311,7 @@ namespace SelmeZa
                 {
                     while (dr.Read())
                     {
-                        M_SearchCategoryList.Add(new Model_Sale(dr[$"{Page_gb}"].ToString(), dr["qq"].ToString(), dr["qq_sum"].ToString(), ""));
+                        M_SearchCategoryList.Add(new Model_Sale(dr[Page_gb].ToString(), dr["qq"].ToString(), dr["qq_sum"].ToString(), ""));
                     }
 
                     LV_SearchCategory.ItemsSource = M_SearchCategoryList;

@@ -42,7 +42,7 @@ namespace SelmeZa
             DP_Edate.Date = Convert.ToDateTime(Common_Datas.Search_EDate);
 
             // DynamicResource
-            Resources["DynamicColor"] = (Color)Application.Current.Resources["SaleColor1"];
+            Resources["DynamicColor"] = Application.Current.Resources["SaleColor1"];
         }
 
         private static string EscapeSql(string value)
@@ -197,8 +197,8 @@ namespace SelmeZa
 
                 // Start and end are both set to the chosen day, so the product page covers that
                 // single day. This replaces the shared search range.
-                Common_Datas.Search_SDate = ((Model_Sale)e.SelectedItem).Str1.ToString();
-                Common_Datas.Search_EDate = ((Model_Sale)e.SelectedItem).Str1.ToString();
+                Common_Datas.Search_SDate = ((Model_Sale)e.SelectedItem).Str1;
+                Common_Datas.Search_EDate = ((Model_Sale)e.SelectedItem).Str1;
 
                 await Navigation.PushAsync(new Search_SaleProduct("Search_SaleDays"));
                 activityIndicator.IsRunning = false;

@@ -55,7 +55,7 @@ namespace SelmeZa
             if (Page_gb.Equals("Search_SaleProduct"))
             {
                 F_Search.IsVisible = true;
-                Resources["DynamicColor"] = ((Color)Application.Current.Resources["SaleColor2"]);
+                Resources["DynamicColor"] = Application.Current.Resources["SaleColor2"];
                 G_SaleProduct.RowDefinitions.Add(new RowDefinition { Height = (Double)Application.Current.Resources["SumHeight"] });
                 G_SaleProduct.RowDefinitions.Add(new RowDefinition { Height = new GridLength(20, GridUnitType.Star) });
             }
@@ -77,13 +77,13 @@ namespace SelmeZa
                 switch (Page_gb)
                 {
                     case "Search_SaleDays":
-                        Resources["DynamicColor"] = ((Color)Application.Current.Resources["SaleColor1"]);
+                        Resources["DynamicColor"] = Application.Current.Resources["SaleColor1"];
                         break;
                     case "Search_SaleBrandMainCategory":
-                        Resources["DynamicColor"] = ((Color)Application.Current.Resources["SaleColor3"]);
+                        Resources["DynamicColor"] = Application.Current.Resources["SaleColor3"];
                         break;
                     case "Search_SaleCategory":
-                        Resources["DynamicColor"] = ((Color)Application.Current.Resources["SaleColor4"]);
+                        Resources["DynamicColor"] = Application.Current.Resources["SaleColor4"];
                         P_SelectWH.IsVisible = true;
                         // The category page adds its store after the usual entries and selects it,
                         // so the queries filter on that store.
@@ -348,7 +348,7 @@ namespace SelmeZa
 
                 // Only the mode, product code and store carry values; the remaining arguments are
                 // passed empty. The details page opens only when the call returns rows.
-                sql_str = "CALL `Torrizo_Cal2`('torrizo_cal_prodcode', '" + Escape_Sql(((Model_SaleProdcode)e.SelectedItem).Prodcode.ToString()) + "', '" + Escape_Sql(Common_Datas.Search_WH) + "', '', '', '', '', '', '', '') ";
+                sql_str = "CALL `Torrizo_Cal2`('torrizo_cal_prodcode', '" + Escape_Sql(((Model_SaleProdcode)e.SelectedItem).Prodcode) + "', '" + Escape_Sql(Common_Datas.Search_WH) + "', '', '', '', '', '', '', '') ";
                 using (var R = await Common_Datas.ExeSQL(curpage, sql_str, (int)Define.DBCon.DefaultCon))
                 {
                     if (R.HasRows)
