@@ -17,7 +17,7 @@ namespace SelmeZa
         {
             // The button text and method name are passed to ExeSQL to tag the call.
             var curpage = "[" + ((Button)sender).Text + "] " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-            var nullCheck = string.Empty;
+            var sql_Check = string.Empty;
             var sql_str = string.Empty;
 
             activityIndicator.IsRunning = true;
@@ -140,7 +140,7 @@ namespace SelmeZa
                 // groups again and formats with thousands separators, giving 1234567 ->
                 // "1,234,567". qq and qq_sum are therefore text, and IFNULL turns a missing total
                 // into 0.
-                nullCheck = "SELECT prodname, " +
+                sql_Check = "SELECT prodname, " +
                         "	IFNULL(FORMAT(SUM(q),'#,###'),0) AS qq, " +
                         "	IFNULL(FORMAT(SUM(q_sum),'#,###'),0) AS qq_sum, " +
                         "	brand, " +
@@ -168,7 +168,7 @@ namespace SelmeZa
 
                 if (Page_gb.Equals("Search_SaleProduct"))
                 {
-                    nullCheck += sql_str +
+                    sql_Check += sql_str +
                         " GROUP BY b.prodcode )a " +
                         "WHERE searchstr LIKE '%" + EscapeSql(E_SearchStr.Text) + "%' " +
                         "GROUP BY prodcode ";
@@ -176,7 +176,7 @@ namespace SelmeZa
                 }
                 else if (Page_gb.Equals("Search_SaleBrandMainCategory"))
                 {
-                    nullCheck += sql_str +
+                    sql_Check += sql_str +
                         " GROUP BY b.prodcode )a " +
                         "WHERE maincategory = '" + EscapeSql(Common_Datas.Search_MainCategory) + "' " +
                         "GROUP BY prodcode ";
@@ -184,7 +184,7 @@ namespace SelmeZa
                 }
                 else if (Page_gb.Equals("Search_SaleDays"))
                 {
-                    nullCheck += sql_str +
+                    sql_Check += sql_str +
                         " GROUP BY b.prodcode )a " +
                         "GROUP BY prodcode ";
                 }
@@ -192,7 +192,7 @@ namespace SelmeZa
                 {
                     // This page ignores the picker filter and always restricts to the store in
                     // Search_Sname.
-                    nullCheck += " AND a.sname = '" + EscapeSql(Common_Datas.Search_Sname) + "' " +
+                    sql_Check += " AND a.sname = '" + EscapeSql(Common_Datas.Search_Sname) + "' " +
                         " GROUP BY b.prodcode )a " +
                         "GROUP BY prodcode ";
                 }
@@ -203,12 +203,12 @@ namespace SelmeZa
                 {
                     if (b_q)
                     {
-                        nullCheck += " ORDER BY q DESC ";
+                        sql_Check += " ORDER BY q DESC ";
                         b_q = false;
                     }
                     else
                     {
-                        nullCheck += " ORDER BY q ";
+                        sql_Check += " ORDER BY q ";
                         b_q = true;
                     }
                 }
@@ -216,20 +216,20 @@ namespace SelmeZa
                 {
                     if (b_sum)
                     {
-                        nullCheck += " ORDER BY q_sum DESC ";
+                        sql_Check += " ORDER BY q_sum DESC ";
                         b_sum = false;
                     }
                     else
                     {
-                        nullCheck += " ORDER BY q_sum ";
+                        sql_Check += " ORDER BY q_sum ";
                         b_sum = true;
                     }
                 }
                 // Applied after ORDER BY, so this keeps the top or bottom 50 for the chosen
                 // direction.
-                nullCheck += " Limit 50 ";
+                sql_Check += " Limit 50 ";
 
-                var datatableReader = await Common_Datas.ExeSQL(curpage, nullCheck, 2);
+                var datatableReader = await Common_Datas.ExeSQL(curpage, sql_Check, 2);
 
                 // The view is detached before the shared list is cleared and refilled. It is
                 // reattached only when rows return, so an empty result leaves the list blank.
