@@ -76,12 +76,12 @@ namespace SelmeZa
                 B_Gb.Text = "매장명";
             }
 
-            DataTableReader dr_earch = await Common_Datas.ExeSQL(curpage, sql_Read, 2);
-            if (dr_earch.HasRows)
+            DataTableReader dr_search = await Common_Datas.ExeSQL(curpage, sql_Read, 2);
+            if (dr_search.HasRows)
             {
-                while (dr_earch.Read())
+                while (dr_search.Read())
                 {
-                    L_ServerSalesDate.Text = $"{dr_earch["min"]} ~ {dr_earch["max"]}";
+                    L_ServerSalesDate.Text = $"{dr_search["min"]} ~ {dr_search["max"]}";
                 }
             }
         }
