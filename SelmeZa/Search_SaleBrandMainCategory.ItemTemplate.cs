@@ -5,7 +5,7 @@ namespace SelmeZa
 {
     public partial class Search_SaleBrandMainCategory : ContentPage
     {
-        private sealed class dl
+        private sealed class SalesDataItemTemplate
         {
             internal Search_SaleBrandMainCategory root;
             internal object[] parentValues;

@@ -323,7 +323,7 @@ namespace SelmeZa
             LV_SalesData = new ListView();
             LV_SalesData.ItemSelected += LV_SalesData_ItemSelected;
             LV_SalesData.SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.ListView.RowAnimationsEnabledProperty, false);
-            dl templateLoader = new dl { root = this };
+            SalesDataItemTemplate templateLoader = new SalesDataItemTemplate { root = this };
             DataTemplate salesTemplate = new DataTemplate(templateLoader.LoadDataTemplate);
             templateLoader.parentValues = new object[] { salesTemplate, LV_SalesData, mainGrid, bodyLayout, rootLayout, this };
             LV_SalesData.ItemTemplate = salesTemplate;
