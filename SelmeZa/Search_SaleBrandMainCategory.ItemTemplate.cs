@@ -8,7 +8,6 @@ namespace SelmeZa
         private sealed class SalesDataItemTemplate
         {
             internal Search_SaleBrandMainCategory root;
-            internal object[] parentValues;
 
             internal object LoadDataTemplate() => root.CreateSalesDataTemplate().CreateContent();
         }

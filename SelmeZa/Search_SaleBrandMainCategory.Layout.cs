@@ -324,9 +324,7 @@ namespace SelmeZa
             LV_SalesData.ItemSelected += LV_SalesData_ItemSelected;
             LV_SalesData.SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.ListView.RowAnimationsEnabledProperty, false);
             SalesDataItemTemplate templateLoader = new SalesDataItemTemplate { root = this };
-            DataTemplate salesTemplate = new DataTemplate(templateLoader.LoadDataTemplate);
-            templateLoader.parentValues = new object[] { salesTemplate, LV_SalesData, mainGrid, bodyLayout, rootLayout, this };
-            LV_SalesData.ItemTemplate = salesTemplate;
+            LV_SalesData.ItemTemplate = new DataTemplate(templateLoader.LoadDataTemplate);
             mainGrid.Children.Add(LV_SalesData, 0, 3, 4, 5);
 
             bodyLayout.Children.Add(mainGrid);
