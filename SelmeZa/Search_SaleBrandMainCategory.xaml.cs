@@ -117,7 +117,7 @@ namespace SelmeZa
             string curpage = "[" + Page_gb + "] "  + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;            
 
             string sql_str = string.Empty;
-            string str = string.Empty;
+            string brand_str = string.Empty;
             // Page_gb is spliced into the SQL as a column name, so it must stay "brand" or
             // "maincategory", which are the column names used in the queries.
             string col_str = Page_gb;
@@ -126,7 +126,7 @@ namespace SelmeZa
             {
                 // In main-category mode, results are limited to the brand chosen on the brand
                 // list.
-                str = " AND brand = '" + Escape_Sql(Common_Datas.Search_Brand) + "' ";
+                brand_str = " AND brand = '" + Escape_Sql(Common_Datas.Search_Brand) + "' ";
             }
 
             LV_SalesData.SelectedItem = null;
@@ -158,7 +158,7 @@ namespace SelmeZa
             // Rows are ordered by the raw SUM(a.esum), not the formatted text. Through the LEFT
             // JOIN, sales without a matching c_product row are grouped under a NULL key, which
             // shows as an empty name.
-            string sql = "SELECT b." + col_str + ", IFNULL(FORMAT(SUM(a.quantity),'#,###'),0) AS q, IFNULL(FORMAT(SUM(a.esum),'#,###'),0) AS q_sum FROM(SELECT prodcode, quantity, esum FROM e_salesstatus WHERE (edate >= '" + DP_Sdate.Date.ToString("yyyy-MM-dd") + "' AND edate <= '" + DP_Edate.Date.ToString("yyyy-MM-dd") + "') " + sql_str + str + " )a LEFT JOIN c_product b ON a.prodcode = b.prodcode GROUP BY b." + Page_gb + " ORDER BY SUM(a.esum) DESC ";
+            string sql = "SELECT b." + col_str + ", IFNULL(FORMAT(SUM(a.quantity),'#,###'),0) AS q, IFNULL(FORMAT(SUM(a.esum),'#,###'),0) AS q_sum FROM(SELECT prodcode, quantity, esum FROM e_salesstatus WHERE (edate >= '" + DP_Sdate.Date.ToString("yyyy-MM-dd") + "' AND edate <= '" + DP_Edate.Date.ToString("yyyy-MM-dd") + "') " + sql_str + brand_str + " )a LEFT JOIN c_product b ON a.prodcode = b.prodcode GROUP BY b." + Page_gb + " ORDER BY SUM(a.esum) DESC ";
 
             using (var tabledata = await Common_Datas.ExeSQL(curpage, sql, 2))
             {
@@ -196,12 +196,12 @@ namespace SelmeZa
 
             string sql = string.Empty;
             string sql_str = string.Empty;
-            string str = string.Empty;
+            string brand_str = string.Empty;
             string col_str = Page_gb;
 
             if (Page_gb.Equals("maincategory"))
             {
-                str = " AND brand = '" + Escape_Sql(Common_Datas.Search_Brand) + "' ";
+                brand_str = " AND brand = '" + Escape_Sql(Common_Datas.Search_Brand) + "' ";
             }
 
             Common_Datas.Search_WH = P_SelectWH.SelectedItem.ToString();
@@ -220,7 +220,7 @@ namespace SelmeZa
 
             // The inner query yields one row per group, so COUNT gives the number of brands or
             // main categories. COUNT skips a group whose key is NULL.
-            sql = "SELECT FORMAT(COUNT(" + col_str + "),'#,###') AS cnt, IFNULL(FORMAT(SUM(q),'#,###'),0) AS q, IFNULL(FORMAT(SUM(esum),'#,###'),0) AS esum FROM(SELECT brand, maincategory, SUM(quantity) AS q, SUM(esum) AS esum FROM e_salesstatus WHERE (edate >= '" + DP_Sdate.Date.ToString("yyyy-MM-dd") + "' AND edate <= '" + DP_Edate.Date.ToString("yyyy-MM-dd") + "') " + sql_str + str + " GROUP BY " + col_str + ")a ";
+            sql = "SELECT FORMAT(COUNT(" + col_str + "),'#,###') AS cnt, IFNULL(FORMAT(SUM(q),'#,###'),0) AS q, IFNULL(FORMAT(SUM(esum),'#,###'),0) AS esum FROM(SELECT brand, maincategory, SUM(quantity) AS q, SUM(esum) AS esum FROM e_salesstatus WHERE (edate >= '" + DP_Sdate.Date.ToString("yyyy-MM-dd") + "' AND edate <= '" + DP_Edate.Date.ToString("yyyy-MM-dd") + "') " + sql_str + brand_str + " GROUP BY " + col_str + ")a ";
 
             using (var tabledata = await Common_Datas.ExeSQL(curpage, sql, 2))
             {
@@ -278,7 +278,7 @@ namespace SelmeZa
 
             string sql = string.Empty;
             string sql_str = string.Empty;
-            string str = string.Empty;
+            string brand_str = string.Empty;
             string col_str = Page_gb;
 
             activityIndicator.IsRunning = true;
@@ -320,7 +320,7 @@ namespace SelmeZa
             {
                 if (Page_gb.Equals("maincategory"))
                 {
-                    str = " AND brand = '" + Escape_Sql(Common_Datas.Search_Brand) + "' ";
+                    brand_str = " AND brand = '" + Escape_Sql(Common_Datas.Search_Brand) + "' ";
                 }
 
                 // The sort searches again with the pickers as they are now, as the search does.
@@ -340,7 +340,7 @@ namespace SelmeZa
                 // Numeric sorts query the database again so rows are ordered by the raw sums q and
                 // q_sum rather than by the formatted text, which would sort "9,000" after
                 // "10,000". FORMAT(q, 0) turns 1234567 into "1,234,567".
-                sql = "SELECT " + col_str +", FORMAT(q, 0) AS qq, FORMAT(q_sum, 0) AS qq_sum FROM( SELECT b." + col_str + ", SUM(a.quantity) AS q, SUM(a.esum) AS q_sum FROM( SELECT brand, maincategory, prodcode, quantity, esum FROM e_salesstatus WHERE (edate >= '" + DP_Sdate.Date.ToString("yyyy-MM-dd") + "' AND edate <= '" + DP_Edate.Date.ToString("yyyy-MM-dd") + "') " + sql_str + str + ")a LEFT JOIN c_product b ON a.prodcode = b.prodcode GROUP BY b." + Page_gb + " )aa ";
+                sql = "SELECT " + col_str +", FORMAT(q, 0) AS qq, FORMAT(q_sum, 0) AS qq_sum FROM( SELECT b." + col_str + ", SUM(a.quantity) AS q, SUM(a.esum) AS q_sum FROM( SELECT brand, maincategory, prodcode, quantity, esum FROM e_salesstatus WHERE (edate >= '" + DP_Sdate.Date.ToString("yyyy-MM-dd") + "' AND edate <= '" + DP_Edate.Date.ToString("yyyy-MM-dd") + "') " + sql_str + brand_str + ")a LEFT JOIN c_product b ON a.prodcode = b.prodcode GROUP BY b." + Page_gb + " )aa ";
 
                 if (((Button)sender).Text.Equals("판매수량"))
                 {
