@@ -27,7 +27,7 @@ namespace SelmeZa
                 );
             Developer_N.IsVisible = false;
             Developer_S.IsVisible = true;
-            await Task.Delay(1000);
+            await Task.Delay(Common_Datas.Delay_1sec);
             // RotateTo sets an absolute angle, and each image starts at 0, so the sign alone
             // decides spin direction.
             await Task.WhenAll(
@@ -35,26 +35,26 @@ namespace SelmeZa
                 );
             Developer_S.IsVisible = false;
             Developer_C.IsVisible = true;
-            await Task.Delay(1000);
+            await Task.Delay(Common_Datas.Delay_1sec);
             await Task.WhenAll(
                         Developer_C.RotateTo(360, 10000)
                 );
             Developer_C.IsVisible = false;
             Developer_J.IsVisible = true;
-            await Task.Delay(1000);
+            await Task.Delay(Common_Datas.Delay_1sec);
             await Task.WhenAll(
                         Developer_J.RotateTo(-360, 10000)
                 );
             Developer_J.IsVisible = false;
             Developer_SS.IsVisible = true;
-            await Task.Delay(1000);
+            await Task.Delay(Common_Datas.Delay_1sec);
             await Task.WhenAll(
                         Developer_SS.RotateTo(360, 10000),
                         Developer_SS.FadeTo(0, 10000)
                 );
             Developer_SS.IsVisible = false;
             L_Txt.IsVisible = true;
-            await Task.Delay(1000);
+            await Task.Delay(Common_Datas.Delay_1sec);
             Dismiss("");
         }
     }
