@@ -32,11 +32,11 @@ namespace SelmeZa
         /// Star weights for the menu rows from "수량 세기" onward; a weight left at 0 collapses its row
         /// to zero height.
         /// </summary>
-        int l_v1num;
+        int counterWeight;
 
-        int l_v2num;
+        int orderWeight;
 
-        int l_v3num;
+        int stockWeight;
 
 
 
@@ -75,9 +75,9 @@ namespace SelmeZa
 
             {
 
-                // For other users l_v2num stays 0, so rows 4 and 5 get no height and the hidden
+                // For other users orderWeight stays 0, so rows 4 and 5 get no height and the hidden
                 // tiles leave no gap.
-                l_v2num = 1;
+                orderWeight = 1;
 
                 F_Jumon.IsVisible = true;
 
@@ -95,23 +95,23 @@ namespace SelmeZa
 
             }
 
-            l_v1num = 1;
+            counterWeight = 1;
 
             F_Counter.IsVisible = true;
 
-            l_v3num = 1;
+            stockWeight = 1;
 
             F_Stock.IsVisible = true;
 
             // With the order tiles shown, all seven rows weigh 1 and each gets 1/7 of the height.
             // Without them, five rows split the height in fifths.
-            G_Menu.RowDefinitions.Add(new RowDefinition { Height = new GridLength(l_v1num, GridUnitType.Star) });
+            G_Menu.RowDefinitions.Add(new RowDefinition { Height = new GridLength(counterWeight, GridUnitType.Star) });
 
-            G_Menu.RowDefinitions.Add(new RowDefinition { Height = new GridLength(l_v2num, GridUnitType.Star) });
+            G_Menu.RowDefinitions.Add(new RowDefinition { Height = new GridLength(orderWeight, GridUnitType.Star) });
 
-            G_Menu.RowDefinitions.Add(new RowDefinition { Height = new GridLength(l_v2num, GridUnitType.Star) });
+            G_Menu.RowDefinitions.Add(new RowDefinition { Height = new GridLength(orderWeight, GridUnitType.Star) });
 
-            G_Menu.RowDefinitions.Add(new RowDefinition { Height = new GridLength(l_v3num, GridUnitType.Star) });
+            G_Menu.RowDefinitions.Add(new RowDefinition { Height = new GridLength(stockWeight, GridUnitType.Star) });
 
         }
 
