@@ -28,9 +28,9 @@ namespace SelmeZa.CommonPage
         {
             // ToString() on a page gives its full type name, so the cases match the top page; a
             // renamed page class falls to the default pop.
-            string A = Application.Current.MainPage.Navigation.NavigationStack[Application.Current.MainPage.Navigation.NavigationStack.Count - 1].ToString();
+            string topPageName = Application.Current.MainPage.Navigation.NavigationStack[Application.Current.MainPage.Navigation.NavigationStack.Count - 1].ToString();
 
-            switch (A)
+            switch (topPageName)
             {
                 case "SelmeZa.MainPage":
                 case "SelmeZa.Selected_WareHouse":
@@ -120,8 +120,7 @@ namespace SelmeZa.CommonPage
             if (answer)
             {
 
-                System.Diagnostics.Process process = System.Diagnostics.Process.GetCurrentProcess();
-                process.Kill();
+                System.Diagnostics.Process.GetCurrentProcess().Kill();
                 return;
                
             }
