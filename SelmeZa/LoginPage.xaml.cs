@@ -113,8 +113,7 @@ namespace SelmeZa
             string LOG_TIT = "[" + Common_Datas.Uid + "] " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
             string l_sql = string.Empty;
             l_sql = "CALL `App_Login`('Login', '" + Escape_SQL(p_id) + "', '" + Escape_SQL(p_pw) + "', '', '')";
-            var l_reader = await Common_Datas.ExeSQL(LOG_TIT, l_sql, 2);
-            using (var reader = l_reader)
+            using (var reader = await Common_Datas.ExeSQL(LOG_TIT, l_sql, 2))
             {
                 if (reader.HasRows)
                 {
@@ -170,8 +169,7 @@ namespace SelmeZa
             Boolean l_ret = false;
             //새로운 버전 체크
             l_sql = "SELECT * from 0_app_init where AppName = 'SelmeZa' ";
-            var l_reader = await Common_Datas.ExeSQL(LOG_TIT, l_sql, 2);
-            using (var reader = l_reader)
+            using (var reader = await Common_Datas.ExeSQL(LOG_TIT, l_sql, 2))
             {
                 if (reader.HasRows)
                 {
@@ -195,8 +193,7 @@ namespace SelmeZa
             string LOG_TIT = "[" + Common_Datas.Uid + "] " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
             Boolean l_ret = false;
             String l_sql = "CALL `App_Login`('Get_GNames', '', '', '', '')";
-            var l_reader = await Common_Datas.ExeSQL(LOG_TIT, l_sql, 2);
-            using (var reader = l_reader)
+            using (var reader = await Common_Datas.ExeSQL(LOG_TIT, l_sql, 2))
             {
                 G_Snames.Clear();
                 G_Snames.Add("본사_main");//공동창고는 항상 넣는다.
