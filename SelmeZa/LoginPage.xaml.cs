@@ -32,7 +32,7 @@ namespace SelmeZa
             Assembly assembly = typeof(LoginPage).Assembly;
             AssemblyName assemblyName = assembly.GetName();
             Version version = assemblyName.Version;
-            LAppName.Text = assemblyName.Name.ToString();
+            LAppName.Text = assemblyName.Name;
             LFileVersion.Text = version.ToString();
             LCopyright.Text = AssemblyCopyright();
             Common_Datas.GetAppName = LAppName.Text;
