@@ -38,8 +38,7 @@ namespace SelmeZa{
         private void E_WareHouse_TextChanged (object sender, TextChangedEventArgs e)
         {
             // 대소문자 구분 없이 검색하기 위해 ToLower 사용
-            var labelList = wh_list.Where(f => f.ToLower().Contains((e.NewTextValue ?? string.Empty).ToLower())).ToList();
-            LV_WareHouse.ItemsSource = labelList;
+            LV_WareHouse.ItemsSource = wh_list.Where(f => f.ToLower().Contains((e.NewTextValue ?? string.Empty).ToLower())).ToList();
         }
 
         private async void LV_WareHouse_ItemSelected(object sender, SelectedItemChangedEventArgs e)
