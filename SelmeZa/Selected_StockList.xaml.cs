@@ -157,19 +157,19 @@ namespace SelmeZa
 
             // 이전 미완료 데이터 삭제
             Commonsql = "DELETE FROM b_maincategorylist WHERE DATE_FORMAT(wdate, '%Y-%m-%d') <> CURDATE() AND end_gb = 0 AND warehouse = '" + EscapeSqlValue(Common_Datas.Selected_WH) + "' ";
-            DataTableReader Maincategory_EndGBDataTableReader = await Common_Datas.ExeSQL(CommonDB, Commonsql, 2);
+            await Common_Datas.ExeSQL(CommonDB, Commonsql, 2);
             LogActivity.Insert_Log(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_maincategorylist 미완료전체삭제");
 
             // 이전 미완료 데이터 삭제
             Commonsql = "DELETE FROM b_warehouse_q WHERE DATE_FORMAT(wdate, '%Y-%m-%d') <> CURDATE() AND end_gb = 0 AND warehouse = '" + EscapeSqlValue(Common_Datas.Selected_WH) + "' ";
             CommonDB = "[" + Common_Datas.Selected_WH + "]2 " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
-            DataTableReader Warehouse_EndGBDataTableReader = await Common_Datas.ExeSQL(CommonDB, Commonsql, 2);
+            await Common_Datas.ExeSQL(CommonDB, Commonsql, 2);
             LogActivity.Insert_Log(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_warehouse_q 미완료전체삭제");
 
             // 이전 미완료 데이터 삭제
             CommonDB = "[" + Common_Datas.Selected_WH + "]3 " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
             Commonsql = "DELETE FROM b_fix_q WHERE DATE_FORMAT(wdate, '%Y-%m-%d') <> CURDATE() AND end_gb = 0 AND warehouse = '" + EscapeSqlValue(Common_Datas.Selected_WH) + "' ";
-            DataTableReader Warehouse_Q_EndGBDataTableReader = await Common_Datas.ExeSQL(CommonDB, Commonsql, 2);
+            await Common_Datas.ExeSQL(CommonDB, Commonsql, 2);
             LogActivity.Insert_Log(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_warehouse_q 미완료전체삭제");
 
             // 당일 미완료전체 리스트 체크 
