@@ -16,7 +16,7 @@ namespace SelmeZa
 		public Selected_StockList ()
 		{
 			InitializeComponent ();
-            Resources["DynamicColor"] = (Color)Application.Current.Resources["ButColor3"];
+            Resources["DynamicColor"] = Application.Current.Resources["ButColor3"];
             LV_StockList.RefreshCommand = new Command(() =>
             {
                 Get_StockList();
@@ -106,21 +106,21 @@ namespace SelmeZa
 		{
 			if (e.SelectedItem != null)
 			{
-                if (((Model_StockSearchBM)e.SelectedItem).Str2.ToString().Equals("미완료"))
+                if (((Model_StockSearchBM)e.SelectedItem).Str2.Equals("미완료"))
 				{
 					// Clearing the selection lets the same row be tapped again later. It raises
 					// ItemSelected again with null, which the null check ignores; e.SelectedItem
 					// still holds the tapped row.
 					LV_StockList.SelectedItem = null;
 
-                    await Navigation.PushAsync(new Selected_WHQList(((Model_StockSearchBM)e.SelectedItem).Str3.ToString(), ((Model_StockSearchBM)e.SelectedItem).Str4.ToString()));
+                    await Navigation.PushAsync(new Selected_WHQList(((Model_StockSearchBM)e.SelectedItem).Str3, ((Model_StockSearchBM)e.SelectedItem).Str4));
 				}
 
-				else if(((Model_StockSearchBM)e.SelectedItem).Str2.ToString().Equals("재고확정중"))
+				else if(((Model_StockSearchBM)e.SelectedItem).Str2.Equals("재고확정중"))
 				{
 					LV_StockList.SelectedItem = null;
 
-					await Navigation.PushAsync(new Selected_FixList(((Model_StockSearchBM)e.SelectedItem).Str3.ToString(), ((Model_StockSearchBM)e.SelectedItem).Str4.ToString()));
+					await Navigation.PushAsync(new Selected_FixList(((Model_StockSearchBM)e.SelectedItem).Str3, ((Model_StockSearchBM)e.SelectedItem).Str4));
 				}
 
 				else
@@ -128,13 +128,13 @@ namespace SelmeZa
 					LV_StockList.SelectedItem = null;
 
 					// A completed full-warehouse session opens no screen, only a message.
-					if (((Model_StockSearchBM)e.SelectedItem).Str3.ToString().Equals("전체"))
+					if (((Model_StockSearchBM)e.SelectedItem).Str3.Equals("전체"))
 					{
 						DependencyService.Get<IMessage>().ShortAlert("전체리스트는 엑셀로만 확인 가능합니다.");
 					}
 					else
 					{
-						await Navigation.PushAsync(new Complete_FixList(((Model_StockSearchBM)e.SelectedItem).Str1.ToString(), ((Model_StockSearchBM)e.SelectedItem).Str3.ToString()));
+						await Navigation.PushAsync(new Complete_FixList(((Model_StockSearchBM)e.SelectedItem).Str1, ((Model_StockSearchBM)e.SelectedItem).Str3));
 					}
 				}
 			}
