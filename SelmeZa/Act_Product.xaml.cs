@@ -34,7 +34,7 @@ namespace SelmeZa
 
             // The resource key "ButColor" plus the selected number must exist in the application
             // resources.
-            this.Resources["DynamicColor"] = (Color)Application.Current.Resources[ColorName];
+            this.Resources["DynamicColor"] = Application.Current.Resources[ColorName];
 
             Set_Img(Common_Datas.ShapeURL + Common_Datas.SEL_CommonList.Str5 + ".jpg");
 
@@ -216,7 +216,7 @@ namespace SelmeZa
             // must keep their place.
             l_query = string.Format("CALL `Torrizo_Cal2`('inst{0}', '{1}', '{2}', '{3}', '{4}', '{5}','' ,'' ,'{6}' ,'{7}')", b_update, Sql_Escape(p_code), Sql_Escape(p_q), Sql_Escape(c_wh), Sql_Escape(n_uid), Sql_Escape(c_memo), Sql_Escape(num), Sql_Escape(gb));
 
-            DataTableReader dataTableReader = await Common_Datas.ExeSQL(curpage, l_query, (int)SQLType.SQL_INSERT);
+            await Common_Datas.ExeSQL(curpage, l_query, (int)SQLType.SQL_INSERT);
             activityIndicator.IsRunning = false;
         }
 
