@@ -14,7 +14,7 @@ namespace SelmeZa
         int e_boxbulk;
         int e_bulk;
         int sum_all;
-        int b_update = 1;
+        int inst_mode = 1;
 
         public Act_Product()
         {
@@ -56,7 +56,7 @@ namespace SelmeZa
             {
                 // A non-empty Str13 switches the procedure mode from 'inst1' to 'inst2', and Str13
                 // is also passed as num.
-                b_update = 2;
+                inst_mode = 2;
             }
         }
         public async void Set_Img(string l_str)
@@ -211,10 +211,10 @@ namespace SelmeZa
             num = Common_Datas.SEL_CommonList.Str13;
 
 
-            // The mode comes from b_update ('inst1' or 'inst2'). Every other value is escaped
+            // The mode comes from inst_mode ('inst1' or 'inst2'). Every other value is escaped
             // before being put inside quotes. The two empty strings fill positional parameters and
             // must keep their place.
-            l_query = string.Format("CALL `Torrizo_Cal2`('inst{0}', '{1}', '{2}', '{3}', '{4}', '{5}','' ,'' ,'{6}' ,'{7}')", b_update, Sql_Escape(p_code), Sql_Escape(p_q), Sql_Escape(c_wh), Sql_Escape(n_uid), Sql_Escape(c_memo), Sql_Escape(num), Sql_Escape(gb));
+            l_query = string.Format("CALL `Torrizo_Cal2`('inst{0}', '{1}', '{2}', '{3}', '{4}', '{5}','' ,'' ,'{6}' ,'{7}')", inst_mode, Sql_Escape(p_code), Sql_Escape(p_q), Sql_Escape(c_wh), Sql_Escape(n_uid), Sql_Escape(c_memo), Sql_Escape(num), Sql_Escape(gb));
 
             await Common_Datas.ExeSQL(curpage, l_query, (int)SQLType.SQL_INSERT);
             activityIndicator.IsRunning = false;
