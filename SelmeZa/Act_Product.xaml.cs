@@ -34,7 +34,7 @@ namespace SelmeZa
 
             // The resource key "ButColor" plus the selected number must exist in the application
             // resources.
-            this.Resources["DynamicColor"] = Application.Current.Resources[ColorName];
+            this.Resources["DynamicColor"] = (Color)Application.Current.Resources[ColorName];
 
             Set_Img(Common_Datas.ShapeURL + Common_Datas.SEL_CommonList.Str5 + ".jpg");
 

@@ -49,7 +49,7 @@ namespace SelmeZa
             DP_Sdate.Date = Convert.ToDateTime(Common_Datas.Search_SDate);
             DP_Edate.Date = Convert.ToDateTime(Common_Datas.Search_EDate);
 
-            Resources["DynamicColor"] = Application.Current.Resources["SaleColor4"];
+            Resources["DynamicColor"] = (Color)Application.Current.Resources["SaleColor4"];
             LV_SearchCategory.SelectedItem = null;
         }
 

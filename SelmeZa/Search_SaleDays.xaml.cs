@@ -42,7 +42,7 @@ namespace SelmeZa
             DP_Edate.Date = Convert.ToDateTime(Common_Datas.Search_EDate);
 
             // DynamicResource
-            Resources["DynamicColor"] = Application.Current.Resources["SaleColor1"];
+            Resources["DynamicColor"] = (Color)Application.Current.Resources["SaleColor1"];
         }
 
         private static string EscapeSql(string value)

@@ -55,7 +55,7 @@ namespace SelmeZa
             if (Page_gb.Equals("Search_SaleProduct"))
             {
                 F_Search.IsVisible = true;
-                Resources["DynamicColor"] = Application.Current.Resources["SaleColor2"];
+                Resources["DynamicColor"] = (Color)Application.Current.Resources["SaleColor2"];
                 G_SaleProduct.RowDefinitions.Add(new RowDefinition { Height = (Double)Application.Current.Resources["SumHeight"] });
                 G_SaleProduct.RowDefinitions.Add(new RowDefinition { Height = new GridLength(20, GridUnitType.Star) });
             }
@@ -77,13 +77,13 @@ namespace SelmeZa
                 switch (Page_gb)
                 {
                     case "Search_SaleDays":
-                        Resources["DynamicColor"] = Application.Current.Resources["SaleColor1"];
+                        Resources["DynamicColor"] = (Color)Application.Current.Resources["SaleColor1"];
                         break;
                     case "Search_SaleBrandMainCategory":
-                        Resources["DynamicColor"] = Application.Current.Resources["SaleColor3"];
+                        Resources["DynamicColor"] = (Color)Application.Current.Resources["SaleColor3"];
                         break;
                     case "Search_SaleCategory":
-                        Resources["DynamicColor"] = Application.Current.Resources["SaleColor4"];
+                        Resources["DynamicColor"] = (Color)Application.Current.Resources["SaleColor4"];
                         P_SelectWH.IsVisible = true;
                         // The category page adds its store after the usual entries and selects it,
                         // so the queries filter on that store.

@@ -18,7 +18,7 @@ namespace SelmeZa
         {
             InitializeComponent();
 
-            Resources["DynamicColor"] = Application.Current.Resources["ButColor1"];
+            Resources["DynamicColor"] = (Color)Application.Current.Resources["ButColor1"];
 
             // The callers hand over a list holding one product; the first one is shown.
             Product = products[0];

@@ -16,7 +16,7 @@ namespace SelmeZa
 		public Selected_StockList ()
 		{
 			InitializeComponent ();
-            Resources["DynamicColor"] = Application.Current.Resources["ButColor3"];
+            Resources["DynamicColor"] = (Color)Application.Current.Resources["ButColor3"];
             LV_StockList.RefreshCommand = new Command(() =>
             {
                 Get_StockList();
