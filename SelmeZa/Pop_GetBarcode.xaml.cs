@@ -94,7 +94,7 @@ namespace SelmeZa
             {
                 // The barcode goes back through Selected_Barcode, not the Dismiss result. Without
                 // a selection the popup stays open.
-                Common_Datas.Selected_Barcode = ((Model_StockSearchBM)L_ProdData.SelectedItem).Str4.ToString();
+                Common_Datas.Selected_Barcode = ((Model_StockSearchBM)L_ProdData.SelectedItem).Str4;
 
                 Dismiss("");
             }

@@ -71,9 +71,9 @@ namespace SelmeZa
         private void LV_BMList_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             if (Page.Equals("brand"))
-                Common_Datas.Search_Brand = ((Model_Sale)e.SelectedItem).Str1.ToString().Equals("브랜드") ? string.Empty : ((Model_Sale)e.SelectedItem).Str1.ToString();
+                Common_Datas.Search_Brand = ((Model_Sale)e.SelectedItem).Str1.Equals("브랜드") ? string.Empty : ((Model_Sale)e.SelectedItem).Str1;
             else
-                Common_Datas.Search_Category = ((Model_Sale)e.SelectedItem).Str1.ToString().Equals("대분류") ? string.Empty : ((Model_Sale)e.SelectedItem).Str1.ToString();
+                Common_Datas.Search_Category = ((Model_Sale)e.SelectedItem).Str1.Equals("대분류") ? string.Empty : ((Model_Sale)e.SelectedItem).Str1;
 
             Dismiss("");
         }

@@ -66,7 +66,7 @@ namespace SelmeZa
                         return;
                     }
 
-                    string tmp_idx = item.Str5.ToString();
+                    string tmp_idx = item.Str5;
 
                     long idx_value;
                     // Only the parsed long is put into the query, so the SQL can only ever hold
@@ -105,8 +105,8 @@ namespace SelmeZa
                 {
                     // The edit path hands the price and barcode back through static fields in
                     // Common_Datas, not through the Dismiss result.
-                    Common_Datas.Selected_Price = item.Str2.ToString();
-                    Common_Datas.Selected_Barcode = item.Str4.ToString();
+                    Common_Datas.Selected_Price = item.Str2;
+                    Common_Datas.Selected_Barcode = item.Str4;
                     Dismiss("");
                 }
             }

@@ -80,13 +80,13 @@ namespace SelmeZa
                 LV_LastStockList.SelectedItem = null;
 
                 // The combined "전체" entry has no detail page.
-                if (((Model_StockSearchBM)e.SelectedItem).Str2.ToString().Equals("전체"))
+                if (((Model_StockSearchBM)e.SelectedItem).Str2.Equals("전체"))
                 {
                     DependencyService.Get<IMessage>().ShortAlert("전체리스트는 엑셀로만 확인 가능합니다.");
                 }
                 else
                 {
-                    await Navigation.PushAsync(new Complete_FixList(((Model_StockSearchBM)e.SelectedItem).Str1.ToString(), ((Model_StockSearchBM)e.SelectedItem).Str2.ToString()));
+                    await Navigation.PushAsync(new Complete_FixList(((Model_StockSearchBM)e.SelectedItem).Str1, ((Model_StockSearchBM)e.SelectedItem).Str2));
                 }
             }
         }

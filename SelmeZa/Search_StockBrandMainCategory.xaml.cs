@@ -83,12 +83,12 @@ namespace SelmeZa
             }
             else if (Common_Datas.Selected_WH.Equals("main_본사"))
             {
-                string brand = EscapeSql(((Model_GetBM)LV_SearchBM.SelectedItem).M_Bm.ToString());
+                string brand = EscapeSql(((Model_GetBM)LV_SearchBM.SelectedItem).M_Bm);
                 sql = "CALL `Torrizo_Cal2`('torrizo_maincategory_main_q', '" + brand + "','" + searchText + "', '', '', '', '', '', '', '') ";
             }
             else
             {
-                string brand = EscapeSql(((Model_GetBM)LV_SearchBM.SelectedItem).M_Bm.ToString());
+                string brand = EscapeSql(((Model_GetBM)LV_SearchBM.SelectedItem).M_Bm);
                 sql = "CALL `Torrizo_Cal2`('torrizo_maincategory_q', '" + warehouse + "','" + brand + "','" + searchText + "', '', '', '', '', '', '') ";
             }
 
@@ -135,7 +135,7 @@ namespace SelmeZa
             }
             else
             {
-                l_brand_str = ((Model_GetBM)LV_SearchBM.SelectedItem).M_Bm.ToString();
+                l_brand_str = ((Model_GetBM)LV_SearchBM.SelectedItem).M_Bm;
             }
 
             string warehouse = EscapeSql(Common_Datas.Selected_WH);
@@ -194,8 +194,8 @@ namespace SelmeZa
                 {
                     for (int i = 0; LV_SearchBM.SelectedItems.Count > i; i++)
                     {
-                        string brand = ((Model_GetBM)LV_SearchBM.SelectedItem).M_Bm.ToString();
-                        string maincategory = ((Model_GetBM)LV_SearchBM.SelectedItems[i]).M_Bm.ToString();
+                        string brand = ((Model_GetBM)LV_SearchBM.SelectedItem).M_Bm;
+                        string maincategory = ((Model_GetBM)LV_SearchBM.SelectedItems[i]).M_Bm;
 
                         sql = "SELECT * FROM b_maincategorylist WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = DATE_FORMAT(NOW(), '%Y-%m-%d') AND warehouse = '" + warehouse + "' AND brand = '" + EscapeSql(brand) + "' AND maincategory = '" + EscapeSql(maincategory) + "' AND end_gb = 0 ";
                         curpage = "[" + ((Button)sender).Text + "]6 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
@@ -249,7 +249,7 @@ namespace SelmeZa
 
                 for (int i = 0; M_BMList.Count > i; i++)
                 {
-                    string maincategory = M_BMList[i].M_Bm.ToString();
+                    string maincategory = M_BMList[i].M_Bm;
                     DataTableReader reader;
 
                     curpage = "[" + i.ToString() + maincategory + "]1 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
@@ -265,7 +265,7 @@ namespace SelmeZa
                     reader = await Common_Datas.ExeSQL(curpage, sql, 2);
 
                     curpage = "[" + i.ToString() + maincategory + "]4 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-                    sql = "INSERT INTO b_maincategorylist(warehouse, brand, maincategory, worker, end_gb) VALUES('" + warehouse + "', '" + EscapeSql(((Model_GetBM)LV_SearchBM.SelectedItem).M_Bm.ToString()) + "', '" + EscapeSql(maincategory) + "', '" + worker + "', '0') ";
+                    sql = "INSERT INTO b_maincategorylist(warehouse, brand, maincategory, worker, end_gb) VALUES('" + warehouse + "', '" + EscapeSql(((Model_GetBM)LV_SearchBM.SelectedItem).M_Bm) + "', '" + EscapeSql(maincategory) + "', '" + worker + "', '0') ";
                     reader = await Common_Datas.ExeSQL(curpage, sql, 2);
                 }
                 await Navigation.PopAsync();
