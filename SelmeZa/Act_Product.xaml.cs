@@ -249,11 +249,11 @@ namespace SelmeZa
                 // scanning.
                 if (b_name.Equals("저장 후 스캔"))
                 {
-                    Common_Datas.b_BSacn = true;
+                    Common_Datas.b_BScan = true;
                 }
                 else
                 {
-                    Common_Datas.b_BSacn = false;
+                    Common_Datas.b_BScan = false;
                 }
 
                 Device.BeginInvokeOnMainThread(async () => { await Navigation.PopAsync(); });
@@ -280,7 +280,7 @@ namespace SelmeZa
             E_Bulk.SelectionLength = E_Bulk.Text.Length; //초기 포커스시 모두 선택되도록.
             // The scan flag is cleared on every appearance, so only a save from the scan button
             // leaves it set when the page closes.
-            Common_Datas.b_BSacn = false;
+            Common_Datas.b_BScan = false;
 
         }
     }

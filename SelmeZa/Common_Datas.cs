@@ -64,7 +64,7 @@ namespace SelmeZa
         public static int Selected_Gb = 0;
         public static Model_Common SEL_CommonList;
         public static List<Model_Common> M_CommonList = new List<Model_Common>();
-        public static bool b_BSacn = false;
+        public static bool b_BScan = false;
         public static bool b_comp = false;
 
         // 검색 조건

@@ -502,11 +502,11 @@ namespace SelmeZa
                 Common_Datas.SEL_CommonList = new Model_Common("", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "", "");
 
                 // 로그인 시 불필요한 네트워크 사용량 줄이기 위해
-                if (Common_Datas.b_BSacn == true)
+                if (Common_Datas.b_BScan == true)
                 {
                     // The flag is cleared before the scanner opens, so the automatic scan happens
                     // once and later appearances reload the list instead.
-                    Common_Datas.b_BSacn = false;   // 재검증
+                    Common_Datas.b_BScan = false;   // 재검증
                     Common_Datas.Selected_Barcode = string.Empty;
                     await Navigation.PushAsync(new ScanPage());
                 }

@@ -400,7 +400,7 @@ namespace SelmeZa
         {
             base.OnDisappearing();
 
-            Common_Datas.b_BSacn = false;
+            Common_Datas.b_BScan = false;
             Common_Datas.Selected_Barcode = String.Empty;
         }
 
