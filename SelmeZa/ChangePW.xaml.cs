@@ -42,7 +42,7 @@ namespace SelmeZa
             if (ValidityCheck())
             {
                 db_command = "CALL `App_Login`('ChangePW', '" + EscapeSql(E_Upw.Text) + "', '" + EscapeSql(Common_Datas.Uid) + "', '', '') ";
-                await Common_Datas.ExeSQL(opName, db_command, 2);
+                await Common_Datas.ExeSQL(opName, db_command, (int)Define.DBCon.DefaultCon);
 
                 Preferences.Set("LoginID", Common_Datas.Uid);
                 await SecureStorage.SetAsync("LoginPW", E_Upw.Text);

@@ -82,7 +82,7 @@ namespace SelmeZa
         /// Runs the statement and returns its first result set. On a database error the error page
         /// is shown and an empty reader returned.
         /// </summary>
-        public static Task<DataTableReader> ExeSQL(string arg_sLog, string arg_sSQL, int arg_iIndex = 2)
+        public static Task<DataTableReader> ExeSQL(string arg_sLog, string arg_sSQL, int arg_iIndex = (int)Define.DBCon.DefaultCon)
         {
             return ExeSQL(arg_sLog, arg_sSQL, new MySqlParameter[0]);
         }

@@ -95,7 +95,7 @@ namespace SelmeZa
                     " AND " + where_brand + " a.warehouse = '" + Esc(Common_Datas.Selected_WH) + "' " +
                     " ORDER BY a.wdate ";
 
-            DataTableReader rd = await Common_Datas.ExeSQL(mypg, sql, 2);
+            DataTableReader rd = await Common_Datas.ExeSQL(mypg, sql, (int)Define.DBCon.DefaultCon);
 
             // ItemsSource is only set when rows come back, so an empty result leaves the list
             // blank.

@@ -83,7 +83,7 @@ namespace SelmeZa
                 "ORDER BY maincategory, prodcode";
             }
 
-            DataTableReader DTR = await Common_Datas.ExeSQL(LogInfo, SQL, 2);
+            DataTableReader DTR = await Common_Datas.ExeSQL(LogInfo, SQL, (int)Define.DBCon.DefaultCon);
 
             SearchList.Clear();
 
@@ -243,7 +243,7 @@ namespace SelmeZa
                 SQL =
                     "SELECT * FROM b_fix_q WHERE end_gb = 0 AND " + brandsql + " prodcode = '" + EscapeSql(((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3) + "' AND warehouse = '" + EscapeSql(Common_Datas.Selected_WH) + "'";
 
-                DataTableReader DTR = await Common_Datas.ExeSQL(LogInfo, SQL, 2);
+                DataTableReader DTR = await Common_Datas.ExeSQL(LogInfo, SQL, (int)Define.DBCon.DefaultCon);
 
                 if (DTR.HasRows)
                 {
@@ -269,7 +269,7 @@ namespace SelmeZa
                             "WHERE end_gb = 0 AND " + brandsql + " prodcode = '" + EscapeSql(((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3) + "' AND warehouse = '" + EscapeSql(Common_Datas.Selected_WH) + "'";
 
                         LogInfo = "[" + ((Button)sender).Text + "]2 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-                        DTR = await Common_Datas.ExeSQL(LogInfo, SQL, 2);
+                        DTR = await Common_Datas.ExeSQL(LogInfo, SQL, (int)Define.DBCon.DefaultCon);
 
                         if (Device.RuntimePlatform != "iOS")
                         {
@@ -290,7 +290,7 @@ namespace SelmeZa
                             "0, 0, '" + EscapeSql(E_EU.Text) + "', " + L_Checkq.Text + ", '" + EscapeSql(Common_Datas.Uid) + "', 0)";
 
                     LogInfo = "[" + ((Button)sender).Text + "]3 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-                    DTR = await Common_Datas.ExeSQL(LogInfo, SQL, 2);
+                    DTR = await Common_Datas.ExeSQL(LogInfo, SQL, (int)Define.DBCon.DefaultCon);
 
                     LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_fix_q 생성 / " + Brand + " / " + ((Model_StockSearchBM)LV_SearchList.SelectedItem).Str1 + " / " + L_Checkq.Text);
 

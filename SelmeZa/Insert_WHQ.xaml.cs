@@ -85,7 +85,7 @@ namespace SelmeZa
                     "ORDER BY maincategory, prodcode";
             }
 
-            DataTableReader dr = await Common_Datas.ExeSQL(log, sqlstr, 2);
+            DataTableReader dr = await Common_Datas.ExeSQL(log, sqlstr, (int)Define.DBCon.DefaultCon);
 
             //초기화
             SearchList.Clear();
@@ -246,7 +246,7 @@ namespace SelmeZa
                 EscapeSql(Common_Datas.Selected_WH) + "', '" + EscapeSql(Brand) + "', '" + EscapeSql(((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3) + "', " +
                 L_Checkq.Text + ", '" + EscapeSql(Common_Datas.Uid) + "', 0)";
 
-                DataTableReader dr = await Common_Datas.ExeSQL(log, sqlstr, 2);
+                DataTableReader dr = await Common_Datas.ExeSQL(log, sqlstr, (int)Define.DBCon.DefaultCon);
 
                 LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName, "생성 / " + Brand + " / " + ((Model_StockSearchBM)LV_SearchList.SelectedItem).Str3 + " / " + L_Checkq.Text, Common_Datas.Uid, Common_Datas.Udept);
 

@@ -113,7 +113,7 @@ namespace SelmeZa
             string LOG_TIT = "[" + Common_Datas.Uid + "] " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
             string l_sql = string.Empty;
             l_sql = "CALL `App_Login`('Login', '" + Escape_SQL(p_id) + "', '" + Escape_SQL(p_pw) + "', '', '')";
-            using (var reader = await Common_Datas.ExeSQL(LOG_TIT, l_sql, 2))
+            using (var reader = await Common_Datas.ExeSQL(LOG_TIT, l_sql, (int)Define.DBCon.DefaultCon))
             {
                 if (reader.HasRows)
                 {
@@ -169,7 +169,7 @@ namespace SelmeZa
             Boolean l_ret = false;
             //새로운 버전 체크
             l_sql = "SELECT * from 0_app_init where AppName = 'SelmeZa' ";
-            using (var reader = await Common_Datas.ExeSQL(LOG_TIT, l_sql, 2))
+            using (var reader = await Common_Datas.ExeSQL(LOG_TIT, l_sql, (int)Define.DBCon.DefaultCon))
             {
                 if (reader.HasRows)
                 {
@@ -193,7 +193,7 @@ namespace SelmeZa
             string LOG_TIT = "[" + Common_Datas.Uid + "] " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
             Boolean l_ret = false;
             String l_sql = "CALL `App_Login`('Get_GNames', '', '', '', '')";
-            using (var reader = await Common_Datas.ExeSQL(LOG_TIT, l_sql, 2))
+            using (var reader = await Common_Datas.ExeSQL(LOG_TIT, l_sql, (int)Define.DBCon.DefaultCon))
             {
                 G_Snames.Clear();
                 G_Snames.Add("본사_main");//공동창고는 항상 넣는다.

@@ -118,7 +118,7 @@ namespace SelmeZa
             }
 
             DataTableReader dr;
-            dr = await Common_Datas.ExeSQL(curpage, strSQL, 2);
+            dr = await Common_Datas.ExeSQL(curpage, strSQL, (int)Define.DBCon.DefaultCon);
 
             // The view is detached before the shared list is cleared and refilled. It is rebound
             // below only when rows were returned.
@@ -205,7 +205,7 @@ namespace SelmeZa
 
             // calc_cal2 is called with only the store and the mode filled in.
             strSQL = $@"CALL `Torrizo_Cal2`('calc_cal2', '', '" + P_Str2 + "', '', '', '" + P_Str5 + "', '', '', '', '')";          
-            DataTableReader tr = await Common_Datas.ExeSQL(curpage, strSQL, 2);
+            DataTableReader tr = await Common_Datas.ExeSQL(curpage, strSQL, (int)Define.DBCon.DefaultCon);
 
             activityIndicator.IsRunning = false;
         }
@@ -342,7 +342,7 @@ namespace SelmeZa
                             Common_Datas.M_CommonList.Remove((Model_Common)CV_OrderList.SelectedItems[i]);
                             Model_Common _SelItem = (Model_Common)CV_OrderList.SelectedItems[i];
                             strSQL = $@"DELETE FROM b_counter Where idx = '" + SqlText(_SelItem.Str13) + "' ";
-                            DataTableReader dr = await Common_Datas.ExeSQL(curpage, strSQL, 2);
+                            DataTableReader dr = await Common_Datas.ExeSQL(curpage, strSQL, (int)Define.DBCon.DefaultCon);
                         }
                         // The selection and the select-all state are reset after deleting, so the
                         // next B_Bot1 press selects all again.

@@ -88,7 +88,7 @@ namespace SelmeZa
                 S_Sql = $"CALL `Torrizo_Cal2`('calc_cal4', '{SqlText(P_Str1)}', '{SqlText(P_Str2)}', '{SqlText(P_Str3)}', '{SqlText(P_Str4)}', '{SqlText(P_Str5)}','' ,'' ,'' ,'')";
             }
 
-            DataTableReader SelectedData = await Common_Datas.ExeSQL(curpage, S_Sql, 2);
+            DataTableReader SelectedData = await Common_Datas.ExeSQL(curpage, S_Sql, (int)Define.DBCon.DefaultCon);
 
             CV_ProductList.ItemsSource = null;
             Common_Datas.M_CommonList.Clear();
@@ -211,7 +211,7 @@ namespace SelmeZa
 
                                 //목록 화면이 사라지기 때문에 굳이 IDX값 저장하지 않음.
                                 S_Sql = $"CALL `Torrizo_Cal2`('inst1', '{SqlText(selectedProduct.Str0)}', '{0}', '{SqlText(Common_Datas.Selected_WH)}', '{SqlText(Common_Datas.Uid)}', '','' ,'' ,'' ,'{Common_Datas.Selected_Gb.ToString()}')";
-                                await Common_Datas.ExeSQL(curpage, S_Sql, 2);
+                                await Common_Datas.ExeSQL(curpage, S_Sql, (int)Define.DBCon.DefaultCon);
                             }
                             
                             // 선택 목록 초기화

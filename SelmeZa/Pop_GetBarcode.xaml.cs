@@ -61,7 +61,7 @@ namespace SelmeZa
                 "'', " +
                 "'') ";
 
-            DataTableReader DtR = await Common_Datas.ExeSQL(sql_info, Sql, 2);
+            DataTableReader DtR = await Common_Datas.ExeSQL(sql_info, Sql, (int)Define.DBCon.DefaultCon);
 
             DataList.Clear();
 

@@ -44,7 +44,7 @@ namespace SelmeZa
             string LogHead = "[" + p_prodcode + "] " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
             string LS_Sql = "CALL `Torrizo_Cal2`('Pop_LocationDataChatNi', '" + EscapeSql(p_prodcode) + "', '', '', '', '', '', '', '', '') ";
 
-            using var LReader = await Common_Datas.ExeSQL(LogHead, LS_Sql, 2);
+            using var LReader = await Common_Datas.ExeSQL(LogHead, LS_Sql, (int)Define.DBCon.DefaultCon);
             if (LReader.HasRows == true)
             {
                 while (LReader.Read())
@@ -60,7 +60,7 @@ namespace SelmeZa
             string LogHead = "[" + p_barcode + "] " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
             string LS_Sql = "CALL `Torrizo_Cal2`('Pop_LocationDataRackNi', '" + EscapeSql(p_barcode) + "', '', '', '', '', '', '', '', '') ";
 
-            using var LReader = await Common_Datas.ExeSQL(LogHead, LS_Sql, 2);
+            using var LReader = await Common_Datas.ExeSQL(LogHead, LS_Sql, (int)Define.DBCon.DefaultCon);
             if (LReader.HasRows == true)
             {
                 L_Location.FontSize = 16;

@@ -43,7 +43,7 @@ namespace SelmeZa
             sSQL = "SELECT " + Page + " FROM c_product " + sWhere + " GROUP BY " + Page + " Order by brand";
             #endregion
 
-            var dt = await Common_Datas.ExeSQL(sFuncName, sSQL, 2);
+            var dt = await Common_Datas.ExeSQL(sFuncName, sSQL, (int)Define.DBCon.DefaultCon);
 
             // Detach the shared list before clearing and refilling it.
             LV_BMList.ItemsSource = null;

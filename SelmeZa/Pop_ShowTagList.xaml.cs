@@ -76,7 +76,7 @@ namespace SelmeZa
                     query = "DELETE FROM b_ptag WHERE idx = " + idx_value.ToString() + " ";
 
                     // Any result of -1 is treated as a failed delete.
-                    int iResult = idx_valid ? await Common_Datas.ExeNonQuery(curpage, query, 2) : -1;
+                    int iResult = idx_valid ? await Common_Datas.ExeNonQuery(curpage, query, (int)Define.DBCon.DefaultCon) : -1;
 
                     if (iResult == -1)
                     {

@@ -34,7 +34,7 @@ namespace SelmeZa
             SQL += "WHERE prodcode = '" + safeProdcode + "' AND incomecost <> 0 GROUP BY edate ORDER BY edate desc";
 
 
-            var ItemReader = await Common_Datas.ExeSQL(sql_info, SQL, 2);
+            var ItemReader = await Common_Datas.ExeSQL(sql_info, SQL, (int)Define.DBCon.DefaultCon);
 
             M_ICList.Clear();
 

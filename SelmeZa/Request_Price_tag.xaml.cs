@@ -62,7 +62,7 @@ namespace SelmeZa
                 + Sql_Text(Common_Datas.Selected_Barcode) + "', '"
                 + Sql_Text(Common_Datas.Selected_WH) + "', '', '', '', '', '', '', '') ";
 
-            DataTableReader item_dr = await Common_Datas.ExeSQL(item_info, item_sql, 2);
+            DataTableReader item_dr = await Common_Datas.ExeSQL(item_info, item_sql, (int)Define.DBCon.DefaultCon);
             if (item_dr.HasRows)
             {
                 while (item_dr.Read())
@@ -152,7 +152,7 @@ namespace SelmeZa
             string sql = "SELECT COUNT(idx) as cnt FROM b_ptag WHERE warehouse = '"
                 + Sql_Text(Common_Datas.Selected_WH) + "' AND gb = 2 ORDER BY wdate DESC";
 
-            DataTableReader dr = await Common_Datas.ExeSQL(sql_info, sql, 2);
+            DataTableReader dr = await Common_Datas.ExeSQL(sql_info, sql, (int)Define.DBCon.DefaultCon);
             if (dr.HasRows)
             {
                 while (dr.Read())
@@ -176,7 +176,7 @@ namespace SelmeZa
             string get_sql = "CALL `Torrizo_Cal2`('PTagListM', '"
                     + Sql_Text(Common_Datas.Selected_WH) + "', '', '', '', '', '', '', '', '') ";
 
-            DataTableReader dr = await Common_Datas.ExeSQL(get_info, get_sql, 2);
+            DataTableReader dr = await Common_Datas.ExeSQL(get_info, get_sql, (int)Define.DBCon.DefaultCon);
 
             DataList.Clear();
             if (dr.HasRows)
@@ -231,7 +231,7 @@ namespace SelmeZa
                                 + Sql_Text(L_Str2.Text) + "', '" // str2
                                 + Sql_Text(L_EPrice.Text.Replace(",", "")) + "', '" // r_price 행사가
                                 + Sql_Text(L_Barcode.Text) + "', '', '', '2') ";
-                            result = await Common_Datas.ExeNonQuery(sql_info, sql, 2);
+                            result = await Common_Datas.ExeNonQuery(sql_info, sql, (int)Define.DBCon.DefaultCon);
 
                             if (result.Equals(-1))
                             {
@@ -448,7 +448,7 @@ namespace SelmeZa
             string sql = "SELECT barcode FROM c_product WHERE gb = 'Yes' AND barcode = '"
                 + Sql_Text(Common_Datas.Selected_Barcode) + "' ";
 
-            DataTableReader dr = await Common_Datas.ExeSQL(sql_info, sql, 2);
+            DataTableReader dr = await Common_Datas.ExeSQL(sql_info, sql, (int)Define.DBCon.DefaultCon);
             if (dr.HasRows)
             {
                 result = true;
@@ -490,7 +490,7 @@ namespace SelmeZa
                 string select_sql = "CALL `Torrizo_Cal2`('PTagListM', '"
                         + Sql_Text(Common_Datas.Selected_WH) + "', '', '', '', '', '', '', '', '') ";
 
-                DataTableReader select_dr = await Common_Datas.ExeSQL(select_info, select_sql, 2);
+                DataTableReader select_dr = await Common_Datas.ExeSQL(select_info, select_sql, (int)Define.DBCon.DefaultCon);
 
                 DataList.Clear();
                 if (select_dr.HasRows)

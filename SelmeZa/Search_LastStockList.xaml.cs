@@ -48,7 +48,7 @@ namespace SelmeZa
                             ORDER BY wdate DESC
                             ";
 
-            DataTableReader MyData = await Common_Datas.ExeSQL(sql_info, sql,2);
+            DataTableReader MyData = await Common_Datas.ExeSQL(sql_info, sql, (int)Define.DBCon.DefaultCon);
 
             // The list is reused, so ItemsSource is unbound before refilling. With no rows it
             // stays unbound and the view is empty.

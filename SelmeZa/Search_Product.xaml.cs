@@ -43,7 +43,7 @@ namespace SelmeZa
             LV_Product.SelectedItem = null;
             M_ProductList.Clear();
 
-            DataTableReader M_DataTableReader = await Common_Datas.ExeSQL(curpage, strSQL, 2);
+            DataTableReader M_DataTableReader = await Common_Datas.ExeSQL(curpage, strSQL, (int)Define.DBCon.DefaultCon);
             if (M_DataTableReader.HasRows)
             {
                     while (M_DataTableReader.Read())

@@ -82,7 +82,7 @@ namespace SelmeZa
 
             string sql_str = "SELECT DATE_FORMAT(MIN(edate), '%Y-%m-%d') AS min, DATE_FORMAT(MAX(edate), '%Y-%m-%d') AS max FROM e_salesstatus ";
 
-            using (var tabledata = await Common_Datas.ExeSQL(curpage, sql_str, 2))
+            using (var tabledata = await Common_Datas.ExeSQL(curpage, sql_str, (int)Define.DBCon.DefaultCon))
             {
                 if (tabledata.HasRows)
                 {
@@ -160,7 +160,7 @@ namespace SelmeZa
             // shows as an empty name.
             string sql = "SELECT b." + col_str + ", IFNULL(FORMAT(SUM(a.quantity),'#,###'),0) AS q, IFNULL(FORMAT(SUM(a.esum),'#,###'),0) AS q_sum FROM(SELECT prodcode, quantity, esum FROM e_salesstatus WHERE (edate >= '" + DP_Sdate.Date.ToString("yyyy-MM-dd") + "' AND edate <= '" + DP_Edate.Date.ToString("yyyy-MM-dd") + "') " + sql_str + brand_str + " )a LEFT JOIN c_product b ON a.prodcode = b.prodcode GROUP BY b." + Page_gb + " ORDER BY SUM(a.esum) DESC ";
 
-            using (var tabledata = await Common_Datas.ExeSQL(curpage, sql, 2))
+            using (var tabledata = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon))
             {
                 LV_SalesData.ItemsSource = null;                
                 M_SList.Clear();                
@@ -222,7 +222,7 @@ namespace SelmeZa
             // main categories. COUNT skips a group whose key is NULL.
             sql = "SELECT FORMAT(COUNT(" + col_str + "),'#,###') AS cnt, IFNULL(FORMAT(SUM(q),'#,###'),0) AS q, IFNULL(FORMAT(SUM(esum),'#,###'),0) AS esum FROM(SELECT brand, maincategory, SUM(quantity) AS q, SUM(esum) AS esum FROM e_salesstatus WHERE (edate >= '" + DP_Sdate.Date.ToString("yyyy-MM-dd") + "' AND edate <= '" + DP_Edate.Date.ToString("yyyy-MM-dd") + "') " + sql_str + brand_str + " GROUP BY " + col_str + ")a ";
 
-            using (var tabledata = await Common_Datas.ExeSQL(curpage, sql, 2))
+            using (var tabledata = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon))
             {
                 // The aggregate query returns a single row.
                 while (tabledata.Read())
@@ -369,7 +369,7 @@ namespace SelmeZa
                     }
                 }
 
-                using (var tabledata = await Common_Datas.ExeSQL(curpage, sql, 2))
+                using (var tabledata = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon))
                 {
                     LV_SalesData.ItemsSource = null;
                     M_SList.Clear();

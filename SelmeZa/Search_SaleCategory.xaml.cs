@@ -76,7 +76,7 @@ namespace SelmeZa
                 B_Gb.Text = "매장명";
             }
 
-            DataTableReader dr_search = await Common_Datas.ExeSQL(curpage, sql_Read, 2);
+            DataTableReader dr_search = await Common_Datas.ExeSQL(curpage, sql_Read, (int)Define.DBCon.DefaultCon);
             if (dr_search.HasRows)
             {
                 while (dr_search.Read())
@@ -112,7 +112,7 @@ namespace SelmeZa
                         $@"(SELECT a.{Page_gb}, SUM(a.quantity) AS q, SUM(ROUND(a.esum)) AS q_sum FROM e_salesstatus a LEFT JOIN c_product b ON a.prodcode = b.prodcode WHERE (a.edate >= '{DP_Sdate.Date.ToString("yyyy-MM-dd")}' AND a.edate <= '{DP_Edate.Date.ToString("yyyy-MM-dd")}') " + sql_str + "GROUP BY a." + Page_gb + ")aa " +
                         $@"ORDER BY q_sum DESC ";
 
-            DataTableReader dr = await Common_Datas.ExeSQL(curpage, sql_Check, 2);
+            DataTableReader dr = await Common_Datas.ExeSQL(curpage, sql_Check, (int)Define.DBCon.DefaultCon);
             // The list is detached before Clear and is reattached only when rows came back. With
             // no rows it stays empty and a toast is shown.
             LV_SearchCategory.ItemsSource = null;
@@ -164,7 +164,7 @@ namespace SelmeZa
             sql_Check = $@"SELECT FORMAT(COUNT({Page_gb}),'#,###') AS cnt, IFNULL(FORMAT(SUM(q),'#,###'),0) AS q, IFNULL(FORMAT(SUM(esum),'#,###'),0) AS esum FROM" +
                         $@"( SELECT sname, category, SUM(quantity) AS q, SUM(esum) AS esum FROM e_salesstatus WHERE (edate >= '{DP_Sdate.Date.ToString("yyyy-MM-dd")}' AND edate <= '{DP_Edate.Date.ToString("yyyy-MM-dd")}') " + sql_str + "GROUP BY " + Page_gb + ")a ";
 
-            DataTableReader dr = await Common_Datas.ExeSQL(curpage, sql_Check, 2);
+            DataTableReader dr = await Common_Datas.ExeSQL(curpage, sql_Check, (int)Define.DBCon.DefaultCon);
             if (dr.HasRows)
             {
                 while (dr.Read())
@@ -304,7 +304,7 @@ namespace SelmeZa
                     }
                 }
 
-                DataTableReader dr = await Common_Datas.ExeSQL(curpage, sql_Check, 2);
+                DataTableReader dr = await Common_Datas.ExeSQL(curpage, sql_Check, (int)Define.DBCon.DefaultCon);
                 LV_SearchCategory.ItemsSource = null;
                 M_SearchCategoryList.Clear();
                 if (dr.HasRows)

@@ -61,7 +61,7 @@ namespace SelmeZa
             var strQuery = @"SELECT DATE_FORMAT(MIN(edate), '%Y-%m-%d') AS min, DATE_FORMAT(MAX(edate), '%Y-%m-%d') AS max " +
                             "FROM e_salesstatus ";
 
-            using (var reader = await Common_Datas.ExeSQL(curpage, strQuery, 2))
+            using (var reader = await Common_Datas.ExeSQL(curpage, strQuery, (int)Define.DBCon.DefaultCon))
             {
                 if (reader.HasRows)
                 {
@@ -123,7 +123,7 @@ namespace SelmeZa
                         "WHERE (a.edate >= '" + DP_Sdate.Date.ToString("yyyy-MM-dd") + "' AND a.edate <= '" + DP_Edate.Date.ToString("yyyy-MM-dd") + "') " +
                         add_str + " GROUP BY a.edate ORDER BY a.edate DESC ";
 
-            using (var reader = await Common_Datas.ExeSQL(curpage, strQuery, 2))
+            using (var reader = await Common_Datas.ExeSQL(curpage, strQuery, (int)Define.DBCon.DefaultCon))
             {
                 LV_SearchDays.ItemsSource = null;
                 M_SelectedDaysList.Clear();
@@ -165,7 +165,7 @@ namespace SelmeZa
                         "SELECT prodcode, quantity AS q, esum AS esum FROM e_salesstatus " +
                         "WHERE (edate >= '" + DP_Sdate.Date.ToString("yyyy-MM-dd") + "' AND edate <= '" + DP_Edate.Date.ToString("yyyy-MM-dd") + "') " + whstr + " )a ";
 
-            using (var reader = await Common_Datas.ExeSQL(curpage, strQuery, 2))
+            using (var reader = await Common_Datas.ExeSQL(curpage, strQuery, (int)Define.DBCon.DefaultCon))
             {
                 if (reader.HasRows)
                 {
@@ -290,7 +290,7 @@ namespace SelmeZa
                     }
                 }
 
-                using (var reader = await Common_Datas.ExeSQL(curpage, strQuery, 2))
+                using (var reader = await Common_Datas.ExeSQL(curpage, strQuery, (int)Define.DBCon.DefaultCon))
                 {
                     // With no rows the list stays empty and no alert is shown, unlike the search.
                     LV_SearchDays.ItemsSource = null;

@@ -229,7 +229,7 @@ namespace SelmeZa
                 // direction.
                 sql_Check += " Limit 50 ";
 
-                var datatableReader = await Common_Datas.ExeSQL(curpage, sql_Check, 2);
+                var datatableReader = await Common_Datas.ExeSQL(curpage, sql_Check, (int)Define.DBCon.DefaultCon);
 
                 // The view is detached before the shared list is cleared and refilled. It is
                 // reattached only when rows return, so an empty result leaves the list blank.

@@ -62,7 +62,7 @@ namespace SelmeZa
             string searchText = EscapeSql(E_SearchBM.Text);
 
             sql = "SELECT * FROM b_maincategorylist WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = CURDATE() AND brand = '전체' AND end_gb = 1 AND warehouse = '" + warehouse + "' ";
-            DataTableReader reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+            DataTableReader reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
 
             if (reader.HasRows)
             {
@@ -92,7 +92,7 @@ namespace SelmeZa
                 sql = "CALL `Torrizo_Cal2`('torrizo_maincategory_q', '" + warehouse + "','" + brand + "','" + searchText + "', '', '', '', '', '', '') ";
             }
 
-            reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+            reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
 
             LV_SearchBM.ItemsSource = null;
             M_BMList.Clear();
@@ -142,7 +142,7 @@ namespace SelmeZa
             string worker = EscapeSql(Common_Datas.Uid);
 
             sql = "SELECT * FROM b_maincategorylist WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = DATE_FORMAT(NOW(), '%Y-%m-%d') AND warehouse = '" + warehouse + "' AND brand = '" + EscapeSql(l_brand_str) + "' AND end_gb = 0 ";
-            DataTableReader reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+            DataTableReader reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
 
             if (reader.HasRows)
             {
@@ -158,19 +158,19 @@ namespace SelmeZa
                     {
                         sql = "DELETE FROM b_maincategorylist WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = CURDATE() AND warehouse = '" + warehouse + "' ";
                         curpage = "[" + ((Button)sender).Text + "]2 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-                        reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+                        reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
 
                         sql = "DELETE FROM b_warehouse_q WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = CURDATE() AND warehouse = '" + warehouse + "' ";
                         curpage = "[" + ((Button)sender).Text + "]3 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-                        reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+                        reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
 
                         sql = "DELETE FROM b_fix_q WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = CURDATE() AND warehouse = '" + warehouse + "' ";
                         curpage = "[" + ((Button)sender).Text + "]4 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-                        reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+                        reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
 
                         sql = "INSERT INTO b_maincategorylist(warehouse, brand, maincategory, worker, end_gb) VALUES('" + warehouse + "', '" + EscapeSql(l_brand_str) + "', '', '" + worker + "', '0') ";
                         curpage = "[" + ((Button)sender).Text + "]5 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-                        reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+                        reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
 
                         await Navigation.PopAsync();
                     }
@@ -199,7 +199,7 @@ namespace SelmeZa
 
                         sql = "SELECT * FROM b_maincategorylist WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = DATE_FORMAT(NOW(), '%Y-%m-%d') AND warehouse = '" + warehouse + "' AND brand = '" + EscapeSql(brand) + "' AND maincategory = '" + EscapeSql(maincategory) + "' AND end_gb = 0 ";
                         curpage = "[" + ((Button)sender).Text + "]6 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-                        reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+                        reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
 
                         if (reader.HasRows)
                         {
@@ -209,19 +209,19 @@ namespace SelmeZa
                         {
                             sql = "DELETE FROM b_maincategorylist WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = CURDATE() AND end_gb = 1 AND warehouse = '" + warehouse + "' AND maincategory = '" + EscapeSql(maincategory) + "' ";
                             curpage = "[" + ((Button)sender).Text + "]7 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-                            reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+                            reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
 
                             sql = "DELETE a FROM b_warehouse_q a LEFT JOIN c_product b ON a.prodcode = b.prodcode WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = CURDATE() AND warehouse = '" + warehouse + "' AND maincategory = '" + EscapeSql(maincategory) + "' ";
                             curpage = "[" + ((Button)sender).Text + "]8 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-                            reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+                            reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
 
                             sql = "DELETE a FROM b_fix_q a LEFT JOIN c_product b ON a.prodcode = b.prodcode WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = CURDATE() AND warehouse = '" + warehouse + "' AND maincategory = '" + EscapeSql(maincategory) + "' ";
                             curpage = "[" + ((Button)sender).Text + "]9 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-                            reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+                            reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
 
                             sql = "INSERT INTO b_maincategorylist(warehouse, brand, maincategory, worker, end_gb) VALUES('" + warehouse + "', '" + EscapeSql(brand) + "', '" + EscapeSql(maincategory) + "', '" + worker + "', '0') ";
                             curpage = "[" + ((Button)sender).Text + "]10 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-                            reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+                            reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
                         }
                     }
                     await Navigation.PopAsync();
@@ -254,19 +254,19 @@ namespace SelmeZa
 
                     curpage = "[" + i.ToString() + maincategory + "]1 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
                     sql = "DELETE FROM b_maincategorylist WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = CURDATE() AND end_gb = 1 AND warehouse = '" + warehouse + "' AND maincategory = '" + EscapeSql(maincategory) + "' ";
-                    reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+                    reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
 
                     curpage = "[" + i.ToString() + maincategory + "]2 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
                     sql = "DELETE a FROM b_warehouse_q a LEFT JOIN c_product b ON a.prodcode = b.prodcode WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = CURDATE() AND warehouse = '" + warehouse + "' AND maincategory = '" + EscapeSql(maincategory) + "' ";
-                    reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+                    reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
 
                     curpage = "[" + i.ToString() + maincategory + "]3 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
                     sql = "DELETE a FROM b_fix_q a LEFT JOIN c_product b ON a.prodcode = b.prodcode WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = CURDATE() AND warehouse = '" + warehouse + "' AND maincategory = '" + EscapeSql(maincategory) + "' ";
-                    reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+                    reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
 
                     curpage = "[" + i.ToString() + maincategory + "]4 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
                     sql = "INSERT INTO b_maincategorylist(warehouse, brand, maincategory, worker, end_gb) VALUES('" + warehouse + "', '" + EscapeSql(((Model_GetBM)LV_SearchBM.SelectedItem).M_Bm) + "', '" + EscapeSql(maincategory) + "', '" + worker + "', '0') ";
-                    reader = await Common_Datas.ExeSQL(curpage, sql, 2);
+                    reader = await Common_Datas.ExeSQL(curpage, sql, (int)Define.DBCon.DefaultCon);
                 }
                 await Navigation.PopAsync();
             }

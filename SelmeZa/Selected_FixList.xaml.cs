@@ -84,7 +84,7 @@ namespace SelmeZa
             // this to a check for any open row.
             sql_str = "SELECT * FROM b_fix_q WHERE " + str_sql + " end_gb = 0 and warehouse = '" + SqlText(Common_Datas.Selected_WH) + "' GROUP BY brand ";
 
-            DataTableReader dataTableReader = await Common_Datas.ExeSQL(curpage, sql_str, 2);
+            DataTableReader dataTableReader = await Common_Datas.ExeSQL(curpage, sql_str, (int)Define.DBCon.DefaultCon);
 
             // The build steps run only when the warehouse (and brand, unless "전체") has no b_fix_q
             // row with end_gb = 0. Reopening or refreshing the page therefore keeps the existing
@@ -119,14 +119,14 @@ namespace SelmeZa
                 // The numeric tag in curpage tells apart which of this method's statements a
                 // logged entry came from.
                 curpage = "[" + Common_Datas.Selected_WH + "]2 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-                dataTableReader = await Common_Datas.ExeSQL(curpage, sql_str, 2);
+                dataTableReader = await Common_Datas.ExeSQL(curpage, sql_str, (int)Define.DBCon.DefaultCon);
 
                 // This runs after the procedure call, so the b_warehouse_q rows are closed only
                 // once the fix list has been requested.
                 sql_str = "UPDATE b_warehouse_q SET end_gb = 1 WHERE end_gb = 0 AND brand = '" + SqlText(Brand) + "' AND warehouse = '" + SqlText(Common_Datas.Selected_WH) + "' ";
 
                 curpage = "[" + Common_Datas.Selected_WH + "]3 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-                dataTableReader = await Common_Datas.ExeSQL(curpage, sql_str, 2);
+                dataTableReader = await Common_Datas.ExeSQL(curpage, sql_str, (int)Define.DBCon.DefaultCon);
 
                 LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_warehouse_q 1차완료", null, null);
             }
@@ -156,7 +156,7 @@ namespace SelmeZa
             // from c_product yields NULL barcode, name and c_price, which show as empty strings.
             sql_str = "SELECT a.idx, a.server_q, a.wh_q, (a.server_q - wh_q) AS cq, a.quantity, a.prodcode, b.barcode, b.prodname, a.worker, ((b.price*a.server_q) - (b.price*a.quantity)) AS c_price FROM b_fix_q a LEFT JOIN c_product b ON a.prodcode = b.prodcode WHERE a.end_gb = 0 AND " + str_sql + " a.warehouse = '" + SqlText(Common_Datas.Selected_WH) + "' ORDER BY a.wdate ";
 
-            DataTableReader dataTableReader = await Common_Datas.ExeSQL(curpage, sql_str, 2);
+            DataTableReader dataTableReader = await Common_Datas.ExeSQL(curpage, sql_str, (int)Define.DBCon.DefaultCon);
 
             // ItemsSource is detached before the shared list is cleared and refilled. With no rows
             // it stays null, and B_End keeps its previous visibility.
@@ -352,7 +352,7 @@ namespace SelmeZa
                     }
                 }
 
-                DataTableReader dataTableReader = await Common_Datas.ExeSQL(curpage, sql_str, 2);
+                DataTableReader dataTableReader = await Common_Datas.ExeSQL(curpage, sql_str, (int)Define.DBCon.DefaultCon);
 
                 // The list is rebuilt from the re-query, so edits made elsewhere show up after a
                 // sort.
@@ -422,12 +422,12 @@ namespace SelmeZa
                 // statements, and each is logged on its own.
                 sql_str = "UPDATE b_fix_q SET end_gb = 1 WHERE end_gb = 0 AND warehouse = '" + SqlText(Common_Datas.Selected_WH) + "' AND brand = '" + SqlText(Brand) + "' ";
 
-                DataTableReader dataTableReader = await Common_Datas.ExeSQL(curpage, sql_str, 2);
+                DataTableReader dataTableReader = await Common_Datas.ExeSQL(curpage, sql_str, (int)Define.DBCon.DefaultCon);
                 LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_fix_q 최종완료 / " + Brand, null, null);
 
                 sql_str = "UPDATE b_maincategorylist SET end_gb = 1 WHERE end_gb = 0 AND warehouse = '" + SqlText(Common_Datas.Selected_WH) + "' AND brand = '" + SqlText(Brand) + "' ";
                 curpage = "[" + ((Button)sender).Text + "]2 " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
-                dataTableReader = await Common_Datas.ExeSQL(curpage, sql_str, 2);
+                dataTableReader = await Common_Datas.ExeSQL(curpage, sql_str, (int)Define.DBCon.DefaultCon);
 
                 LogActivity.Insert_Log(MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_maincategorylist 최종완료 / " + Brand, null, null);
 

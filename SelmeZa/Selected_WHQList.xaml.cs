@@ -60,7 +60,7 @@ namespace SelmeZa
 
             strSql = $@"SELECT a.idx, a.quantity, a.prodcode, b.barcode, b.prodname, a.worker FROM b_warehouse_q a LEFT JOIN c_product b ON a.prodcode = b.prodcode WHERE a.end_gb = {0} AND a.warehouse = '{SqlText(Common_Datas.Selected_WH)}' AND a.brand = '{SqlText(Brand)}' ORDER BY a.wdate DESC ";
 
-            System.Data.DataTableReader table = await Common_Datas.ExeSQL(exemsg, strSql, 2);
+            System.Data.DataTableReader table = await Common_Datas.ExeSQL(exemsg, strSql, (int)Define.DBCon.DefaultCon);
             // The same list instance is reused, so the source is detached before clearing.
             // Reassigning it then forces a rebind. With no rows, the list stays empty.
             LV_WhqList.ItemsSource = null;
@@ -85,7 +85,7 @@ namespace SelmeZa
             B_pAdd.IsEnabled = false;
             // Any open comparison row for this brand and warehouse blocks new counts.
             strSql = $"SELECT * FROM b_fix_q WHERE end_gb = 0 AND brand = '{SqlText(Brand)}' AND warehouse = '{SqlText(Common_Datas.Selected_WH)}' ";
-            System.Data.DataTableReader table = await Common_Datas.ExeSQL(exemsg, strSql, 2);
+            System.Data.DataTableReader table = await Common_Datas.ExeSQL(exemsg, strSql, (int)Define.DBCon.DefaultCon);
             if (table.HasRows)
             {
                 DependencyService.Get<IMessage>().ShortAlert("전산 비교 후 추가할 수 없습니다.");

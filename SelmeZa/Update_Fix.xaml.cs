@@ -50,7 +50,7 @@ namespace SelmeZa
                   " FROM (SELECT server_q, wh_q, quantity, prodcode, worker, reason FROM b_fix_q WHERE idx = '" + SqlText(Idx) + "')a " +
                   " LEFT JOIN c_product b ON a.prodcode = b.prodcode ";
 
-            DataTableReader reader = await ExeSQL(path, sql, arg_iIndex: 2);
+            DataTableReader reader = await ExeSQL(path, sql, arg_iIndex: (int)Define.DBCon.DefaultCon);
 
             if (reader.HasRows)
             {
@@ -126,7 +126,7 @@ namespace SelmeZa
                 sql = "UPDATE b_fix_q SET quantity = '" + SqlText(L_Checkq.Text) +
                       "', worker = '" + SqlText(Uid) + "', reason = '" + SqlText(E_EU.Text) + "' WHERE idx = '" + SqlText(Idx) + "'";
 
-                await ExeSQL(path, sql, arg_iIndex: 2);
+                await ExeSQL(path, sql, arg_iIndex: (int)Define.DBCon.DefaultCon);
 
                 // The short alert is skipped on iOS.
                 if (Device.RuntimePlatform != Device.iOS)
