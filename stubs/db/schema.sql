@@ -1,6 +1,6 @@
 -- Stand-in for the company's database: the tables the SelmeZa app reads and writes, and the two
--- procedures it calls (App_Login, Torrizo_Cal2), written from shared/inventory/sql.md and the
--- app's code. Loaded by stubs/db/start into a utf8mb4, case-insensitive database.
+-- procedures it calls (App_Login, Torrizo_Cal2), written from the SQL the app sends and the
+-- columns it reads back. Loaded by stubs/db/start into a utf8mb4, case-insensitive database.
 -- Business day = CURDATE() of the server (the machine's time zone).
 -- Warehouses: '본사_main' is the head office warehouse; every other name in c_store is a store.
 
