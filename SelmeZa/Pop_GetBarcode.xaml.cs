@@ -88,7 +88,7 @@ namespace SelmeZa
             SearchData(E_SearchStr.Text);
         }
 
-        private void B_Selet_Clicked(object sender, EventArgs e)
+        private void B_Select_Clicked(object sender, EventArgs e)
         {
             if (L_ProdData.SelectedItem != null)
             {

@@ -181,7 +181,7 @@ namespace SelmeZa
                     E_SearchBM.Placeholder = "검색 대분류";
                     B_Target.Text = "대분류";
                     E_SearchBM.Text = string.Empty;
-                    B_AllSelecte.IsVisible = true;
+                    B_AllSelect.IsVisible = true;
                     B_Select.IsEnabled = false;
                     LV_SearchBM.SelectionMode = SelectionMode.Multiple;
                     Get_BM();
@@ -232,12 +232,12 @@ namespace SelmeZa
             B_Select.IsEnabled = Page_gb.Equals("brand") ? LV_SearchBM.SelectedItem != null : LV_SearchBM.SelectedItems.Count > 0;
         }
 
-        private async void B_AllSelecte_Clicked(object sender, EventArgs e)
+        private async void B_AllSelect_Clicked(object sender, EventArgs e)
         {
             string curpage = "[" + Common_Datas.Selected_WH + "] " + MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + MethodBase.GetCurrentMethod().Name;
             string sql = string.Empty;
 
-            B_AllSelecte.IsEnabled = false;
+            B_AllSelect.IsEnabled = false;
             activityIndicator.IsRunning = true;
             await Task.Delay(Common_Datas.Delay_msec);
 
@@ -272,7 +272,7 @@ namespace SelmeZa
             }
 
             activityIndicator.IsRunning = false;
-            B_AllSelecte.IsEnabled = true;
+            B_AllSelect.IsEnabled = true;
         }
 
         private void LV_SearchBM_SelectionChanged(object sender, SelectionChangedEventArgs e)

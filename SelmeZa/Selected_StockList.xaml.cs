@@ -38,7 +38,7 @@ namespace SelmeZa
 
 		public async void Get_StockList()
 		{
-			string CommonDB = "[" + Common_Datas.Selected_WH + "]1 " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
+			string curpage = "[" + Common_Datas.Selected_WH + "]1 " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
 			string Commonsql = string.Empty;
 
             // Status is derived per session. No matching b_fix_q rows with end_gb 0 gives '미완료',
@@ -75,7 +75,7 @@ namespace SelmeZa
                       " ORDER BY a.wdate2 DESC ";
 
 
-            DataTableReader SubDataTableReader = await Common_Datas.ExeSQL(CommonDB, Commonsql, (int)Define.DBCon.DefaultCon);
+            DataTableReader SubDataTableReader = await Common_Datas.ExeSQL(curpage, Commonsql, (int)Define.DBCon.DefaultCon);
             
 			// StockList is the same List instance each time and does not notify the ListView, so
 			// detaching it first forces the rows to be re-read.
@@ -147,7 +147,7 @@ namespace SelmeZa
 
 		async void Tap_Add(object sender, EventArgs e)
 		{
-			string CommonDB = "[" + Common_Datas.Selected_WH + "]1 " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
+			string curpage = "[" + Common_Datas.Selected_WH + "]1 " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
 			string Commonsql = string.Empty;
 
 			activityIndicator.IsRunning = true;
@@ -157,26 +157,26 @@ namespace SelmeZa
 
             // 이전 미완료 데이터 삭제
             Commonsql = "DELETE FROM b_maincategorylist WHERE DATE_FORMAT(wdate, '%Y-%m-%d') <> CURDATE() AND end_gb = 0 AND warehouse = '" + EscapeSqlValue(Common_Datas.Selected_WH) + "' ";
-            await Common_Datas.ExeSQL(CommonDB, Commonsql, (int)Define.DBCon.DefaultCon);
+            await Common_Datas.ExeSQL(curpage, Commonsql, (int)Define.DBCon.DefaultCon);
             LogActivity.Insert_Log(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_maincategorylist 미완료전체삭제");
 
             // 이전 미완료 데이터 삭제
             Commonsql = "DELETE FROM b_warehouse_q WHERE DATE_FORMAT(wdate, '%Y-%m-%d') <> CURDATE() AND end_gb = 0 AND warehouse = '" + EscapeSqlValue(Common_Datas.Selected_WH) + "' ";
-            CommonDB = "[" + Common_Datas.Selected_WH + "]2 " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
-            await Common_Datas.ExeSQL(CommonDB, Commonsql, (int)Define.DBCon.DefaultCon);
+            curpage = "[" + Common_Datas.Selected_WH + "]2 " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
+            await Common_Datas.ExeSQL(curpage, Commonsql, (int)Define.DBCon.DefaultCon);
             LogActivity.Insert_Log(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_warehouse_q 미완료전체삭제");
 
             // 이전 미완료 데이터 삭제
-            CommonDB = "[" + Common_Datas.Selected_WH + "]3 " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
+            curpage = "[" + Common_Datas.Selected_WH + "]3 " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
             Commonsql = "DELETE FROM b_fix_q WHERE DATE_FORMAT(wdate, '%Y-%m-%d') <> CURDATE() AND end_gb = 0 AND warehouse = '" + EscapeSqlValue(Common_Datas.Selected_WH) + "' ";
-            await Common_Datas.ExeSQL(CommonDB, Commonsql, (int)Define.DBCon.DefaultCon);
+            await Common_Datas.ExeSQL(curpage, Commonsql, (int)Define.DBCon.DefaultCon);
             LogActivity.Insert_Log(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, "b_warehouse_q 미완료전체삭제");
 
             // 당일 미완료전체 리스트 체크 
-            CommonDB = "[" + Common_Datas.Selected_WH + "]4 " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
+            curpage = "[" + Common_Datas.Selected_WH + "]4 " + System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName + "." + System.Reflection.MethodBase.GetCurrentMethod().Name;
             // An unfinished full-warehouse count today blocks starting another count.
             Commonsql = "SELECT * FROM b_maincategorylist WHERE DATE_FORMAT(wdate, '%Y-%m-%d') = CURDATE() AND brand = '전체' AND end_gb = 0 AND warehouse = '" + EscapeSqlValue(Common_Datas.Selected_WH) + "' ";
-            DataTableReader FixDataTableReader = await Common_Datas.ExeSQL(CommonDB, Commonsql, (int)Define.DBCon.DefaultCon);
+            DataTableReader FixDataTableReader = await Common_Datas.ExeSQL(curpage, Commonsql, (int)Define.DBCon.DefaultCon);
 
             if(FixDataTableReader.HasRows)
             {

@@ -39,7 +39,7 @@ namespace SelmeZa.Tests
             Assert.IsType<Pop_GetBarcode>(Phone.Popup);
             Assert.Contains("L_ProdData [ListView] 1 rows", screen);
 
-            Do("tap B_Selet");
+            Do("tap B_Select");
             Assert.IsType<Pop_GetBarcode>(Phone.Popup);
 
             Do("type E_SearchStr 머그");
@@ -48,7 +48,7 @@ namespace SelmeZa.Tests
             Assert.Contains("0: Sole Mug Blue 350ml | 머그컵 | SOLE-MG02 | 8801234560207 | SOLEMG02", screen);
 
             Do("pick L_ProdData 0");
-            screen = Do("tap B_Selet");
+            screen = Do("tap B_Select");
             Assert.Null(Phone.Popup);
             Assert.Contains("E_Search [Entry] 8801234560207", screen);
             Assert.Contains("L_Koreaname [Label] 솔레 머그 블루 350ml", screen);

@@ -135,7 +135,7 @@ namespace SelmeZa.Tests
         {
             LoginWith("kim");
             Go("tap F_Stock");
-            Run("tap F_Add", "pick LV_SearchBM 1", "tap B_Select", "tap B_AllSelecte");
+            Run("tap F_Add", "pick LV_SearchBM 1", "tap B_Select", "tap B_AllSelect");
             Asks("전체 선택 시 당일 작업한 해당 브랜드의 대분류 내용은 전부 삭제됩니다.");
             string screen = Go("answer 확인");
             Assert.Contains("미완료 | SOLE | 머그컵,접시 | kim", screen.Replace("접시,머그컵", "머그컵,접시"));
